@@ -1,0 +1,12 @@
+using UnityEngine;
+using System;
+
+
+/// <summary>
+/// Serializable so the dictionary can be edited in the Unity inspector.
+/// </summary>
+[Serializable]
+public class AbilityParticleSystemDictionary : MonoDictionary<CompanionAbilityController.Element, ParticleSystem> { }
+
+[Serializable]
+public class IntParticleSystemDictionary : MonoDictionary<int, ParticleSystem> { }
