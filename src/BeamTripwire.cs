@@ -135,7 +135,7 @@ public class BeamTripwire : MonoBehaviour, LevelController.ILevelEntity
     public void LoadStateData(LevelController.StateData stateData, bool isCurrentSection)
     {
         MonoSingleton<TurnManager>.Instance.Register(TurnManager.Faction.FACTION_TRAP, OnTurnThink, OnTurnAction,
-                                                     registerSelfAsTurnUser:false);
+                                                     shouldCallImmediately:false);
         MonoSingleton<TurnManager>.Instance.RegisterInnerTurn(TurnManager.InnerFaction.FACTION_ACTOR, OnInnerTurnAction);
     }
 

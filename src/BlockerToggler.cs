@@ -172,7 +172,7 @@ public class BlockerToggler : ActivableNavigationFaces
     public override void LoadStateData(LevelController.StateData stateData, bool isCurrentSection)
     {
         MonoSingleton<TurnManager>.Instance.Register(TurnManager.Faction.FACTION_PLAYER, OnTurnThink, OnTurnAction,
-                                                     registerSelfAsTurnUser:false);
+                                                     shouldCallImmediately:false);
         // The timer restarts at full length on load, so a partial countdown is not restored.
         base.LoadStateData(stateData, isCurrentSection);
         m_IsPlayingAnimation = false;

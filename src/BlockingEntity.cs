@@ -78,7 +78,7 @@ public class BlockingEntity : MonoBehaviour, LevelController.ILevelEntity
      * We can compute the closest direction by doing a simple dot product between the ray that is
      * tracing the tile's path and the up-down and left-right vectors. For example :
      * 
-     * Vector3.Dot(Vector3.Right, -this.transform.right);
+     * Vector3.Dot(Vector3.right, -this.transform.right);
      *
      * If both vectors are facing the same way then the result will be +1. If the direction is parallel to the up-down direction
      * the result will be -1 (same angle but opposite direction). The same applies for the left-right

@@ -10,3 +10,12 @@ public class AbilityParticleSystemDictionary : MonoDictionary<CompanionAbilityCo
 
 [Serializable]
 public class IntParticleSystemDictionary : MonoDictionary<int, ParticleSystem> { }
+
+[Serializable]
+public class StringIntDictionary : MonoDictionary<string, int> { }
+
+[Serializable]
+public class StringGameObjectDictionary : MonoDictionary<string, GameObject> { }
+
+[Serializable]
+public class StringParticleSystemDictionary : MonoDictionary<string, ParticleSystem> { }

@@ -10,7 +10,8 @@ public class CheckpointTrigger : MonoBehaviour, LevelController.ILevelEntity
 	{
 		SECTION_START,
 		SECTION_END_FINISH_LEVEL,
-		SECTION_END
+		SECTION_END,
+		NONE
 	} 
 
 	[SerializeField]

@@ -135,7 +135,7 @@ public class CollapsableTile : CollapsableEntity
     {
 
         if (this.m_CollapsableFightAndDeathSkill != null) {
-            this.m_CollapsableFightAndDeathSkill.OnTurnThink(FightAndDeathSkill.AttackStep.BEFORE_MOVE);
+            this.m_CollapsableFightAndDeathSkill.OnTurnThink(FightAndDeathSkill.AttackStep.BEFORE_MOVE, Vector3.zero, true);
         }
         // The think callback is re-registered after every turn. This keeps the tile in the trap
         // faction for every later turn.

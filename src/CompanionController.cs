@@ -62,7 +62,7 @@ public class CompanionController: MonoBehaviour
         }
         switch (op.m_Type)
         {
-            case OperationDetector.OperationType.NONE:
+            case OperationDetector.Operation.Type.NONE:
                 break;
             default:
                 // The think phase is finished before following the link, for any operation type

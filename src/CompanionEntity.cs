@@ -399,7 +399,7 @@ public class CompanionEntity : MonoBehaviour, LevelController.ILevelEntity
 		//Bounce back always apply if player is pushing a block
 		if (!followedLink.OriginFace.IsValid
 			|| !followedLink.DestinationFace.IsValid
-			|| followedLink.LinkTypeValue == NavigationCube.PathLink.LinkType.INVALID 
+			|| followedLink.LinkTypeValue == NavigationCube.PathLink.LinkType.NONE 
 			|| ((followedLink.LinkTypeValue == NavigationCube.PathLink.LinkType.BLOCKED) && 
 			operationType != OperationDetector.Operation.Type.PUSH )
 			)

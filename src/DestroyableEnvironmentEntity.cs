@@ -21,7 +21,7 @@ public class DestroyableEnvironmentEntity : MonoBehaviour, LevelController.ILeve
 		// others, then the flag is restored.
 		bool isHarmful = m_FightAndDeathSkill.IsHarmfull;
 		m_FightAndDeathSkill.IsHarmfull = false;
-		m_FightAndDeathSkill.OnTurnThink(FightAndDeathSkill.AttackStep.BEFORE_MOVE);
+		m_FightAndDeathSkill.OnTurnThink(FightAndDeathSkill.AttackStep.BEFORE_MOVE, Vector3.zero, true);
 		m_FightAndDeathSkill.IsHarmfull = isHarmful;
 		TurnManager.Instance.NotifyFinishedThink(
 			TurnManager.Faction.FACTION_PLAYER, OnTurnThinkPlayerFaction);
@@ -36,7 +36,7 @@ public class DestroyableEnvironmentEntity : MonoBehaviour, LevelController.ILeve
 
 	private void OnTurnThinkNPCFaction()
 	{
-		m_FightAndDeathSkill.OnTurnThink(m_FightAndDeathSkill.CurrentAttackStep);
+		m_FightAndDeathSkill.OnTurnThink(m_FightAndDeathSkill.CurrentAttackStep, Vector3.zero, true);
 		if (!m_FightAndDeathSkill.IsAlive)
 		{
 			// A dead entity stops being detectable by navigation during the same think.

@@ -41,7 +41,8 @@ public class DialogCharacter : MonoBehaviour {
         THE_GUIDE,
         FEMALE_VOICE,
         PROTECTOR,
-        NONE
+        NONE,
+        HOST
     }
 
     public CharacterType Type {

@@ -42,7 +42,7 @@ public class EnemyWindState : StateMachineBehaviour
 			// firing the blew-end callback.
 			if (mbw.IsMovingTowardTheLastTileIgnoreBlocked())
 			{
-				mbw.ClearCurrentBlowPathAndDontCallBlewEndDelegate();
+				mbw.ClearCurrentBlowPathAndDontCallBlewEndDelegate(null);
 				animator.SetTrigger(WIND_MOVEEND_TRIGGER_HASH);
 				return;
 			}

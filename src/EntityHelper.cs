@@ -37,7 +37,7 @@ public static class EntityHelper
 		if (ownerFace.IsValid) {
 			// The entity is taken off its owning face and placed under the previous cube, so it
 			// rides along with that cube while waiting for cube motion to finish.
-			ownerFace.Cube.RemoveEntity (entity.gameObject, updateCube:false, removeFromParent:true);
+			ownerFace.Cube.RemoveEntity (entity.gameObject, sendAddRemoveEntityToFaceMessages:false, detachFromCube:true);
 		}
         entity.parent = prevFace.Cube.transform;
         
@@ -71,7 +71,7 @@ public static class EntityHelper
 		if (ownerFace.IsValid) {
 			// Added back without checks or a cube update; until the walk ends the entity is
 			// registered on both cubes.
-			ownerFace.AddEntity (entity.gameObject, updateCube:false, checkForEntityBelow:false, overrideValidSpace:true);
+			ownerFace.AddEntity (entity.gameObject, sendAddRemoveEntityToFaceMessages:false, resentAddEntityToFaceMessage:false, attachToCube:true);
 		}
 		var prevTilePosition = prevFace.Cube.transform.position + NavigationCube.GetFaceOffsetInWorldPosition(prevFace.FaceID, 1);
         var nextTilePosition = destinationFace.Cube.transform.position + NavigationCube.GetFaceOffsetInWorldPosition(destinationFace.FaceID, 1);

@@ -185,7 +185,7 @@ public class FallingEntity : MonoBehaviour, LevelController.ILevelEntity
 		{
 			if (skill != null)
 			{
-				skill.OnKillMeImmediatelyEvent(FightAndDeathSkill.DeathType.BLOWN_OUT_OF_MAP);
+				skill.OnKillMeImmediatelyEvent(FightAndDeathSkill.DeathType.BLOWN_OUT_OF_MAP, null);
 			}
 		}
 	}

@@ -39,7 +39,8 @@ public class FightAndDeathSkill : MonoBehaviour, LevelController.ILevelEntity
         DROWN_BY_WATER,
         SINK_IN_LAVA,
         KILLED_BY_POISON,
-        KILLED_BY_SADNESS_BECAUSE_BUDDY_DIE
+        KILLED_BY_SADNESS_BECAUSE_BUDDY_DIE,
+        KILLED_BY_COMPANION
     }
 
     /// <summary>

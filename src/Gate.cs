@@ -271,7 +271,7 @@ public class Gate : ActivablePathLinkBlocker
     public override void LoadStateData(LevelController.StateData stateData, bool isCurrentSection)
     {
         MonoSingleton<TurnManager>.Instance.Register(TurnManager.Faction.FACTION_PLAYER, OnTurnThink, OnTurnAction,
-                                                     registerSelfAsTurnUser:false);
+                                                     shouldCallImmediately:false);
         m_ShouldPlayPreCloseAnim = false;
 
         base.LoadStateData(stateData, isCurrentSection);

@@ -12,7 +12,7 @@ public class HomePage : MonoBehaviour
 
     void ActivateButton(string buttonName, bool isButtonActive) {
         // Paths beginning with ".." step up from this object; a missing button is skipped quietly.
-        Transform existingButton = gameObject.transform.FindChild(buttonName);
+        Transform existingButton = gameObject.transform.Find(buttonName);
         if (existingButton != null) {
             existingButton.gameObject.SetActive(isButtonActive);
         }

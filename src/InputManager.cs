@@ -355,6 +355,23 @@ public class InputManager : MonoSingleton<InputManager>
         return isDown;
     }
 
+    /// <summary>
+    /// True while the first finger is held on gameplay input; gives the swipe start and the finger's
+    /// current screen position.
+    /// </summary>
+    public bool IsSwiping(out Vector2 swipeStartPosition, out Vector2 swipeCurrentPosition)
+    {
+        swipeStartPosition   = m_SwipeStartPosition;
+        swipeCurrentPosition = Vector2.zero;
+        if (!IsGameplayInputEnabled || Input.touchCount == 0)
+        {
+            return false;
+        }
+        Touch touch = Input.GetTouch(0);
+        swipeCurrentPosition = touch.position;
+        return touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved;
+    }
+
     public Vector3 GetTapPosition(int fingerIndex = 0, float zCoord = 0.0f)
     {
         if (Input.touchCount > fingerIndex)

@@ -92,7 +92,7 @@ public class LavaSpitTile : MonoBehaviour, LevelController.ILevelEntity
 			case State.IGNITED:
 				m_State = State.DROPING;
 				SetFightAndDeathSkillEnabled(true);
-				m_LavaFADS.OnTurnThink(FightAndDeathSkill.AttackStep.BEFORE_MOVE);
+				m_LavaFADS.OnTurnThink(FightAndDeathSkill.AttackStep.BEFORE_MOVE, Vector3.zero, true);
 				// Lazy query; it is enumerated again by Count below, so GetEntitiesByFace runs
 				// twice.
 				var burnableWithinLavaArea = GetComponent<NavigationCube>().GetEntitiesByFace(NavigationCube.Direction.UP)
@@ -102,7 +102,7 @@ public class LavaSpitTile : MonoBehaviour, LevelController.ILevelEntity
 					burnable.LightFire();
 				}
 				// Cracks only when the lava has no attack planned and nothing on top could burn.
-				if (m_LavaFADS.CurrentAction.ActionForThisTurn == FightAndDeathSkill.AttackStep.NONE
+				if (m_LavaFADS.CurrentAction.ActionForThisTurn == FightAndDeathSkill.ActionType.NOTHING_TO_DO
 					&& burnableWithinLavaArea.Count() == 0)
 				{
 					CrackedTile.Crack(false);

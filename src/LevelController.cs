@@ -203,7 +203,7 @@ public class LevelController : MonoSingleton<LevelController>
 		NavigationCubeConnector[] connectors = entity.GetComponentsInChildren<NavigationCubeConnector>(true);
 		foreach (var connector in connectors)
 		{
-			connector.SendMessage("InitializeCubeFaceConnection", SendMessageOptions.DontRequireReceiver);
+			connector.SendMessage("FinalizeCubeFaceConnection", SendMessageOptions.DontRequireReceiver);
 		}
 
 		entity.SendMessage("OnLevelEntitiesStateDataLoaded", true, SendMessageOptions.DontRequireReceiver);
@@ -520,7 +520,7 @@ public class LevelController : MonoSingleton<LevelController>
 		NavigationCube startingCube = null;
 		foreach (CheckpointTrigger trigger in triggers)
 		{
-			if (trigger.Type == EActionResult.START)
+			if (trigger.Type == CheckpointTrigger.Sequence.SECTION_START)
 			{
 				startingCube = trigger.GetComponent<NavigationCube>();
 				break;

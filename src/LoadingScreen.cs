@@ -91,7 +91,7 @@ public class LoadingScreen : MonoBehaviour
         { 
             // The background is chosen only for the first load of a batch, from the world index of
             // that scene's name.
-            loadingScreen.m_BackgroundImage.sprite = Resources.Load<Sprite>("LoadingScreenBackgrounds/World"+TimelineManager.GetWorldIndexFromLevelName(sceneName));
+            loadingScreen.m_BackgroundImage.sprite = Resources.Load<Sprite>("LoadingScreenBackgrounds/World"+TimelineManager.GetWorldIndexFromLevelName(sceneName, 0));
             loadingScreen.m_BackgroundImage.type = Image.Type.Simple;
         }
         loadingScreen.gameObject.SetActive(true);

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using LevelController;
+using static LevelController;
 
 /// <summary>
 /// Moves its own transform under another parent (an item receiver) and can smoothly blend into

@@ -74,7 +74,7 @@ public class Mirror : LaserManipulator
 		// Update the fads skill to show that i am dead.
 		if (m_OptionnalFADS != null)
 		{
-			m_OptionnalFADS.OnKillMeImmediatelyEvent(FightAndDeathSkill.DeathType.CRUSHED);
+			m_OptionnalFADS.OnKillMeImmediatelyEvent(FightAndDeathSkill.DeathType.CRUSHED, null);
         }
 		// Beams are re-traced after the fall and after a possible death, so a dead mirror no
 		// longer reflects.

@@ -372,7 +372,7 @@ public class MoveableEntity : MonoBehaviour, LevelController.ILevelEntity
             NavigationCube.PathLink linkTotargetFace = myCurrentFace.GetPathLinkToTargetCubeFace(new NavigationCube.Face(enemyCube, NavigationCube.Direction.UP), NavigationCube.PathLinksSearchMask.FIRE, blockerExcludeList);
             NavigationCube.PathLink requestMoveLinkToTargetCubeFace = moverFace.GetPathLinkToTargetCubeFace(myCurrentFace, 0, blockerExcludeList);
             
-            if ((linkTotargetFace.LinkTypeValue != NavigationCube.PathLink.LinkType.WALK && linkTotargetFace.LinkTypeValue != NavigationCube.PathLink.LinkType.JUMP) || requestMoveLinkToTargetCubeFace.LinkTypeValue == NavigationCube.PathLink.LinkType.EMPTY)
+            if ((linkTotargetFace.LinkTypeValue != NavigationCube.PathLink.LinkType.WALK && linkTotargetFace.LinkTypeValue != NavigationCube.PathLink.LinkType.JUMP) || requestMoveLinkToTargetCubeFace.LinkTypeValue == NavigationCube.PathLink.LinkType.NONE)
             {
                 return false;
             }
@@ -394,7 +394,7 @@ public class MoveableEntity : MonoBehaviour, LevelController.ILevelEntity
         // Pull needs a walk or jump link for the mover, any link for the block, and no link
         // against the wind; MoveableByWind must exist on the mover.
         if ((requestPushLinkToTargetCubeFace.LinkTypeValue == NavigationCube.PathLink.LinkType.WALK || requestPushLinkToTargetCubeFace.LinkTypeValue == NavigationCube.PathLink.LinkType.JUMP)
-        && blockLinkToTargetCubeFace.LinkTypeValue != NavigationCube.PathLink.LinkType.EMPTY
+        && blockLinkToTargetCubeFace.LinkTypeValue != NavigationCube.PathLink.LinkType.NONE
         && !moverEntity.GetComponent<MoveableByWind>().IsLinkDirectionAgainstWind(requestPushLinkToTargetCubeFace))
         {
             return requestPushLinkToTargetCubeFace.DestinationFace.IsValid;

@@ -110,6 +110,7 @@ public class NavigationCube : MonoBehaviour
     [Flags]
     public enum PathLinksSearchMask
     {
+        NONE          = 0,
         NOT_REACHABLE = 1 << 0,
         BIG_JUMP      = 1 << 1,
         COMPANION_CLIMB = 1 << 2,

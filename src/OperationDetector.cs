@@ -223,7 +223,7 @@ public abstract class OperationDetector {
             } else {
                 // On a cube, we want to determine the closest face
                 NavigationCube.Direction cubeFaceDir = NavigationCube.Direction.NONE;
-                if (cube.StairsGroundEntry == NavigationCube.StairsEntry.NONE) {
+                if (cube.StairsGroundEntry == NavigationCube.Direction.NONE) {
                     // check dot product between hit normal and cube up, right, front, back direction to determine which face we are hitting.
                     // The largest one wins
                     cubeFaceDir = System.Enum.GetValues(typeof(NavigationCube.Direction)).Cast<NavigationCube.Direction>().OrderByDescending(arg => Vector3.Dot(hit.normal, NavigationCube.FACE_DIRECTIONS[arg])).FirstOrDefault();
@@ -244,9 +244,9 @@ public abstract class OperationDetector {
                 }
 
                 // If the tapped face is different form the player's, checks if a path is available.
-                NavigationCube.PathLinksSearchMask searchFlag = includeInvalidLink ? NavigationCube.PathLinksSearchMask.INCLUDE_INVALID_LINK : 0;
+                NavigationCube.PathLinksSearchMask searchFlag = includeInvalidLink ? NavigationCube.PathLinksSearchMask.NOT_REACHABLE : 0;
                 NavigationCube.PathLink link = playerCubeFace.GetPathLinkToTargetCubeFace(cubeFace, searchFlag, m_BlockerExcludeList);
-                if (link.DestinationFace.IsValid && link.LinkTypeValue != NavigationCube.PathLink.LinkType.EMPTY) {
+                if (link.DestinationFace.IsValid && link.LinkTypeValue != NavigationCube.PathLink.LinkType.NONE) {
                     return link;
                 }
 
@@ -269,7 +269,7 @@ public abstract class OperationDetector {
                 if (cubeFace.IsValid) {
                     // If the cube face is valid, then get the next cube on the path.
                     NavigationCube.PathLink validPathLink = link.OriginFace.GetPathLinkToTargetCubeFace(cubeFace, 0, m_BlockerExcludeList);
-                    if (validPathLink.LinkTypeValue != NavigationCube.PathLink.LinkType.EMPTY) {
+                    if (validPathLink.LinkTypeValue != NavigationCube.PathLink.LinkType.NONE) {
                         return validPathLink;
                     }
                 }

@@ -248,7 +248,7 @@ public class PatrollingEntity : MonoBehaviour, LevelController.ILevelEntity
         }
 
         //If move has happened and wind is blowing, wait for it to finish.
-        if (!m_HasDecidedToMoveInThinkingPhase || m_MoveByWind.OnTurnAction(MoveableByWind.MBWStage.AFTER_MOVE) == MoveableByWind.MBWAction.DO_NOTHING)
+        if (!m_HasDecidedToMoveInThinkingPhase || m_MoveByWind.OnTurnAction(MoveableByWind.MBWStage.AFTER_MOVE) == MoveableByWind.MBWActionState.NOT_BLOWN)
         {
             //Otherwise, all moves has finished.
             AllMoveFinished();

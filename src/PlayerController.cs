@@ -444,7 +444,7 @@ public class PlayerController : MonoBehaviour, LevelController.ILevelEntity
 		NavigationCube.Face playerFace = NavigationCube.GetCubeFaceOwningEntity( gameObject );
 		// A usable on the player's own tile needs a link that ends on the player's face; an
 		// adjacent usable needs a WALK or BLOCKED link, or any link when it has a blocker toggler.
-		bool isValidLink = ( useable.UserLocation == UsableEntity.CallerLocation.ON_USABLE_TILE
+		bool isValidLink = ( useable.UserLocation == UsableEntity.CallerLocation.SAME_TILE
 				? linkToReachUsable.DestinationFace.Equals( playerFace )
 				: linkToReachUsable.LinkTypeValue == NavigationCube.PathLink.LinkType.WALK
 					|| linkToReachUsable.LinkTypeValue == NavigationCube.PathLink.LinkType.BLOCKED

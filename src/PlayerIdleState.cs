@@ -37,7 +37,7 @@ public class PlayerIdleState : StateMachineBehaviour
 
             // Without a valid, unreached checkpoint that has a sequence on this face, the action
             // just finishes.
-            if (checkpoint == null || checkpoint.Face != cubeFace.FaceID || (checkpoint.HasBeenReached || checkpoint.Type == CheckpointTrigger.Sequence.NO_SEQUENCE))
+            if (checkpoint == null || checkpoint.Face != cubeFace.FaceID || (checkpoint.HasBeenReached || checkpoint.Type == CheckpointTrigger.Sequence.NONE))
             {
                 if (MonoSingleton<TurnManager>.Instance.IsActionPhase)
                     playerController.FinishAction(true);

@@ -111,7 +111,7 @@ public class RespawnerPlate : MonoBehaviour, LevelController.ILevelEntity
     
     public void LoadStateData(LevelController.StateData stateData, bool isCurrentSection)
     {
-        TurnManager.Instance.Register(TurnManager.Faction.FACTION_ENVIRONMENT, OnRespawnerTurnThink);
+        TurnManager.Instance.Register(TurnManager.Faction.FACTION_ENVIRONMENT, OnRespawnerTurnThink, null);
         m_RespawnWaitTurnCount = 0;
 
         // Throws if the saved data has no CanRespawn entry, so SaveStateData must always write it.

@@ -105,7 +105,7 @@ public class SkinManager : MonoSingleton<SkinManager>
 
     public SkinTableEntry GetSkinTableEntryByLevelName(SkinType skinType, string levelName = "")
     {
-        int worldIndex = TimelineManager.GetWorldIndexFromLevelName(levelName);
+        int worldIndex = TimelineManager.GetWorldIndexFromLevelName(levelName, 0);
         // Both ends are inclusive: WorldFrom 2 and WorldTo 4 match worlds 2, 3 and 4. All
         // overlapping ranges count, and table order, not mapping order, decides which skin is
         // returned.

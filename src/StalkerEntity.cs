@@ -408,7 +408,7 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
                 pathLink = myCubeFace.GetPathLinkToTargetCubeFace(m_NextTileToMoveTo, NavigationCube.PathLinksSearchMask.FIRE);
 
                 // stop chase if link not available
-                if (pathLink.LinkTypeValue == NavigationCube.PathLink.LinkType.NO_LINK || pathLink.LinkTypeValue == NavigationCube.PathLink.LinkType.BLOCKED || m_TargetToChasePath.Count > m_NumTilesDistanceToStartChase)
+                if (pathLink.LinkTypeValue == NavigationCube.PathLink.LinkType.NONE || pathLink.LinkTypeValue == NavigationCube.PathLink.LinkType.BLOCKED || m_TargetToChasePath.Count > m_NumTilesDistanceToStartChase)
                 {
                     SetCurrentState(State.FALL_ASLEEP);
                     m_TargetToChase = null;
@@ -619,7 +619,7 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
             {
                 // The post-move attack runs only if no wind moved the entity; otherwise the wind
                 // end callback resolves it.
-                if (m_MoveByWind.OnTurnAction(MoveableByWind.MBWStage.BEFORE_MOVE) == default(MoveableByWind.BlewType))
+                if (m_MoveByWind.OnTurnAction(MoveableByWind.MBWStage.BEFORE_MOVE) == default(MoveableByWind.MBWActionState))
                 {
                     OnEnterAttackState();
                 }

@@ -318,7 +318,7 @@ public class StraightLineAIEntity : MonoBehaviour, LevelController.ILevelEntity
 	{
 		// When the wind step is not INACTIVE, the falling or wind callbacks end the turn instead
 		// of this path.
-		if (m_MoveByWind.OnTurnAction(MoveableByWind.MBWStage.AFTER_MOVE) == MoveableByWind.MBWState.INACTIVE) // falling will do the turn action for us.
+		if (m_MoveByWind.OnTurnAction(MoveableByWind.MBWStage.AFTER_MOVE) == MoveableByWind.MBWActionState.NOT_BLOWN) // falling will do the turn action for us.
 		{
 			m_FightAndDeathSkill.OnTurnAction(FightAndDeathSkill.AttackStep.AFTER_MOVE);
 			AllMoveFinished();

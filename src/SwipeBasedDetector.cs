@@ -147,7 +147,7 @@ public class SwipeBasedDetector : OperationDetector {
                     // No vertical reading was found, so the direction comes from the screen vector
                     // between the entity and the tap.
                     Vector3 playerPos = Camera.main.WorldToScreenPoint(m_IsCompanionAlone ? m_Companion.transform.position : m_Player.transform.position);
-                    operationDirection = MonoSingleton<InputManager>.Instance.GetDirectionFromSwipeVector((tapPosition - playerPos).normalized);
+                    operationDirection = MonoSingleton<InputManager>.Instance.GetDirectionFromSwipeVector((tapPosition - playerPos).normalized, false, false);
                 }
 			}
 

@@ -31,7 +31,7 @@ public class SwitchEntity : MonoBehaviour, LevelController.ILevelEntity {
             m_SwitchUsableLocker = useables[0];
             var entity = useables[1];
 
-            if (entity.UseableTypeOfEntity == UsableEntity.UseableType.Locker) {
+            if (entity.UseableTypeOfEntity == UsableEntity.UseableType.UNLOCK_ONLY) {
                 var tmp = m_SwitchUsableLocker;
                 m_SwitchUsableLocker = useables[1];
                 entity = tmp;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LevelController;
+using static LevelController;
 using UnityEngine;
 
 public class TeleporterEntity : MonoBehaviour, ILevelEntity

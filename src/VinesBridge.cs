@@ -37,8 +37,8 @@ public class VinesBridge : ActivableNavigationFaces
         foreach (BurnableEntity burnable in m_BurnableEntities)
         {
             var useables = burnable.GetComponents<UsableEntity>();
-            foreach (var useable in useables)
-                useable.RegisterExtraCondition(()=>{ return IsReachable; });
+            foreach (var burnableUseable in useables)
+                burnableUseable.RegisterExtraCondition(()=>{ return IsReachable; });
         }
 
         // Disable the reachability update of the collapsable tiles because we must stay not reachable unless the seed is watered

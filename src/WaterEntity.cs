@@ -91,7 +91,7 @@ public class WaterEntity: MonoBehaviour, IWaterLevel, LevelController.ILevelEnti
                 
                 // Units may survive a surface tile yet drown when fully submerged, so the skill
                 // decides from the water type given.
-                FightAndDeathSkill.UnitType waterType = IsSemiActive() ? FightAndDeathSkill.UnitType.WATER_SEMI_ACTIVE : FightAndDeathSkill.UnitType.WATER;
+                FightAndDeathSkill.UnitType waterType = IsSemiActive() ? FightAndDeathSkill.UnitType.PARTIAL_WATER : FightAndDeathSkill.UnitType.WATER;
                 FightAndDeathSkill destructibleSkill = entity.GetComponent<FightAndDeathSkill>();
                 if (destructibleSkill != null && destructibleSkill.CanBeKilledByAnotherEntity(waterType))
                     destructibleSkill.OnKillMeImmediatelyEvent(FightAndDeathSkill.DeathType.DROWN_BY_WATER, gameObject);

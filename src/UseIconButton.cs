@@ -1,0 +1,148 @@
+using UnityEngine;
+
+/// <summary>
+/// The use icon shown over a usable (crafting table, control panel, hover plate, target). It is
+/// shown while its user can use the usable, and a tap on it (its button calls ClickMe) sends that
+/// user to use it.
+/// </summary>
+[RequireComponent(typeof(UsableEntity))]
+public class UseIconButton : MonoBehaviour
+{
+	/// <summary>
+	/// Who the icon commands. Scenes store the value as a number: append new values at the end.
+	/// </summary>
+	public enum IconType
+	{
+		COMPANION,
+		PLAYER,
+		BIG_JUMP
+	}
+
+	/********************* Variables / Objects *********************/
+
+	// Protected
+
+	[SerializeField]
+	[Tooltip("Who uses the usable when the icon is tapped: the companion, the player, or both by a big jump to the linked hover plate.")]
+	protected IconType m_IconType = IconType.COMPANION;
+
+	[SerializeField]
+	[Tooltip("The icon shown over the usable while it can be used.")]
+	protected GameObject m_Icon = null;
+
+	// Runtime
+
+	private static bool s_HasAnIconBeenUsedThisTurn;
+
+	/********************* Getters & Setters *********************/
+
+	public IconType IconTypeValue
+	{
+		get { return m_IconType; }
+	}
+
+	/// <summary>
+	/// Set when a tap went to an icon or a HUD button, so the same tap does not also move the
+	/// player. It belongs to that touch: it reads false again once no finger is down.
+	/// </summary>
+	public static bool HasAnIconBeenUsedThisTurn
+	{
+		get
+		{
+			if (s_HasAnIconBeenUsedThisTurn && Input.touchCount == 0)
+			{
+				s_HasAnIconBeenUsedThisTurn = false;
+			}
+			return s_HasAnIconBeenUsedThisTurn;
+		}
+		set { s_HasAnIconBeenUsedThisTurn = value; }
+	}
+
+	/********************* Methods *********************/
+
+	/// <summary>
+	/// Called on level restart.
+	/// </summary>
+	public static void ResetRuntime()
+	{
+		s_HasAnIconBeenUsedThisTurn = false;
+	}
+
+	/// <summary>
+	/// Shows each icon whose user can use its usable now, and hides the others.
+	/// </summary>
+	public static void UpdateVisibilityOutsideTurn()
+	{
+		foreach (UseIconButton iconButton in FindObjectsOfType<UseIconButton>())
+		{
+			iconButton.SetIconVisible(iconButton.CanBeUsedNow());
+		}
+	}
+
+	/// <summary>
+	/// Sends the icon's user to use the usable, and hides the icon until the visibility is updated
+	/// again.
+	/// </summary>
+	public void ClickMe()
+	{
+		HasAnIconBeenUsedThisTurn = true;
+		SetIconVisible(false);
+
+		UsableEntity useable = GetComponent<UsableEntity>();
+		NavigationCube.Face useableFace = NavigationCube.GetCubeFaceOwningEntity(gameObject);
+		CompanionEntity companion = CompanionEntity.OptionnalInstance;
+		PlayerController player = PlayerController.OptionnalInstance;
+		switch (m_IconType)
+		{
+			case IconType.COMPANION:
+				if (companion != null)
+				{
+					companion.CommandUse(useable, useableFace, useable.UseTransformAnchor);
+				}
+				break;
+			case IconType.PLAYER:
+				if (player != null)
+				{
+					player.CommandUse(useable, useableFace);
+				}
+				break;
+			case IconType.BIG_JUMP:
+				HoverPlate hoverPlate = GetComponent<HoverPlate>();
+				if (player != null && hoverPlate != null && hoverPlate.LinkedHoverPlate != null)
+				{
+					player.CommandBigJump(NavigationCube.GetCubeFaceOwningEntity(hoverPlate.LinkedHoverPlate.gameObject));
+				}
+				break;
+		}
+	}
+
+	private void Start()
+	{
+		SetIconVisible(CanBeUsedNow());
+	}
+
+	/// <summary>
+	/// The companion's icons (big jump included) need it to follow the player and to have the
+	/// ability that the usable asks for.
+	/// </summary>
+	protected bool CanBeUsedNow()
+	{
+		UsableEntity useable = GetComponent<UsableEntity>();
+		if (m_IconType == IconType.PLAYER)
+		{
+			PlayerController player = PlayerController.OptionnalInstance;
+			return player != null && useable.CanBeUsed(player.gameObject, true);
+		}
+
+		CompanionEntity companion = CompanionEntity.OptionnalInstance;
+		return companion != null && companion.IsFollowing() && useable.CanBeUsed(companion.gameObject, true);
+	}
+
+	protected void SetIconVisible(bool isVisible)
+	{
+		if (m_Icon != null)
+		{
+			m_Icon.SetActive(isVisible);
+		}
+	}
+}

@@ -1,0 +1,25 @@
+// Stand-in for the engine's event data passed to UI handlers: BaseEventData and PointerEventData.
+namespace UnityEngine.EventSystems
+{
+	public class BaseEventData
+	{
+		readonly EventSystem m_EventSystem;
+		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+		public EventSystem eventSystem { get { return m_EventSystem; } }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+		public int pointerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 delta { get; set; }
+		public Vector2 pressPosition { get; set; }
+		public InputButton button { get; set; }
+		public int clickCount { get; set; }
+		public GameObject pointerPress { get; set; }
+		public bool eligibleForClick { get; set; }
+	}
+}

@@ -1,0 +1,21 @@
+// Stand-in for the engine's EventSystem: the current one and the selected object (pointer input is sent by EngineHost.ClickUI).
+namespace UnityEngine.EventSystems
+{
+	public class EventSystem : UIBehaviour
+	{
+		static EventSystem s_Current;
+		GameObject m_Selected;
+
+		public static EventSystem current
+		{
+			get { return s_Current; }
+			set { s_Current = value; }
+		}
+
+		public GameObject currentSelectedGameObject { get { return m_Selected; } }
+		public void SetSelectedGameObject(GameObject selected) { m_Selected = selected; }
+
+		internal override void Internal_OnEnable() { if (s_Current == null) s_Current = this; }
+		internal override void Internal_OnDisable() { if (s_Current == this) s_Current = null; }
+	}
+}

@@ -1,0 +1,6 @@
+// Stand-in for the engine's UnityAction delegates (zero and one argument).
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+}
