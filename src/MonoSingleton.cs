@@ -12,8 +12,9 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
 	// Runtime
 
 	/// <summary>
-	/// The last instance that woke up. A destroyed instance compares equal to null, so Instance
-	/// searches again once it is gone.
+	/// The first instance that woke up; a later copy (a scene's own copy of a manager that outlives
+	/// scene loads) leaves it in place. A destroyed instance compares equal to null, so the next
+	/// one registers, and Instance searches again once it is gone.
 	/// </summary>
 	private static T s_Instance;
 
@@ -38,6 +39,9 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
 	/// </summary>
 	protected virtual void Awake()
 	{
-		s_Instance = (T)this;
+		if (s_Instance == null)
+		{
+			s_Instance = (T)this;
+		}
 	}
 }

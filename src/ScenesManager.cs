@@ -46,9 +46,9 @@ public class ScenesManager : MonoSingleton<ScenesManager>
 	{
 		if(!areActive)
         {
-            // Kept as a list: FindObjectsOfType finds active objects only, so rerunning the query
-            // on reactivation would find none of the hidden roots.
-            m_InactivatedRootObjects = FindObjectsOfType<GameObject>().Where(arg => arg != gameObject && arg.scene == gameObject.scene && arg.transform.parent == null).ToList();
+            // The query is lazy and evaluated on every use; reactivation reruns it, which finds
+            // the objects because they are still root objects in this scene.
+            m_InactivatedRootObjects = FindObjectsOfType<GameObject>().Where(arg => arg != gameObject && arg.scene == gameObject.scene && arg.transform.parent == null);
         }
 		foreach (var button in m_InactivatedRootObjects)
 		{

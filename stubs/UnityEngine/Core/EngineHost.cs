@@ -540,6 +540,10 @@ namespace UnityEngine
 			foreach (var g in s_Objects.ToArray())
 				if (!g.m_Destroyed && g.m_Scene == sd && g.m_Transform.m_Parent == null) HierarchyActivationChanged(g);
 		}
+		/// <summary>The roots kept with DontDestroyOnLoad (not a scene that SceneManager lists).</summary>
+		public static GameObject[] DontDestroyOnLoadRoots() => RootsOf(s_DontDestroyScene);
+		/// <summary>Every PlayerPrefs key and value (the engine offers no enumeration).</summary>
+		public static IEnumerable<KeyValuePair<string, object>> PlayerPrefsEntries() => PlayerPrefs.Internal_Entries();
 		internal static GameObject[] RootsOf(SceneData s) => s == null ? new GameObject[0] : s_Objects.Where(g => !g.m_Destroyed && g.m_Scene == s && g.m_Transform.m_Parent == null).ToArray();
 
 		// ---- resources ----

@@ -11,6 +11,7 @@ namespace UnityEngine
 	{
 		static Dictionary<string, object> s_Values;
 		static Dictionary<string, object> Values { get { if (s_Values == null) Internal_Load(); return s_Values; } }
+		internal static IEnumerable<KeyValuePair<string, object>> Internal_Entries() => Values;
 
 		internal static string FilePath
 		{

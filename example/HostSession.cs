@@ -1,0 +1,187 @@
+// Host: one run of the game — starts at the boot scene (or a level), executes input commands, keeps the output log.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public class HostSession
+	{
+		// Every line printed: what the game logged and what the commands found.
+		public readonly List<string> Output = new List<string>();
+		// Where lines also go as they come (the console in Program; null in tests).
+		public Action<string> Echo;
+
+		static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+		public static HostSession Start(string level = null, Action<string> echo = null)
+		{
+			var s = new HostSession { Echo = echo };
+			EngineHost.Reset();
+			EngineHost.Log = s.Write;
+			Scenes.RegisterAll();
+			EngineHost.LoadSceneNow(level ?? Scenes.Boot);
+			EngineHost.Step();
+			return s;
+		}
+
+		void Write(string line)
+		{
+			Output.Add(line);
+			Echo?.Invoke(line);
+		}
+
+		public List<string> Execute(string line)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) return new List<string>();
+			int start = Output.Count;
+			Write("> " + line);
+			var parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			try
+			{
+				switch (parts[0])
+				{
+					case "run": EngineHost.Run(F(parts[1])); ListScenes(); break;
+					case "tap": Tap(Grid(parts, 1)); break;
+					case "swipe": Swipe(Grid(parts, 1), Grid(parts, 4)); break;
+					case "click": Click(parts[1]); break;
+					case "slide": Slide(parts[1], F(parts[2])); break;
+					case "key": Key(parts[1]); break;
+					case "dump": Dump(line.Substring(5).Trim()); break;
+					case "prefs": Prefs(); break;
+					default: Write("unknown command: " + parts[0]); break;
+				}
+			}
+			catch (Exception e)
+			{
+				Write("error: " + e.GetType().Name + ": " + e.Message);
+			}
+			return Output.GetRange(start, Output.Count - start);
+		}
+
+		static float F(string s) => float.Parse(s, Inv);
+
+		// The centre of the top face of the cube at grid point (x, y, z): cubes are 2 units a side.
+		static Vector3 Grid(string[] p, int i) => new Vector3(F(p[i]) * 2f, F(p[i + 1]) * 2f + 1f, F(p[i + 2]) * 2f);
+
+		static Vector2 ToScreen(Vector3 world)
+		{
+			var cam = Camera.main;
+			if (cam == null) throw new InvalidOperationException("no main camera");
+			var sp = cam.WorldToScreenPoint(world);
+			return new Vector2(sp.x, sp.y);
+		}
+
+		// A finger down this frame and up the next one, seen both as touch 0 and as the left mouse button.
+		void Tap(Vector3 world)
+		{
+			var p = ToScreen(world);
+			Write(string.Format(Inv, "touch at screen ({0:0}, {1:0})", p.x, p.y));
+			Pointer(TouchPhase.Began, p);
+			EngineHost.Step();
+			Pointer(TouchPhase.Ended, p);
+			EngineHost.Step();
+		}
+
+		// Down at the first point, moved over several frames to the second, then up.
+		void Swipe(Vector3 from, Vector3 to)
+		{
+			var a = ToScreen(from);
+			var b = ToScreen(to);
+			Write(string.Format(Inv, "swipe on screen ({0:0}, {1:0}) -> ({2:0}, {3:0})", a.x, a.y, b.x, b.y));
+			const int steps = 8;
+			Pointer(TouchPhase.Began, a);
+			EngineHost.Step();
+			for (int i = 1; i <= steps; i++)
+			{
+				Pointer(TouchPhase.Moved, Vector2.Lerp(a, b, i / (float)steps));
+				EngineHost.Step();
+			}
+			Pointer(TouchPhase.Ended, b);
+			EngineHost.Step();
+		}
+
+		// After a run: the loaded scenes, each with its root objects ("-" marks an inactive one).
+		void ListScenes()
+		{
+			for (int i = 0; i < SceneManager.sceneCount; i++)
+			{
+				var sc = SceneManager.GetSceneAt(i);
+				Write("scene " + sc.name + ": " + string.Join(", ", sc.GetRootGameObjects().Select(g => (g.activeSelf ? "" : "-") + g.name)));
+			}
+		}
+
+		void Click(string path)
+		{
+			var go = Find(path, false);
+			if (go == null) { Write("not found (or inactive): " + path); return; }
+			bool ok = EngineHost.ClickUI(go);
+			Write(ok ? "clicked " + path : "click not taken: " + path);
+			EngineHost.Step();
+		}
+
+		void Slide(string path, float value)
+		{
+			var go = Find(path, false);
+			var slider = go != null ? go.GetComponent<Slider>() : null;
+			if (slider == null) { Write("no active slider at " + path); return; }
+			slider.value = value;
+			Write(string.Format(Inv, "slider {0} = {1}", path, slider.value));
+			EngineHost.Step();
+		}
+
+		void Key(string name)
+		{
+			EngineHost.PressButton(name);
+			EngineHost.Step();
+			EngineHost.Step();
+		}
+
+		void Dump(string path)
+		{
+			var go = Find(path, true);
+			if (go == null) { Write("not found: " + path); return; }
+			var pos = go.transform.position;
+			Write(string.Format(Inv, "{0}: activeSelf={1} activeInHierarchy={2} position=({3:0.##}, {4:0.##}, {5:0.##})",
+				path, go.activeSelf, go.activeInHierarchy, pos.x, pos.y, pos.z));
+			var text = go.GetComponent<Text>() ?? go.GetComponentInChildren<Text>(true);
+			if (text != null) Write("  text: " + (text.text ?? "").Replace("\n", "\\n"));
+		}
+
+		void Prefs()
+		{
+			foreach (var kv in EngineHost.PlayerPrefsEntries().OrderBy(k => k.Key, StringComparer.Ordinal))
+				Write("  " + kv.Key + " = " + Convert.ToString(kv.Value, Inv));
+		}
+
+		// "Root/Child/..." across the loaded scenes (and the objects kept with DontDestroyOnLoad).
+		public static GameObject Find(string path, bool includeInactive)
+		{
+			var names = path.Split('/');
+			foreach (var root in Roots())
+			{
+				if (root.name != names[0]) continue;
+				var t = names.Length == 1 ? root.transform : root.transform.Find(string.Join("/", names.Skip(1)));
+				if (t != null && (includeInactive || t.gameObject.activeInHierarchy)) return t.gameObject;
+			}
+			return null;
+		}
+
+		static IEnumerable<GameObject> Roots()
+		{
+			for (int i = 0; i < SceneManager.sceneCount; i++)
+				foreach (var go in SceneManager.GetSceneAt(i).GetRootGameObjects()) yield return go;
+			// The DontDestroyOnLoad scene is not in sceneCount (as in the engine).
+			foreach (var go in EngineHost.DontDestroyOnLoadRoots()) yield return go;
+		}
+
+		// --- this frame's input, through the stand-in's input setters ---
+		// Touch 0 (the mouse follows it: left button down while the finger is).
+		static void Pointer(TouchPhase phase, Vector2 pos) => EngineHost.Touch(pos, phase);
+	}
+}
