@@ -32,7 +32,7 @@ namespace Host
 			Kit.Add<SoundManager>(managers, ("m_MasterAudioMixer", Mixer), ("m_AudioListener", listener),
 				("m_StartLevelFadeIn", curveIn), ("m_CurtainFadeOut", curveOut), ("m_CurtainFadeIn", curveIn));
 			Kit.Add<ExplorationItemManager>(managers);
-			Kit.Add<SkinManager>(managers);
+			LevelScenes.AddSkinManager(managers);
 
 			// The page-transition controller: its own camera and blur; it deactivates itself in Awake.
 			var transitions = Kit.Go("MenuPagesTransitions");

@@ -22,6 +22,7 @@ namespace Host
 		{
 			var s = new HostSession { Echo = echo };
 			EngineHost.Reset();
+			Facebook.Unity.FB.ResetForNewLaunch();
 			EngineHost.Log = s.Write;
 			Scenes.RegisterAll();
 			EngineHost.LoadSceneNow(level ?? Scenes.Boot);
@@ -46,7 +47,7 @@ namespace Host
 			{
 				switch (parts[0])
 				{
-					case "run": EngineHost.Run(F(parts[1])); ListScenes(); break;
+					case "run": EngineHost.Run(F(parts[1])); ListScenes(); LevelStatus(); break;
 					case "tap": Tap(Grid(parts, 1)); break;
 					case "swipe": Swipe(Grid(parts, 1), Grid(parts, 4)); break;
 					case "click": Click(parts[1]); break;
@@ -114,6 +115,42 @@ namespace Host
 				var sc = SceneManager.GetSceneAt(i);
 				Write("scene " + sc.name + ": " + string.Join(", ", sc.GetRootGameObjects().Select(g => (g.activeSelf ? "" : "-") + g.name)));
 			}
+		}
+
+		string m_LastLevelStatus;
+
+		// After a run in a level (printed when it changed): the sections LevelController gathered, where
+		// the player and the companion stand (grid point) and their animator state, the intro's title,
+		// whether gameplay input is on and whether ScenesManager heard LevelStarted.
+		void LevelStatus()
+		{
+			var lc = MonoSingleton<LevelController>.Instance;
+			if (lc == null) { m_LastLevelStatus = null; return; }
+			string Names(string field) => string.Join(", ", ((System.Collections.IEnumerable)Kit.Get(lc, field)).Cast<Section>().Select(x => x.name));
+			var lines = new List<string> { "level: sections [" + Names("m_Sections") + "], art [" + Names("m_ArtSections") + "], current " + (lc.CurrentSection != null ? lc.CurrentSection.name : "none") };
+			lines.Add("  " + Actor("Player") + "; " + Actor("Companion"));
+			var intro = MonoSingleton<HUD>.Instance != null ? MonoSingleton<HUD>.Instance.GetComponentInChildren<LevelIntro>(true) : null;
+			if (intro != null)
+				lines.Add("  title \"" + ((Text)Kit.Get(intro, "m_Label")).text + "\" / \"" + ((Text)Kit.Get(intro, "m_Subtitle")).text + "\", intro " + intro.CurrentState);
+			var sm = MonoSingleton<ScenesManager>.Instance;
+			var input = MonoSingleton<InputManager>.Instance;
+			lines.Add("  gameplay input " + (input != null && input.IsGameplayInputEnabled ? "enabled" : "locked")
+				+ "; LevelStarted " + (sm != null && (bool)Kit.Get(sm, "m_CanGoBackToMainMenu") ? "heard" : "not heard"));
+			var status = string.Join("\n", lines);
+			if (status == m_LastLevelStatus) return;
+			m_LastLevelStatus = status;
+			foreach (var l in lines) Write(l);
+		}
+
+		static string Actor(string tag)
+		{
+			var go = GameObject.FindGameObjectWithTag(tag);
+			if (go == null) return tag + " none";
+			var p = go.transform.position;
+			var anim = go.GetComponentInChildren<Animator>();
+			var clip = anim != null ? anim.GetCurrentAnimatorClipInfo(0) : null;
+			return string.Format(Inv, "{0} at grid ({1:0.#}, {2:0.#}, {3:0.#}){4}", tag, p.x / 2f, (p.y - 1f) / 2f, p.z / 2f,
+				clip != null && clip.Length > 0 ? " in " + clip[0].clip.name : "");
 		}
 
 		void Click(string path)

@@ -1,6 +1,6 @@
 // Host: the level scenes as the editor would have saved them: the level's main scene (ScenesManager),
-// the global scene (managers, HUD, camera), the level-design scene (a section of navigation cubes,
-// the player and the companion) and the art scene.
+// the global scene (managers, HUD, camera), the level-design scene and the art scene. The section
+// (navigation cubes, the player and the companion) lives in the main scene, with ScenesManager.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -67,16 +67,18 @@ namespace Host
 		// ---------------------------------------------------------------- main scene
 		static void BuildMain()
 		{
-			// Here so the loading screen (instantiated by ScenesManager's first load) finds it when the
-			// level is started on its own; its text table is static and outlives its hiding.
-			var loc = Kit.Go("LocalizationManager");
-			Kit.Add<LocalizationManager>(loc, ("m_Fonts", Scenes.LevelFonts()));
-
+			// Made first: ScenesManager.Awake hides the scene's other roots before they wake, and they
+			// wake when StartGameLogic shows them again, after the global scene is in and the events reset.
+			// The LocalizationManager beside it (woken first) serves the loading screen that the first
+			// load makes when the level is started on its own.
 			var sm = Kit.Go("ScenesManager");
+			Kit.Add<LocalizationManager>(sm, ("m_Fonts", Scenes.LevelFonts()));
 			Kit.Add<ScenesManager>(sm,
 				("m_GlobalSceneNames", new List<string> { GlobalScene }),
 				("m_LocalSceneNames", new List<string> { DesignScene }),
 				("m_ArtSceneNames", new List<string> { ArtScene }));
+
+			BuildSection();
 
 			var light = Kit.Go("Directional Light");
 			light.transform.rotation = Quaternion.Euler(50, -30, 0);
@@ -104,7 +106,7 @@ namespace Host
 				("m_CurtainFadeOut", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0))),
 				("m_CurtainFadeIn", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1))));
 
-			BuildSkinManager();
+			AddSkinManager(Kit.Go("SkinManager"));
 			Kit.Add<ExplorationItemManager>(Kit.Go("ExplorationItemManager"));
 			Kit.Add<WaterEffectManager>(Kit.Go("WaterEffectManager"));
 
@@ -126,9 +128,10 @@ namespace Host
 			t.LookAt(GridCenter);
 		}
 
-		static void BuildSkinManager()
+		// The SkinManager prefab, placed both on the boot's persistent object and in the global scene (same tables).
+		public static SkinManager AddSkinManager(GameObject go)
 		{
-			Kit.Add<SkinManager>(Kit.Go("SkinManager"), ("m_SkinTable", SkinTable()), ("m_WorldSkinMapping", WorldSkinMapping()));
+			return Kit.Add<SkinManager>(go, ("m_SkinTable", SkinTable()), ("m_WorldSkinMapping", WorldSkinMapping()));
 		}
 
 		// A skin prefab: the model root with Skin, Animator and RootMovementController, the animation
@@ -221,8 +224,8 @@ namespace Host
 			return go;
 		}
 
-		// ---------------------------------------------------------------- level-design scene
-		static void BuildDesign()
+		// ---------------------------------------------------------------- the section (main scene)
+		static void BuildSection()
 		{
 			var section = Kit.Go("Section0");
 			Kit.Add<SnapToGrid>(section);
@@ -297,6 +300,13 @@ namespace Host
 			Kit.Add<CompanionController>(c);
 		}
 
+		// ---------------------------------------------------------------- level-design scene
+		// The design helpers' scene: only the reference grid the designers snap to (no section here).
+		static void BuildDesign()
+		{
+			Kit.Add<SnapToGrid>(Kit.Go("DesignGrid"));
+		}
+
 		// ---------------------------------------------------------------- art scene
 		static void BuildArt()
 		{
@@ -351,7 +361,10 @@ namespace Host
 			EngineHost.HoldAtEnd(c, "Die");
 			EngineHost.SetDefaultState(c, "Idle");
 
+			// Initialize (set on each section load) re-enters Idle from any state, Idle itself included
+			// (the any-state transition may go to itself), so it never lingers to cut a later state short.
 			EngineHost.AddTransition(c, null, "Idle", "Initialize");
+			EngineHost.AddTransition(c, "Idle", "Idle", "Initialize");
 			EngineHost.AddTransition(c, null, "Meditate", "StartMeditate");
 			EngineHost.AddTransition(c, "Meditate", "Idle", "StopMeditate");
 			return c;

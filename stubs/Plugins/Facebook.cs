@@ -8,6 +8,9 @@ namespace Facebook.Unity
 	{
 		public static bool IsInitialized { get; private set; }
 
+		// For the host: each session is a new launch of the app, with the SDK not yet set up.
+		public static void ResetForNewLaunch() { IsInitialized = false; }
+
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
 		{
 			IsInitialized = true;
