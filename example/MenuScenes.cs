@@ -41,7 +41,9 @@ namespace Host
 			Cam("Camera", root.transform, new Vector3(0, 0, -10));
 			var canvas = CanvasGo("Canvas", root.transform);
 			var title = Label("Title", canvas.transform, "", false, TitleFont, 60);
-			Btn("BackButton", canvas.transform, "UI_Back", menus, "GoBack");
+			// The back button is an arrow icon with no caption: it stays on screen across pages, so a caption would keep its old language.
+			var back = Btn("BackButton", canvas.transform, null, menus, "GoBack");
+			Kit.Ui("Arrow", back.transform).AddComponent<Image>();
 			var pages = Kit.Ui("Pages", canvas.transform);
 			var defs = new List<(string id, GameObject go)>();
 			GameObject Page(string id, string name)
