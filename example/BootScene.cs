@@ -22,7 +22,11 @@ namespace Host
 			panel.AddComponent<Text>().font = MainFont;
 
 			// Managers that live as long as the Launcher (DontDestroyOnLoad on the root keeps them).
+			// LevelController, TimelineManager and GameManager are one object (LevelController reads its TimelineManager
+			// with GetComponent and sends it OnCompleteCurrentSection), the same as in the global scene, whose copy the
+			// first-woken instances here outlive.
 			var managers = Kit.Go("GameManager", launcher.transform);
+			Kit.Add<LevelController>(managers);
 			Kit.Add<TimelineManager>(managers, ("m_LevelsList", new List<string>(Levels)), ("m_FinishLevelNumToAskRate", 10));
 			Kit.Add<GameManager>(managers);
 			Kit.Add<LocalizationManager>(managers, ("m_Fonts", Fonts()));
@@ -31,7 +35,7 @@ namespace Host
 			var curveOut = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0));
 			Kit.Add<SoundManager>(managers, ("m_MasterAudioMixer", Mixer), ("m_AudioListener", listener),
 				("m_StartLevelFadeIn", curveIn), ("m_CurtainFadeOut", curveOut), ("m_CurtainFadeIn", curveIn));
-			Kit.Add<ExplorationItemManager>(managers);
+			Kit.Add<ExplorationItemManager>(managers, ("m_ItemsPlacedPerLevel", Host.Levels.ItemsPlaced()));
 			LevelScenes.AddSkinManager(managers);
 
 			// The page-transition controller: its own camera and blur; it deactivates itself in Awake.

@@ -49,12 +49,18 @@ namespace Host
 				{
 					case "run": EngineHost.Run(F(parts[1])); ListScenes(); LevelStatus(); break;
 					case "tap": Tap(Grid(parts, 1)); break;
+					case "touch": Touch(parts[1], parts.Length > 2 ? F(parts[2]) : 0f); break;
 					case "swipe": Swipe(Grid(parts, 1), Grid(parts, 4)); break;
+					case "draw": Draw(Enumerable.Range(0, (parts.Length - 1) / 3).Select(i => Grid(parts, 1 + 3 * i)).ToList()); break;
 					case "click": Click(parts[1]); break;
 					case "slide": Slide(parts[1], F(parts[2])); break;
 					case "key": Key(parts[1]); break;
 					case "dump": Dump(line.Substring(5).Trim()); break;
-					case "prefs": Prefs(); break;
+					case "prefs": if (parts.Length > 2) SetPref(parts[1], parts[2]); else Prefs(); break;
+					case "mixer": Mixer(parts[1]); break;
+					case "inspect": Inspect(line.Substring(8).Trim()); break;
+					case "call": Call(parts[1], parts[2], parts.Skip(3).Select(F).ToArray()); break;
+					case "platform": EngineHost.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), parts[1]); Write("platform " + Application.platform); break;
 					default: Write("unknown command: " + parts[0]); break;
 				}
 			}
@@ -89,6 +95,23 @@ namespace Host
 			EngineHost.Step();
 		}
 
+		// `touch PATH [SECONDS]`: a finger on an object (a 3D button, a carousel cell) where its scene's camera shows it,
+		// held that long, then lifted.
+		void Touch(string path, float hold)
+		{
+			var go = Find(path, false);
+			var cam = go != null ? go.transform.root.GetComponentInChildren<Camera>() ?? Camera.main : null;
+			if (cam == null) { Write("not found (or inactive, or no camera): " + path); return; }
+			var sp = cam.WorldToScreenPoint(go.transform.position);
+			var p = new Vector2(sp.x, sp.y);
+			Write(string.Format(Inv, "touch {0} at screen ({1:0}, {2:0}) for {3}s", path, p.x, p.y, hold));
+			Pointer(TouchPhase.Began, p);
+			EngineHost.Step();
+			if (hold > 0) EngineHost.Run(hold);
+			Pointer(TouchPhase.Ended, p);
+			EngineHost.Step();
+		}
+
 		// Down at the first point, moved over several frames to the second, then up.
 		void Swipe(Vector3 from, Vector3 to)
 		{
@@ -104,6 +127,21 @@ namespace Host
 				EngineHost.Step();
 			}
 			Pointer(TouchPhase.Ended, b);
+			EngineHost.Step();
+		}
+
+		// A drawn path: the finger held still on the first cube (long enough to enter path drawing),
+		// then dragged over each next cube in turn, then up.
+		void Draw(List<Vector3> cubes)
+		{
+			var pts = cubes.Select(ToScreen).ToList();
+			Write("draw on screen " + string.Join(" -> ", pts.Select(p => string.Format(Inv, "({0:0}, {1:0})", p.x, p.y))));
+			Pointer(TouchPhase.Began, pts[0]);
+			EngineHost.Step();
+			for (int i = 0; i < 24; i++) { Pointer(TouchPhase.Stationary, pts[0]); EngineHost.Step(); }
+			for (int k = 1; k < pts.Count; k++)
+				for (int i = 1; i <= 4; i++) { Pointer(TouchPhase.Moved, Vector2.Lerp(pts[k - 1], pts[k], i / 4f)); EngineHost.Step(); }
+			Pointer(TouchPhase.Ended, pts[pts.Count - 1]);
 			EngineHost.Step();
 		}
 
@@ -125,7 +163,7 @@ namespace Host
 		void LevelStatus()
 		{
 			var lc = MonoSingleton<LevelController>.Instance;
-			if (lc == null) { m_LastLevelStatus = null; return; }
+			if (lc == null || MonoSingleton<ScenesManager>.Instance == null) { m_LastLevelStatus = null; return; }
 			string Names(string field) => string.Join(", ", ((System.Collections.IEnumerable)Kit.Get(lc, field)).Cast<Section>().Select(x => x.name));
 			var lines = new List<string> { "level: sections [" + Names("m_Sections") + "], art [" + Names("m_ArtSections") + "], current " + (lc.CurrentSection != null ? lc.CurrentSection.name : "none") };
 			lines.Add("  " + Actor("Player") + "; " + Actor("Companion"));
@@ -188,6 +226,71 @@ namespace Host
 				path, go.activeSelf, go.activeInHierarchy, pos.x, pos.y, pos.z));
 			var text = go.GetComponent<Text>() ?? go.GetComponentInChildren<Text>(true);
 			if (text != null) Write("  text: " + (text.text ?? "").Replace("\n", "\\n"));
+			var image = go.GetComponent<Image>();
+			if (image != null) Write(string.Format(Inv, "  image: alpha {0:0.##}, sprite {1}", image.color.a, image.sprite != null ? image.sprite.name : "none"));
+		}
+
+		// `prefs KEY VALUE`: a saved value, as an earlier session of the game would have left it (an int, a float, or else a string).
+		void SetPref(string key, string value)
+		{
+			if (int.TryParse(value, NumberStyles.Integer, Inv, out int i)) PlayerPrefs.SetInt(key, i);
+			else if (float.TryParse(value, NumberStyles.Float, Inv, out float f)) PlayerPrefs.SetFloat(key, f);
+			else PlayerPrefs.SetString(key, value);
+			PlayerPrefs.Save();
+			Write("  " + key + " = " + value);
+		}
+
+		// `mixer NAME`: an exposed parameter of the master mixer (in dB), as SoundManager set it.
+		void Mixer(string name)
+		{
+			Write(Scenes.Mixer.GetFloat(name, out float v) ? string.Format(Inv, "mixer {0} = {1:0.##}", name, v) : "mixer " + name + " not set");
+		}
+
+		// `inspect PATH`: what the engine would show of an object: its rotation, its renderer's colours, its
+		// animator's state and its audio source.
+		void Inspect(string path)
+		{
+			var go = Find(path, true);
+			if (go == null) { Write("not found: " + path); return; }
+			var e = go.transform.eulerAngles;
+			var p = go.transform.position;
+			Write(string.Format(Inv, "{0}: position ({1:0.##}, {2:0.##}, {3:0.##}) rotation ({4:0.#}, {5:0.#}, {6:0.#})", path, p.x, p.y, p.z, e.x, e.y, e.z));
+			var r = go.GetComponent<Renderer>();
+			if (r != null && r.sharedMaterial != null)
+				foreach (var prop in new[] { "_Color", "_EyeColor", "_SkinColor", "_HairColor" })
+					if (r.sharedMaterial.HasProperty(prop))
+					{
+						var c = r.sharedMaterial.GetColor(prop);
+						Write(string.Format(Inv, "  material {0} = ({1:0.##}, {2:0.##}, {3:0.##})", prop, c.r, c.g, c.b));
+					}
+			var anim = go.GetComponent<Animator>();
+			if (anim != null)
+			{
+				var clip = anim.GetCurrentAnimatorClipInfo(0);
+				Write("  animator state " + (clip.Length > 0 ? clip[0].clip.name : "none"));
+				foreach (var a in go.GetComponents<AnimatorToAnimationAdapter>())
+				{
+					var param = (string)Kit.Get(a, "m_TargetName");
+					Write(string.Format(Inv, "  parameter {0} = {1:0.##}", param, anim.GetFloat(param)));
+				}
+			}
+			var audio = go.GetComponent<AudioSource>();
+			if (audio != null) Write(string.Format(Inv, "  audio {0}, pitch {1:0.###}", audio.isPlaying ? "playing" : "stopped", audio.pitch));
+		}
+
+		// `call PATH Component.Method [numbers]`: a public method that no script of the game calls (a designer's
+		// inspector button), on the component of that type on the object.
+		void Call(string path, string target, float[] args)
+		{
+			var go = Find(path, true);
+			int dot = target.LastIndexOf('.');
+			var comp = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == target.Substring(0, dot));
+			if (comp == null) { Write("no " + target + " at " + path); return; }
+			var m = comp.GetType().GetMethods().First(x => x.Name == target.Substring(dot + 1) && x.GetParameters().Length == args.Length);
+			try { m.Invoke(comp, args.Cast<object>().ToArray()); }
+			catch (System.Reflection.TargetInvocationException x) { throw x.InnerException; }
+			Write("called " + target + " on " + path);
+			EngineHost.Step();
 		}
 
 		void Prefs()

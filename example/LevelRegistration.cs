@@ -6,6 +6,8 @@ namespace Host
 		static partial void RegisterLevels()
 		{
 			LevelScenes.Register();
+			Host.Levels.RegisterResources();
+			CollectibleSection.RegisterResources();
 			Levels.AddRange(LevelScenes.LevelNames);
 		}
 

@@ -3,6 +3,7 @@
 // (navigation cubes, the player and the companion) lives in the main scene, with ScenesManager.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -19,22 +20,45 @@ namespace Host
 		public const string ArtScene = Level + "_Art";
 
 		// The names for TimelineManager's m_LevelsList (the world map and the global scene use the same list).
-		public static readonly List<string> LevelNames = new List<string> { Level };
+		public static readonly List<string> LevelNames = Levels.Names();
 
-		// Grid of the one section: cubes at grid (x, 0, z); the player starts at Start, the companion beside it.
+		// Grid of the one section, cubes at grid points (2 units a side): rows z = 0..2 of flat ground
+		// (x = 0..3); a step up at (3,1,0) (its top hides the top of (3,0,0), a blocked face); a wall two
+		// cubes high at (3,1..2,2); north of (1,0,2) a post to jump onto (1,0,3), ground (1,0,4), stairs
+		// (2,1,4) climbing east and their landing (3,1,4). The player starts at Start, the companion beside it.
 		public static readonly Vector3[] Cubes = BuildGrid();
 		public static readonly Vector3 Start = new Vector3(0, 0, 1);
 		public static readonly Vector3 CompanionStart = new Vector3(0, 0, 0);
+		public static readonly Vector3 JumpPost = new Vector3(1, 0, 3);
+		public static readonly Vector3 Stairs = new Vector3(2, 1, 4);
 
 		static Vector3[] BuildGrid()
 		{
 			var l = new List<Vector3>();
 			for (int x = 0; x < 4; x++) for (int z = 0; z < 3; z++) l.Add(new Vector3(x, 0, z));
-			l.Add(new Vector3(3, 1, 0));	// one raised cube, to climb onto
+			l.Add(new Vector3(3, 1, 0));
+			l.Add(new Vector3(3, 1, 2));
+			l.Add(new Vector3(3, 2, 2));
+			l.Add(JumpPost);
+			l.Add(new Vector3(1, 0, 4));
+			l.Add(Stairs);
+			l.Add(new Vector3(3, 1, 4));
 			return l.ToArray();
 		}
 
-		static Skin s_PlayerSkin, s_CompanionSkin;
+		// The cubes whose faces the designers set otherwise than the default (every face walk-or-climb).
+		static (string, object)[] CubeFaces(Vector3 c)
+		{
+			const NavigationCube.ReachabilityType none = NavigationCube.ReachabilityType.NOT_REACHABLE;
+			if (c == JumpPost)
+				return new (string, object)[] { ("m_Up", NavigationCube.ReachabilityType.JUMP), ("m_East", none), ("m_West", none) };
+			if (c == Stairs)
+				return new (string, object)[] { ("m_Up", none), ("m_North", none), ("m_South", none), ("m_East", none),
+					("m_West", NavigationCube.ReachabilityType.STAIRS_GROUND_ENTRY) };
+			return new (string, object)[0];
+		}
+
+		static Skin s_PlayerSkin, s_CompanionSkin, s_PlayerExplorerSkin;
 		static GameObject s_PathSign;
 
 		// SkinManager.m_SkinTable / m_WorldSkinMapping: the player's and the companion's default outfits, worn in every world.
@@ -43,6 +67,8 @@ namespace Host
 			return new List<SkinManager.SkinTableEntry> {
 				new SkinManager.SkinTableEntry { SkinName = "Default", SkinObject = s_PlayerSkin, SkinType = SkinManager.SkinType.Player },
 				new SkinManager.SkinTableEntry { SkinName = "Default", SkinObject = s_CompanionSkin, SkinType = SkinManager.SkinType.Companion },
+				// A second outfit for the player, unlocked by the items of worlds 1-2 (m_UnlockItemSkinMapping).
+				new SkinManager.SkinTableEntry { SkinName = "Explorer", SkinObject = s_PlayerExplorerSkin, SkinType = SkinManager.SkinType.Player },
 			};
 		}
 		public static List<SkinManager.WorldSkinMapping> WorldSkinMapping()
@@ -54,18 +80,24 @@ namespace Host
 		{
 			// Prefabs (assets outside any scene), made again after each EngineHost.Reset().
 			s_PlayerSkin = BuildSkinPrefab("LionSkin", "Bip01", PlayerController(), typeof(PlayerAnimEventReceiver));
+			s_PlayerExplorerSkin = BuildSkinPrefab("LionExplorerSkin", "Bip01", PlayerController(), typeof(PlayerAnimEventReceiver));
 			s_CompanionSkin = BuildSkinPrefab("EdenSkin", "Eden", CompanionController(), typeof(CompanionAnimEventReceiver));
 			s_PathSign = EngineHost.CreatePrefab("PathSign", go => go.AddComponent<MeshRenderer>());
 
 			// Registered by their path under Assets (the level itself is loaded by its bare name).
-			EngineHost.RegisterScene(Folder + Level, BuildMain);
+			// Every level of Levels.All has its own folder with its main, design and art scenes.
+			foreach (var level in LevelNames)
+			{
+				var folder = "Levels/" + level + "/";
+				EngineHost.RegisterScene(folder + level, () => BuildMain(level));
+				EngineHost.RegisterScene(folder + level + "_Design", BuildDesign);
+				EngineHost.RegisterScene(folder + level + "_Art", BuildArt);
+			}
 			EngineHost.RegisterScene(GlobalScene, BuildGlobal);
-			EngineHost.RegisterScene(Folder + DesignScene, BuildDesign);
-			EngineHost.RegisterScene(Folder + ArtScene, BuildArt);
 		}
 
 		// ---------------------------------------------------------------- main scene
-		static void BuildMain()
+		static void BuildMain(string level)
 		{
 			// Made first: ScenesManager.Awake hides the scene's other roots before they wake, and they
 			// wake when StartGameLogic shows them again, after the global scene is in and the events reset.
@@ -75,10 +107,11 @@ namespace Host
 			Kit.Add<LocalizationManager>(sm, ("m_Fonts", Scenes.LevelFonts()));
 			Kit.Add<ScenesManager>(sm,
 				("m_GlobalSceneNames", new List<string> { GlobalScene }),
-				("m_LocalSceneNames", new List<string> { DesignScene }),
-				("m_ArtSceneNames", new List<string> { ArtScene }));
+				("m_LocalSceneNames", new List<string> { level + "_Design" }),
+				("m_ArtSceneNames", new List<string> { level + "_Art" }));
 
-			BuildSection();
+			// The level's sections (Levels.cs): the first one is BuildSection's grid.
+			Levels.BuildSections(level);
 
 			var light = Kit.Go("Directional Light");
 			light.transform.rotation = Quaternion.Euler(50, -30, 0);
@@ -107,7 +140,7 @@ namespace Host
 				("m_CurtainFadeIn", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1))));
 
 			AddSkinManager(Kit.Go("SkinManager"));
-			Kit.Add<ExplorationItemManager>(Kit.Go("ExplorationItemManager"));
+			Kit.Add<ExplorationItemManager>(Kit.Go("ExplorationItemManager"), ("m_ItemsPlacedPerLevel", Levels.ItemsPlaced()));
 			Kit.Add<WaterEffectManager>(Kit.Go("WaterEffectManager"));
 
 			// The level camera, looking down at the grid from the south, as the section's anchor places it.
@@ -121,17 +154,18 @@ namespace Host
 			BuildHUD();
 		}
 
-		static readonly Vector3 GridCenter = new Vector3(3, 1, 2);
+		static readonly Vector3 GridCenter = new Vector3(4, 1, 4);
 		static void PlaceCamera(Transform t)
 		{
-			t.position = GridCenter + new Vector3(0, 14, -10);
+			t.position = GridCenter + new Vector3(0, 16, -12);
 			t.LookAt(GridCenter);
 		}
 
 		// The SkinManager prefab, placed both on the boot's persistent object and in the global scene (same tables).
 		public static SkinManager AddSkinManager(GameObject go)
 		{
-			return Kit.Add<SkinManager>(go, ("m_SkinTable", SkinTable()), ("m_WorldSkinMapping", WorldSkinMapping()));
+			return Kit.Add<SkinManager>(go, ("m_SkinTable", SkinTable()), ("m_WorldSkinMapping", WorldSkinMapping()),
+				("m_UnlockItemSkinMapping", new List<SkinManager.UnlockItemSkinMapping> { new SkinManager.UnlockItemSkinMapping { World = ExplorationItemData.ExplorationItemWorldType.W1_W2, SkinName = "Explorer" } }));
 		}
 
 		// A skin prefab: the model root with Skin, Animator and RootMovementController, the animation
@@ -163,8 +197,9 @@ namespace Host
 			var hudCam = Kit.Go("HUDCamera", hud.transform);
 			var hc = hudCam.AddComponent<Camera>();
 			hc.orthographic = true;
+			hc.cullingMask = LayerMask.GetMask("UI");	// the HUD camera sees (and takes taps on) the UI layer only
 			var ui3d = Kit.Go("UI3DCamera", hud.transform);
-			ui3d.AddComponent<Camera>();
+			ui3d.AddComponent<Camera>().cullingMask = LayerMask.GetMask("UI_3D");
 
 			var curtain = Kit.Go("Curtain", hud.transform);
 			var img = curtain.AddComponent<Image>();
@@ -188,6 +223,11 @@ namespace Host
 			var newOutfit = Kit.Go("NewOutfitUnlocked", hud.transform);
 			var wait = Button(hud, "WaitButton"); wait.SetActive(false);
 			var call = Button(hud, "CallButton"); call.SetActive(false);
+			// Their clicks call ButtonAction's handlers (the buttons' persistent onClick calls).
+			var waitAction = Kit.Add<ButtonAction>(wait);
+			wait.GetComponent<AnimatedButton>().onClick.AddListener(waitAction.OnClickLionWait);
+			var callAction = Kit.Add<ButtonAction>(call);
+			call.GetComponent<AnimatedButton>().onClick.AddListener(callAction.OnClickCallLion);
 			var cinematic = Kit.Go("CinematicContainer", hud.transform);
 			cinematic.SetActive(false);
 
@@ -202,7 +242,9 @@ namespace Host
 				{ "curtain", curtain }, { "restartSection", restart }, { "gotoMainMenu", mainMenu },
 				{ "useIconCanvas", useIcons }, { "cubesCounter", counter }, { "newOutfitUnlocked", newOutfit },
 				{ "wait", wait }, { "call", call }, { "cinematicContainer", cinematic }, { "levelIntro", intro },
+				{ "rateUs", Levels.BuildRateUs(hud.transform) },
 			};
+			CollectibleSection.AddHUDElements(hud.transform, ui);
 			Kit.Add<HUD>(hud, ("m_UIDictionary", ui), ("m_HUDCamera", hc), ("m_UI3DCamera", ui3d.GetComponent<Camera>()),
 				("m_CinematicSpeechbox", speechBox));
 		}
@@ -225,7 +267,7 @@ namespace Host
 		}
 
 		// ---------------------------------------------------------------- the section (main scene)
-		static void BuildSection()
+		internal static void BuildSection()
 		{
 			var section = Kit.Go("Section0");
 			Kit.Add<SnapToGrid>(section);
@@ -239,7 +281,7 @@ namespace Host
 				var box = cube.AddComponent<BoxCollider>();
 				box.size = new Vector3(2, 2, 2);
 				Kit.Add<SnapToGrid>(cube);
-				Kit.Add<NavigationCube>(cube);
+				Kit.Add<NavigationCube>(cube, CubeFaces(c));
 				Kit.Add<InTilePositioning>(cube);
 				if (c == Start)
 					Kit.Add<CheckpointTrigger>(cube, ("m_Type", CheckpointTrigger.Sequence.SECTION_START), ("m_Face", NavigationCube.Direction.UP));
@@ -249,7 +291,8 @@ namespace Host
 			var anchor = Kit.Go("CameraAnchor", section.transform, GridCenter);
 			var vol = anchor.AddComponent<BoxCollider>();
 			vol.isTrigger = true;
-			vol.size = new Vector3(10, 6, 8);
+			vol.size = new Vector3(10, 8, 12);
+			anchor.layer = LayerMask.NameToLayer("Ignore Raycast");	// a volume only: taps go through it to the items
 			var point = Kit.Go("CameraPoint", anchor.transform);
 			PlaceCamera(point.transform);
 			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
@@ -318,6 +361,7 @@ namespace Host
 				var mesh = Kit.Go("Rock_" + c.x + "_" + c.y + "_" + c.z, section.transform, new Vector3(c.x * 2, c.y * 2, c.z * 2));
 				mesh.AddComponent<MeshRenderer>();
 			}
+			ArtPieces.Build(section.transform);
 		}
 
 		// ---------------------------------------------------------------- animator controllers
@@ -326,21 +370,13 @@ namespace Host
 		static RuntimeAnimatorController PlayerController()
 		{
 			var c = EngineHost.CreateController("Player");
-			EngineHost.DefineState(c, "Idle", 2f, "Idle", true, new PlayerIdleState());
-			EngineHost.DefineState(c, "Wait", 2f, "Idle");
-			EngineHost.DefineState(c, "Meditate", 2f, "Idle", true, new PlayerIdleState());
+			// Idle-tagged states show the call/wait icons (PlayerShowHideTeleportIconState).
+			var icons = new PlayerShowHideTeleportIconState();
+			EngineHost.DefineState(c, "Idle", 2f, "Idle", true, new PlayerIdleState(), icons);
+			EngineHost.DefineState(c, "Wait", 2f, "Idle", false, icons);
+			EngineHost.DefineState(c, "Meditate", 2f, "Idle", true, new PlayerIdleState(), icons);
 			EngineHost.DefineState(c, "Walk", 0.6f, null, false, new PlayerWalkState());
-			EngineHost.DefineState(c, "Run", 0.5f, null, false, new PlayerRunState());
-			EngineHost.DefineState(c, "Jump", 0.8f, null, false, new PlayerJumpState());
-			EngineHost.DefineState(c, "BounceBack", 0.6f, null, false, new PlayerBounceBackState());
-			EngineHost.DefineState(c, "StuckInMud", 0.6f);
-			foreach (var s in new[] { "ClimbUp", "ClimbDown", "ClimbLeft", "ClimbRight", "ClimbReachHorizontal" })
-				EngineHost.DefineState(c, s, 0.8f, null, false, new PlayerClimbState());
-			EngineHost.DefineState(c, "ClimbIdle", 1f, null, true, new PlayerClimbState());
-			foreach (var s in new[] { "WalkUpStair", "WalkDownStair" })
-				EngineHost.DefineState(c, s, 0.7f, null, false, new PlayerClimbStairState());
-			foreach (var s in new[] { "UpStairIdle", "DownStairIdle" })
-				EngineHost.DefineState(c, s, 1f, null, true, new PlayerClimbStairState());
+			DefinePlayerMoves(c);
 			var pushPull = new PlayerPushPullState();
 			foreach (var s in new[] { "StartPushPull", "PushPullIdle", "Push", "Pull", "AfterPushFinished", "AfterPullFinished", "EndPushPull1", "EndPushPull2", "CancelPushPull" })
 				EngineHost.DefineState(c, s, 0.6f, null, s == "PushPullIdle", pushPull);
@@ -349,6 +385,7 @@ namespace Host
 				EngineHost.DefineState(c, s, 1f, null, false, useItem);
 			EngineHost.DefineState(c, "UseTeleporter", 1f, "UseTeleporter", false, new PlayerShowHideTeleportIconState());
 			EngineHost.DefineState(c, "CallCompanionWithTeleporter", 1f, "UseTeleporter", false, new PlayerShowHideTeleportIconState());
+			EngineHost.AddAnimationEvent(c, "CallCompanionWithTeleporter", 0.5f, "OnTeleportCompanion");
 			EngineHost.DefineState(c, "AskCompanionToStay", 1f);
 			EngineHost.DefineState(c, "WaitWhileCompanionHack", 1f, null, true);
 			var wind = new PlayerPushedByWindState();
@@ -370,16 +407,99 @@ namespace Host
 			return c;
 		}
 
+		// The player's grid moves. Run: a sub-machine whose entry state picks the start clip by AnimIndex
+		// (the relative direction that PlayerRunState sets on entering it), turning with the clip's own
+		// rotation, then a loop step for each chained run; each clip's first event hands the translation
+		// to the target (OnRootTranslationMode 1), and OnDecelerate near the end lets a cached move chain.
+		// Climbs: the clip climbs by root motion, then the target takes over; climbing out onto a top face
+		// (ClimbReachHorizontal) ends in Idle, else in ClimbIdle. Stairs: the start state walks to the
+		// step, the step clip climbs it by root motion, then the stair idle.
+		static void DefinePlayerMoves(RuntimeAnimatorController c)
+		{
+			const float run = 0.5f;
+			EngineHost.DefineStateMachine(c, "Run", new PlayerRunState());
+			EngineHost.DefineState(c, "Run/RunStart", 0.3f, null, true);
+			EngineHost.AddAnimationEvent(c, "Run/RunStart", 0f, "OnRootTranslationMode", 0);
+			string[] starts = { "RunStartFront", "RunStartBack", "RunStartLeft", "RunStartRight" };
+			float[] turns = { 0f, 180f, -90f, 90f };
+			for (int i = 0; i < starts.Length; i++)
+			{
+				EngineHost.DefineState(c, "Run/" + starts[i], run);
+				EngineHost.SetRootMotion(c, "Run/" + starts[i], Vector3.zero, new Vector3(0, turns[i] / run, 0));
+				EngineHost.AddTransition(c, "Run/RunStart", "Run/" + starts[i], "AnimIndex", i);
+			}
+			foreach (var s in new[] { "RunLoopRightFoot_1", "RunLoopLeftFoot_1" })
+				EngineHost.DefineState(c, "Run/" + s, 0.4f);
+			foreach (var s in starts)
+				EngineHost.AddTransition(c, "Run/" + s, "Run/RunLoopRightFoot_1", "Run");
+			EngineHost.AddTransition(c, "Run/RunLoopRightFoot_1", "Run/RunLoopLeftFoot_1", "Run");
+			EngineHost.AddTransition(c, "Run/RunLoopLeftFoot_1", "Run/RunLoopRightFoot_1", "Run");
+			foreach (var s in starts.Concat(new[] { "RunLoopRightFoot_1", "RunLoopLeftFoot_1" }))
+			{
+				EngineHost.AddAnimationEvent(c, "Run/" + s, 0f, "OnRootTranslationMode", 1);
+				EngineHost.AddAnimationEvent(c, "Run/" + s, 0.85f, "OnDecelerate");
+			}
+			// After the chained steps above, so that a run already under way goes on with a loop step.
+			EngineHost.AddTransition(c, null, "Run/RunStart", "Run");
+
+			EngineHost.DefineState(c, "Jump", 0.8f, null, false, new PlayerJumpState());
+			EngineHost.DefineState(c, "BounceBack", 0.6f, null, false, new PlayerBounceBackState());
+			EngineHost.DefineState(c, "StuckInMud", 0.6f);
+
+			// Climbs: up and down 2 units, sideways 2 units, in 0.8 s; the target takes the last 40 %.
+			const float climb = 0.8f;
+			var climbState = new PlayerClimbState();
+			var moves = new (string name, Vector3 v)[] { ("ClimbUp", Vector3.up), ("ClimbDown", Vector3.down), ("ClimbLeft", Vector3.left), ("ClimbRight", Vector3.right) };
+			EngineHost.DefineState(c, "ClimbIdle", 1f, null, true, climbState);
+			foreach (var (name, v) in moves)
+			{
+				EngineHost.DefineState(c, name, climb, null, false, climbState);
+				EngineHost.SetRootMotion(c, name, v * (2f / climb), Vector3.zero);
+				EngineHost.AddAnimationEvent(c, name, 0.6f, "OnRootTranslationMode", 1);
+				EngineHost.AddAnimationEvent(c, name, 1f, "NotifyEndOfClimb");
+				EngineHost.AddTransition(c, name, "Idle", "ClimbReachHorizontal", true, atEnd: true);
+				EngineHost.AddTransition(c, name, "ClimbIdle", null);
+			}
+
+			// Stairs: StartWalk* walks to the foot of the step (PlayerClimbStairState sets that target),
+			// the step clip climbs one unit forward and one up (or down) by root motion.
+			const float step = 0.4f;
+			var stairs = new PlayerClimbStairState();
+			foreach (var (dir, dy) in new[] { ("Up", 1f), ("Down", -1f) })
+			{
+				string machine = "Walk" + dir + "Stair";
+				EngineHost.DefineState(c, machine + "/StartWalk" + dir + "Stair", 0.4f, null, false, stairs);
+				EngineHost.DefineState(c, machine + "/" + dir + "StairStep", step, null, false, stairs);
+				EngineHost.SetRootMotion(c, machine + "/" + dir + "StairStep", new Vector3(0, dy, 1) / step, Vector3.zero);
+				EngineHost.AddAnimationEvent(c, machine + "/" + dir + "StairStep", 0f, "OnRootTranslationMode", 0);
+				EngineHost.DefineState(c, dir + "StairIdle", 1f, null, true, stairs);
+				EngineHost.AddTransition(c, null, machine + "/StartWalk" + dir + "Stair", machine);
+				EngineHost.AddTransition(c, machine + "/StartWalk" + dir + "Stair", machine + "/" + dir + "StairStep", null);
+				EngineHost.AddTransition(c, machine + "/" + dir + "StairStep", dir + "StairIdle", null);
+			}
+		}
+
 		static RuntimeAnimatorController CompanionController()
 		{
 			var c = EngineHost.CreateController("Companion");
 			EngineHost.DefineState(c, "Idle", 2f, "Idle", true, new CompanionIdleState());
 			EngineHost.DefineState(c, "Idle Long", 3f, "Idle", false, new CompanionIdleState());
 			EngineHost.DefineState(c, "Stay", 2f, "Idle", true, new CompanionIdleState());
+			// Run: forward by root motion (2 units a second), the target takes the second half.
 			EngineHost.DefineState(c, "Run", 0.5f, null, false, new CompanionRunState());
+			EngineHost.SetRootMotion(c, "Run", new Vector3(0, 0, 2f), Vector3.zero);
+			EngineHost.AddAnimationEvent(c, "Run", 0.5f, "OnRootTranslationMode", 1);
 			EngineHost.DefineState(c, "Jump", 0.8f, null, false, new CompanionRunState());
-			foreach (var s in new[] { "Climb Up", "Climb Down", "Climb Left", "Climb Right", "Climb Exit" })
-				EngineHost.DefineState(c, s, 0.8f, null, false, new CompanionClimbState());
+			// Climbs move to the target (CompanionEntity sets the mode); they end hanging in Climb Idle,
+			// or standing in Idle when Climb Exit (a bool) is set for climbing out onto a top face.
+			var climb = new CompanionClimbState();
+			EngineHost.DefineState(c, "Climb Idle", 1f, null, true, climb);
+			foreach (var s in new[] { "Climb Up", "Climb Down", "Climb Left", "Climb Right" })
+			{
+				EngineHost.DefineState(c, s, 0.8f, null, false, climb);
+				EngineHost.AddTransition(c, s, "Idle", "Climb Exit", true, atEnd: true);
+				EngineHost.AddTransition(c, s, "Climb Idle", null);
+			}
 			var glide = new CompanionGlideState();
 			foreach (var s in new[] { "Pick Up MC", "Glide", "Drop Off MC" })
 				EngineHost.DefineState(c, s, 1f, null, false, glide);

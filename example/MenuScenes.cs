@@ -40,6 +40,8 @@ namespace Host
 			var menus = root.AddComponent<GameMenus>();
 			Cam("Camera", root.transform, new Vector3(0, 0, -10));
 			var canvas = CanvasGo("Canvas", root.transform);
+			// A screen-space canvas 10 units in front of the camera: the engine scales it so one unit is one pixel on screen.
+			canvas.transform.localScale = Vector3.one * (20f * Mathf.Tan(30f * Mathf.Deg2Rad) / Screen.height);
 			var title = Label("Title", canvas.transform, "", false, TitleFont, 60);
 			// The back button is an arrow icon with no caption: it stays on screen across pages, so a caption would keep its old language.
 			var back = Btn("BackButton", canvas.transform, null, menus, "GoBack");
@@ -103,8 +105,8 @@ namespace Host
 			Btn("Website", contact.transform, "UI_Website", menus, "OpenHyperlink", "https://www.example.com/");
 			Btn("RateUs", contact.transform, "UI_RateUs", menus, "RateUs");
 
-			Page("memories", "Memories");
-			Page("outfits", "Outfits");
+			MemoriesPage(Page("memories", "Memories"));
+			OutfitsPage(Page("outfits", "Outfits"));
 
 			Kit.Set(menus, "m_TitleLabel", title);
 			Kit.Set(menus, "m_Pages", PageList(defs));

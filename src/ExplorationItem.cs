@@ -202,7 +202,7 @@ public class ExplorationItem : GodActionInputController, ITapInteractable
             // resetting it each frame would restart the easing.
             transform.position = Vector3.SmoothDamp(transform.position, endPosition, ref currentVel, smoothTime, Mathf.Infinity, Time.deltaTime);
             yield return null;
-        } while (MathHelper.AreAlmostEqual(transform.position, endPosition, 0.1f) == false && InputManager.Instance.IsTapped() == false);
+        } while (MathHelper.AreAlmostEqual(transform.position, endPosition, 0.1f) == false && InputManager.Instance.IsTapped(0, false) == false);
 
         // Waiting one frame keeps the tap that may have ended the flight from also counting as the
         // dismiss tap below.
@@ -224,7 +224,7 @@ public class ExplorationItem : GodActionInputController, ITapInteractable
         }
 
         //  wait for tap
-        while (InputManager.Instance.IsTapped() == false)
+        while (InputManager.Instance.IsTapped(0, false) == false)
         {
             yield return null;
         }

@@ -27,7 +27,8 @@ namespace Game.Tests
 
 			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i)).ToList();
 			Assert.Equal(new[] { LevelScenes.Level, LevelScenes.GlobalScene, LevelScenes.DesignScene, LevelScenes.ArtScene }, scenes.Select(x => x.name));
-			Assert.All(scenes[0].GetRootGameObjects(), g => Assert.True(g.activeSelf, g.name + " hidden"));
+			// ScenesManager shows every root again; LevelController then hides the sections after the current one.
+			Assert.All(scenes[0].GetRootGameObjects().Where(g => g.name != "Section1"), g => Assert.True(g.activeSelf, g.name + " hidden"));
 			Assert.Equal(standalone, GameManager.Instance.IsInStandaloneLevelTestMode);
 
 			var lc = MonoSingleton<LevelController>.Instance;

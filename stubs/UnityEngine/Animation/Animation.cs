@@ -16,7 +16,7 @@ namespace UnityEngine
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			var c = clip;
-			if (clip.name != newName) { c = EngineHost.CreateClip(newName, clip.length, clip.isLooping); c.events = clip.events; }
+			if (clip.name != newName) { c = EngineHost.CreateClip(newName, clip.length, clip.isLooping); c.events = clip.events; c.m_Curves.AddRange(clip.m_Curves); }
 			m_Clips.RemoveAll(x => x != null && x.name == newName);
 			m_Clips.Add(c);
 			m_States.Remove(newName);
@@ -57,7 +57,29 @@ namespace UnityEngine
 				if (!s.m_Playing) continue;
 				s.time += Time.deltaTime * s.speed;
 				if (s.clip.isLooping) { if (s.length > 0f) s.time = ((s.time % s.length) + s.length) % s.length; }
-				else if (s.time >= s.length && s.speed > 0f || s.time <= 0f && s.speed < 0f) { s.m_Playing = false; s.time = 0f; }
+				Sample(s.clip, Mathf.Clamp(s.time, 0f, s.length));
+				if (!s.clip.isLooping && (s.time >= s.length && s.speed > 0f || s.time <= 0f && s.speed < 0f)) { s.m_Playing = false; s.time = 0f; }
+			}
+		}
+
+		// Writes the clip's curves at time t into the animated fields (a bool field is true where the curve is not 0).
+		void Sample(AnimationClip clip, float t)
+		{
+			foreach (var (path, type, property, curve) in clip.m_Curves)
+			{
+				Transform target = string.IsNullOrEmpty(path) ? transform : transform.Find(path);
+				Component c = target != null ? target.GetComponent(type) : null;
+				if (c == null) continue;
+				float v = curve.Evaluate(t);
+				for (System.Type ty = c.GetType(); ty != null; ty = ty.BaseType)
+				{
+					var f = ty.GetField(property, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+					if (f == null) continue;
+					if (f.FieldType == typeof(bool)) f.SetValue(c, v != 0f);
+					else if (f.FieldType == typeof(int)) f.SetValue(c, Mathf.RoundToInt(v));
+					else f.SetValue(c, v);
+					break;
+				}
 			}
 		}
 	}

@@ -199,14 +199,8 @@ namespace UnityEngine
 		{
 			foreach (var tr in m_Controller.m_Transitions)
 			{
-				if (tr.Param == 0 || (tr.From != null && tr.From != m_State) || (tr.From == null && tr.To == m_State)) continue;
-				bool ok;
-				if (tr.Value == null) ok = m_Triggers.Contains(tr.Param);
-				else if (tr.Value is bool bv) ok = GetBool(tr.Param) == bv;
-				else if (tr.Value is int iv) ok = GetInteger(tr.Param) == iv;
-				else ok = GetFloat(tr.Param) > Convert.ToSingle(tr.Value);
-				if (!ok) continue;
-				if (tr.Value == null) m_Triggers.Remove(tr.Param);
+				if (tr.AtEnd || (tr.From != null && tr.From != m_State) || (tr.From == null && tr.To == m_State)) continue;
+				if (!Holds(tr)) continue;
 				return tr.To;
 			}
 			// A trigger named like a state enters it.
@@ -218,6 +212,19 @@ namespace UnityEngine
 				if (s != m_State) return s;
 			}
 			return null;
+		}
+
+		// A transition's condition (none: always); a trigger that it takes is consumed.
+		bool Holds(RuntimeAnimatorController.Transition tr)
+		{
+			if (tr.Param == 0) return true;
+			bool ok;
+			if (tr.Value == null) ok = m_Triggers.Contains(tr.Param);
+			else if (tr.Value is bool bv) ok = GetBool(tr.Param) == bv;
+			else if (tr.Value is int iv) ok = GetInteger(tr.Param) == iv;
+			else ok = GetFloat(tr.Param) > Convert.ToSingle(tr.Value);
+			if (ok && tr.Value == null) m_Triggers.Remove(tr.Param);
+			return ok;
 		}
 
 		void FireEvents(State s, float from, float to)
@@ -290,7 +297,7 @@ namespace UnityEngine
 			{
 				State target = null;
 				foreach (var tr in m_Controller.m_Transitions)
-					if (tr.Param == 0 && tr.From == s) { target = tr.To; break; }
+					if (tr.AtEnd && tr.From == s && Holds(tr)) { target = tr.To; break; }
 				target = target ?? DefaultState();
 				if (target != null && target != s) Enter(target, 0f);
 			}

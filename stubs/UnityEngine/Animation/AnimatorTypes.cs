@@ -51,7 +51,7 @@ namespace UnityEngine
 			public AnimationClip Clip;
 			public List<(float t, string method, object arg)> Events = new List<(float, string, object)>();
 		}
-		internal class Transition { public State From, To; public int Param; public object Value; }
+		internal class Transition { public State From, To; public int Param; public object Value; public bool AtEnd; }
 
 		internal readonly List<State> m_States = new List<State>();
 		internal readonly Dictionary<string, StateMachineBehaviour[]> m_Machines = new Dictionary<string, StateMachineBehaviour[]>();

@@ -70,12 +70,13 @@ namespace UnityEngine
 
 		// from null: from any state (never to itself). param null: leaves `from` when it finishes.
 		// value null: param is a trigger (consumed); bool/int: equals; float: param greater than value.
-		public static void AddTransition(RuntimeAnimatorController c, string from, string to, string param, object value = null)
+		// atEnd: a transition with exit time: taken when `from` finishes and its condition holds (the first such wins).
+		public static void AddTransition(RuntimeAnimatorController c, string from, string to, string param, object value = null, bool atEnd = false)
 		{
 			c.m_Transitions.Add(new RuntimeAnimatorController.Transition
 			{
 				From = from == null ? null : Find(c, from), To = Find(c, to),
-				Param = param == null ? 0 : Animator.StringToHash(param), Value = value,
+				Param = param == null ? 0 : Animator.StringToHash(param), Value = value, AtEnd = param == null || atEnd,
 			});
 		}
 
@@ -96,7 +97,7 @@ namespace UnityEngine
 
 		static State Find(RuntimeAnimatorController c, string name)
 		{
-			State s = c.FindState(name);
+			State s = c.FindState(name) ?? c.FindState(name.Replace('/', '.'));
 			if (s == null) throw new System.ArgumentException("No state '" + name + "' in controller " + c.name);
 			return s;
 		}

@@ -1,4 +1,4 @@
-// Stand-in for the engine's AudioSource and AudioClip: records what would play; nothing is heard.
+// Stand-in for the engine's AudioSource and AudioClip: records and prints what would play; nothing is heard.
 namespace UnityEngine
 {
 	public class AudioClip : Object
@@ -33,6 +33,7 @@ namespace UnityEngine
 			m_Playing = m_Clip != null;
 			m_Paused = false;
 			m_Time = 0f;
+			if (m_Playing) EngineHost.Print(string.Format(System.Globalization.CultureInfo.InvariantCulture, "audio: {0} plays {1} at pitch {2:0.###}", name, m_Clip.name, m_Pitch));
 		}
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 		public void Stop() { m_Playing = m_Paused = false; m_Time = 0f; }

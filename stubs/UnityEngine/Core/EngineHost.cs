@@ -583,7 +583,7 @@ namespace UnityEngine
 			RunCoroutines(false);
 			RunInvokes();
 			foreach (var c in s_Components.ToArray())
-				if (!c.m_Destroyed && c.m_Live && !(c is MonoBehaviour))
+				if (!c.m_Destroyed && c.m_Live && (!(c is MonoBehaviour) || c is EventSystems.UIBehaviour))
 					try { c.Internal_FrameUpdate(); } catch (Exception e) { Report(e); }
 			ForEachStarted(m => m.LateUpdate);
 			RunCoroutines(true);

@@ -1,0 +1,99 @@
+// Host: the exploration items as the editor saved them: the ExplorationItemData assets (the memories under
+// Resources "Memories", a gem beside them), the items placed in a level's section (a memory on a cube, a gem
+// behind a waterfall that GodInteractableWrapper guards), and the HUD's item text and anchor.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public static class CollectibleSection
+	{
+		// The memory assets, in Resources "Memories" (made again after each EngineHost.Reset()).
+		static ExplorationItemData s_ForestMemory, s_MountainMemory, s_WaterfallGem;
+
+		// Where the items sit in section 0 (grid points on the cubes' tops).
+		public static readonly Vector3 MemoryCube = new Vector3(2, 0, 2);
+		public static readonly Vector3 GemCube = new Vector3(3, 0, 2);
+
+		public static void RegisterResources()
+		{
+			s_ForestMemory = Data("Memory_Forest", ExplorationItemData.ExplorationItemDataType.MEMORY_FRAGMENT, "MEM_FOREST");
+			s_MountainMemory = Data("Memory_Mountain", ExplorationItemData.ExplorationItemDataType.MEMORY_FRAGMENT, "MEM_MOUNTAIN");
+			s_WaterfallGem = Data("Gem_Waterfall", ExplorationItemData.ExplorationItemDataType.GEM, "GEM_WATERFALL");
+			EngineHost.RegisterResource("Memories/" + s_ForestMemory.name, s_ForestMemory);
+			EngineHost.RegisterResource("Memories/" + s_MountainMemory.name, s_MountainMemory);
+		}
+
+		// An item asset: its type, localized name and description (keys <loc>_NAME, <loc>_DESC), and the model
+		// shown in the HUD and the memories gallery (it turns while selected there).
+		static ExplorationItemData Data(string name, ExplorationItemData.ExplorationItemDataType type, string loc)
+		{
+			var data = Kit.New<ExplorationItemData>(name);
+			var model = EngineHost.CreatePrefab(name + "Model", go =>
+			{
+				go.AddComponent<MeshRenderer>();
+				Kit.Add<RotateObjectOverTime>(go).enabled = false;
+			});
+			Kit.Set(data, "m_ExplorationItemRepresentation", model);
+			Kit.Set(data, "m_Type", type);
+			Kit.Set(data, "m_ItemName", new LocalizedString(loc + "_NAME"));
+			Kit.Set(data, "m_Description", new LocalizedString(loc + "_DESC"));
+			return data;
+		}
+
+		// The collectibles of a level's section 0: the forest memory and the covered gem in W01_L01, the
+		// mountain memory in W02_L01.
+		public static void Build(string level, Transform section)
+		{
+			if (level == "W01_L01")
+			{
+				Item("Memory_Forest", section, MemoryCube, s_ForestMemory, null);
+				// The gem sits behind a waterfall (a plain mesh, no collider): the cover keeps it from being picked.
+				var hideout = Kit.Go("WaterfallHideout", section);
+				var fall = Kit.Go("Waterfall", hideout.transform, OnTop(GemCube) + new Vector3(0, 0, -1.2f) - section.position);
+				fall.AddComponent<MeshRenderer>();
+				var wrapper = Kit.Add<GodInteractableWrapper>(hideout, ("m_Cover", fall));
+				Item("Gem_Waterfall", hideout.transform, GemCube, s_WaterfallGem, wrapper);
+			}
+			else if (level == "W02_L01")
+				Item("Memory_Mountain", section, MemoryCube, s_MountainMemory, null);
+		}
+
+		static Vector3 OnTop(Vector3 grid) { return new Vector3(grid.x * 2, grid.y * 2 + 1.5f, grid.z * 2); }
+
+		// An item on a cube's top: a tap collider (OnMouseUpAsButton), its mesh, and ExplorationItem.
+		static void Item(string name, Transform parent, Vector3 grid, ExplorationItemData data, GodInteractableWrapper cover)
+		{
+			var go = Kit.Go(name, parent);
+			go.transform.position = OnTop(grid);
+			go.AddComponent<BoxCollider>().size = Vector3.one;
+			Kit.Go("Mesh", go.transform).AddComponent<MeshRenderer>();
+			Kit.Add<ExplorationItem>(go, ("m_ExplorationItemData", data), ("m_HidingContainer", cover), ("m_VerticalOffset", 0.5f));
+		}
+
+		// The HUD's item text (name and description, faded in and out by its Animator) and the anchor the
+		// item's model is shown at; added to HUD.m_UIDictionary.
+		public static void AddHUDElements(Transform hud, StringGameObjectDictionary ui)
+		{
+			var container = Kit.Go("ExplorationItemText", hud);
+			var c = EngineHost.CreateController("ExplorationItemText");
+			EngineHost.DefineState(c, "Hidden", 1f, null, true);
+			EngineHost.DefineState(c, "ExplorationItemTextFadeIn", 0.5f);
+			EngineHost.HoldAtEnd(c, "ExplorationItemTextFadeIn");
+			EngineHost.DefineState(c, "ExplorationItemTextFadeOut", 0.5f);
+			EngineHost.SetDefaultState(c, "Hidden");
+			container.AddComponent<Animator>().runtimeAnimatorController = c;
+			var name = Kit.Go("Name", container.transform).AddComponent<Text>();
+			name.font = Scenes.TitleFont;
+			name.fontSize = 40;
+			var desc = Kit.Go("Description", container.transform).AddComponent<Text>();
+			desc.font = Scenes.MainFont;
+			desc.fontSize = 24;
+			ui["explorationItemTextContainer"] = container;
+			ui["explorationItemName"] = name.gameObject;
+			ui["explorationItemDescription"] = desc.gameObject;
+			ui["explorationItemAnchor"] = Kit.Go("ExplorationItemAnchor", hud);
+		}
+	}
+}

@@ -1,0 +1,113 @@
+// Host: the levels in TimelineManager's list, each with its sections as the editor saved them in the level's
+// main scene: section 0 is LevelScenes' grid (player and companion on its start) with an exit cube that ends
+// it; section 1 a short strip of cubes off to the side. Also the loading screen's background per world.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Host
+{
+	public static class Levels
+	{
+		// A level: its name ("W<world>_L<level>", as TimelineManager reads the world from it), the builders of
+		// its sections (each makes one Section root in the main scene), and the exploration items placed in it.
+		public class Level
+		{
+			public string Name;
+			public System.Action[] Sections;
+			public int Gems, MemoryFragments;
+		}
+
+		public static readonly Level[] All =
+		{
+			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 2, MemoryFragments = 1 },
+			new Level { Name = "W01_L02", Sections = new System.Action[] { FirstSection, () => Strip(1, 4) }, Gems = 3 },
+			new Level { Name = "W02_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 1, MemoryFragments = 1 },
+		};
+
+		public static List<string> Names() { return All.Select(l => l.Name).ToList(); }
+
+		// ExplorationItemManager.m_ItemsPlacedPerLevel, in the order of the level list.
+		public static List<ExplorationItemManager.ItemsCount> ItemsPlaced()
+		{
+			return All.Select(l => new ExplorationItemManager.ItemsCount { Gems = l.Gems, MemoryFragments = l.MemoryFragments }).ToList();
+		}
+
+		// Where the exit of section 0 is (beside LevelScenes' grid), and where section 1 starts (grid x).
+		public static readonly Vector3 Exit = new Vector3(4, 0, 1);
+		public const int StripX = 10;
+
+		public static void BuildSections(string level)
+		{
+			foreach (var build in All.First(l => l.Name == level).Sections) build();
+			CollectibleSection.Build(level, GameObject.Find("Section0").transform);
+		}
+
+		// The loading screen's background for each world (Resources "LoadingScreenBackgrounds/World<N>"): blank placeholders.
+		public static void RegisterResources()
+		{
+			foreach (int world in All.Select(l => TimelineManager.GetWorldIndexFromLevelName(l.Name, 0)).Distinct())
+			{
+				var sprite = Kit.New<Sprite>("World" + world);
+				EngineHost.RegisterResource("LoadingScreenBackgrounds/World" + world, sprite);
+			}
+		}
+
+		// The HUD's rate-us panel (hidden until TimelineManager shows it): its three buttons call RateUs.
+		public static GameObject BuildRateUs(Transform hud)
+		{
+			var go = Kit.Ui("RateUs", hud);
+			go.SetActive(false);
+			var rate = go.AddComponent<RateUs>();
+			Scenes.Label("Message", go.transform, "UI_RateUs_Message", true);
+			Scenes.Btn("Rate", go.transform, "UI_RateUs", rate, "Rate");
+			Scenes.Btn("NotNow", go.transform, "UI_NotNow", rate, "NotNow");
+			Scenes.Btn("Never", go.transform, "UI_Never", rate, "Never");
+			return go;
+		}
+
+		// LevelScenes' grid section, and the cube beside it whose checkpoint ends the section.
+		static void FirstSection()
+		{
+			LevelScenes.BuildSection();
+			var section = GameObject.Find("Section0");
+			Cube(section.transform, Exit, CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
+		}
+
+		// Section `index`: a row of `length` cubes at grid x = StripX.., z = 1; the first is its start, the last its end.
+		static void Strip(int index, int length)
+		{
+			var section = Kit.Go("Section" + index);
+			Kit.Add<SnapToGrid>(section);
+			Kit.Add<Section>(section, ("m_Index", index), ("m_VisibleSectionList", new List<int>()));
+			for (int i = 0; i < length; i++)
+				Cube(section.transform, new Vector3(StripX + i, 0, 1),
+					i == 0 ? CheckpointTrigger.Sequence.SECTION_START : i == length - 1 ? CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL : CheckpointTrigger.Sequence.NONE);
+
+			// The camera anchor: its volume covers the strip, its point is where the camera sits.
+			var center = new Vector3((StripX + (length - 1) / 2f) * 2, 1, 2);
+			var anchor = Kit.Go("CameraAnchor", section.transform, center);
+			var vol = anchor.AddComponent<BoxCollider>();
+			vol.isTrigger = true;
+			vol.size = new Vector3(length * 2 + 2, 6, 6);
+			var point = Kit.Go("CameraPoint", anchor.transform);
+			point.transform.position = center + new Vector3(0, 14, -10);
+			point.transform.LookAt(center);
+			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+		}
+
+		// A navigation cube at a grid point (2 units a side), with a checkpoint on its top face unless NONE.
+		static GameObject Cube(Transform section, Vector3 c, CheckpointTrigger.Sequence checkpoint)
+		{
+			var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, section, new Vector3(c.x * 2, c.y * 2, c.z * 2) - section.position);
+			cube.layer = LayerMask.NameToLayer("Tile");
+			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+			Kit.Add<SnapToGrid>(cube);
+			Kit.Add<NavigationCube>(cube);
+			Kit.Add<InTilePositioning>(cube);
+			if (checkpoint != CheckpointTrigger.Sequence.NONE)
+				Kit.Add<CheckpointTrigger>(cube, ("m_Type", checkpoint), ("m_Face", NavigationCube.Direction.UP));
+			return cube;
+		}
+	}
+}
