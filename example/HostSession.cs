@@ -195,8 +195,14 @@ namespace Host
 		{
 			var go = Find(path, false);
 			if (go == null) { Write("not found (or inactive): " + path); return; }
+			// A click is a touch, as on the device: down on the button's frame, released the next
+			// (at the screen's top-left corner, away from the scene behind the buttons).
+			var corner = new Vector2(1, Screen.height - 1);
+			Pointer(TouchPhase.Began, corner);
 			bool ok = EngineHost.ClickUI(go);
 			Write(ok ? "clicked " + path : "click not taken: " + path);
+			EngineHost.Step();
+			Pointer(TouchPhase.Ended, corner);
 			EngineHost.Step();
 		}
 

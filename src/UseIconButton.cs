@@ -33,6 +33,7 @@ public class UseIconButton : MonoBehaviour
 	// Runtime
 
 	private static bool s_HasAnIconBeenUsedThisTurn;
+	private static int s_ReleaseReadFrame = -1;
 
 	/********************* Getters & Setters *********************/
 
@@ -43,19 +44,28 @@ public class UseIconButton : MonoBehaviour
 
 	/// <summary>
 	/// Set when a tap went to an icon or a HUD button, so the same tap does not also move the
-	/// player. It belongs to that touch: it reads false again once no finger is down.
+	/// player. It belongs to that touch: it reads false again once no finger is down, or after
+	/// the frame in which that touch was read as released.
 	/// </summary>
 	public static bool HasAnIconBeenUsedThisTurn
 	{
 		get
 		{
-			if (s_HasAnIconBeenUsedThisTurn && Input.touchCount == 0)
+			if (s_HasAnIconBeenUsedThisTurn && (Input.touchCount == 0 || (s_ReleaseReadFrame >= 0 && s_ReleaseReadFrame < Time.frameCount)))
 			{
 				s_HasAnIconBeenUsedThisTurn = false;
 			}
+			if (s_HasAnIconBeenUsedThisTurn && s_ReleaseReadFrame < 0 && Input.GetTouch(0).phase == TouchPhase.Ended)
+			{
+				s_ReleaseReadFrame = Time.frameCount;
+			}
 			return s_HasAnIconBeenUsedThisTurn;
 		}
-		set { s_HasAnIconBeenUsedThisTurn = value; }
+		set
+		{
+			s_HasAnIconBeenUsedThisTurn = value;
+			s_ReleaseReadFrame = -1;
+		}
 	}
 
 	/********************* Methods *********************/
@@ -66,6 +76,7 @@ public class UseIconButton : MonoBehaviour
 	public static void ResetRuntime()
 	{
 		s_HasAnIconBeenUsedThisTurn = false;
+		s_ReleaseReadFrame = -1;
 	}
 
 	/// <summary>
