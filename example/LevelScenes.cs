@@ -86,7 +86,7 @@ namespace Host
 
 			// Registered by their path under Assets (the level itself is loaded by its bare name).
 			// Every level of Levels.All has its own folder with its main, design and art scenes.
-			foreach (var level in LevelNames)
+			foreach (var level in LevelNames.Concat(Levels.Labs.Select(l => l.Name)))
 			{
 				var folder = "Levels/" + level + "/";
 				EngineHost.RegisterScene(folder + level, () => BuildMain(level));
@@ -267,14 +267,17 @@ namespace Host
 		}
 
 		// ---------------------------------------------------------------- the section (main scene)
-		internal static void BuildSection()
+		internal static void BuildSection() { BuildSection(Cubes); }
+
+		// Section 0 on the given cubes (the start cube among them), with the player and the companion on its start.
+		internal static GameObject BuildSection(IEnumerable<Vector3> cubes)
 		{
 			var section = Kit.Go("Section0");
 			Kit.Add<SnapToGrid>(section);
 			Kit.Add<Section>(section, ("m_Index", 0), ("m_VisibleSectionList", new List<int>()));
 
 			int tile = LayerMask.NameToLayer("Tile");
-			foreach (var c in Cubes)
+			foreach (var c in cubes)
 			{
 				var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, section.transform, new Vector3(c.x * 2, c.y * 2, c.z * 2));
 				cube.layer = tile;
@@ -299,6 +302,7 @@ namespace Host
 
 			BuildPlayer(section.transform);
 			BuildCompanion(section.transform);
+			return section;
 		}
 
 		static Vector3 OnTop(Vector3 grid) { return new Vector3(grid.x * 2, grid.y * 2 + 1, grid.z * 2); }

@@ -25,6 +25,13 @@ namespace Host
 			new Level { Name = "W02_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 1, MemoryFragments = 1 },
 		};
 
+		// Levels that are not in TimelineManager's list: each shows one job's mechanics, started on its own
+		// (GameManager's standalone-level mode): `dotnet run --project example -- <Name>`. Section 0 holds the
+		// player and the companion (LevelScenes.BuildSection).
+		public static readonly Level[] Labs =
+		{
+		};
+
 		public static List<string> Names() { return All.Select(l => l.Name).ToList(); }
 
 		// ExplorationItemManager.m_ItemsPlacedPerLevel, in the order of the level list.
@@ -39,7 +46,7 @@ namespace Host
 
 		public static void BuildSections(string level)
 		{
-			foreach (var build in All.First(l => l.Name == level).Sections) build();
+			foreach (var build in All.Concat(Labs).First(l => l.Name == level).Sections) build();
 			CollectibleSection.Build(level, GameObject.Find("Section0").transform);
 		}
 
