@@ -59,6 +59,8 @@ namespace Host
 					case "prefs": if (parts.Length > 2) SetPref(parts[1], parts[2]); else Prefs(); break;
 					case "mixer": Mixer(parts[1]); break;
 					case "inspect": Inspect(line.Substring(8).Trim()); break;
+					case "where": Where(parts[1]); break;
+					case "lasers": Lasers(); break;
 					case "call": Call(parts[1], parts[2], parts.Skip(3).Select(F).ToArray()); break;
 					case "platform": EngineHost.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), parts[1]); Write("platform " + Application.platform); break;
 					default: Write("unknown command: " + parts[0]); break;
@@ -141,6 +143,9 @@ namespace Host
 			for (int i = 0; i < 24; i++) { Pointer(TouchPhase.Stationary, pts[0]); EngineHost.Step(); }
 			for (int k = 1; k < pts.Count; k++)
 				for (int i = 1; i <= 4; i++) { Pointer(TouchPhase.Moved, Vector2.Lerp(pts[k - 1], pts[k], i / 4f)); EngineHost.Step(); }
+			// The path signs shown while the finger is still down (each over a step's origin cube).
+			var signs = UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name.StartsWith("PathSign")).Select(r => r.transform.position);
+			Write("path signs at " + string.Join(", ", signs.Select(p => string.Format(Inv, "({0:0.#}, {1:0.#}, {2:0.#})", p.x, p.y, p.z))));
 			Pointer(TouchPhase.Ended, pts[pts.Count - 1]);
 			EngineHost.Step();
 		}
@@ -178,6 +183,47 @@ namespace Host
 			if (status == m_LastLevelStatus) return;
 			m_LastLevelStatus = status;
 			foreach (var l in lines) Write(l);
+		}
+
+		// `where NAME`: an object found by its name wherever it is (entities move under the cube they stand on):
+		// its grid point, whether it is active, its fight skill's life and its animator's state.
+		void Where(string name)
+		{
+			var go = Roots().SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+			if (go == null) { Write("not found: " + name); return; }
+			var p = go.transform.position;
+			var f = go.transform.forward;
+			var skill = go.GetComponent<FightAndDeathSkill>();
+			var anim = go.GetComponentInChildren<Animator>(true);
+			var clip = anim != null && anim.isActiveAndEnabled ? anim.GetCurrentAnimatorClipInfo(0) : null;
+			Write(string.Format(Inv, "{0} at grid ({1:0.#}, {2:0.#}, {3:0.#}) facing ({4:0}, {5:0}){6}{7}{8}", name, p.x / 2f, (p.y - 1f) / 2f, p.z / 2f, f.x, f.z,
+				go.activeInHierarchy ? "" : " inactive", skill != null ? (skill.IsAlive ? " alive" : " dead") : "",
+				clip != null && clip.Length > 0 ? " in " + clip[0].clip.name : ""));
+		}
+
+		// `lasers`: each beam in use (LaserManager's map), in chain order: its source, start cell, direction, power,
+		// length, and the grid cells it crosses.
+		void Lasers()
+		{
+			var map = (System.Collections.IDictionary)Kit.Get(Singleton<LaserManager>.Instance, "m_LaserPathDict");
+			var beams = UnityEngine.Object.FindObjectsOfType<LaserBeam>().Where(b => b.OwnerLaserSource != null)
+				.OrderBy(b => b.OwnerLaserSource.name).ThenBy(b => b.StartWorldPosition.x * 1000 + b.StartWorldPosition.z).ToList();
+			if (beams.Count == 0) Write("no beam");
+			foreach (var b in beams)
+			{
+				var p = b.StartWorldPosition;
+				var cells = map.Contains(b) ? string.Join(" ", ((List<Vector3>)map[b]).Select(c => string.Format(Inv, "{0:0},{1:0},{2:0}", c.x, c.y, c.z))) : "";
+				Write(string.Format(Inv, "beam of {0} from ({1:0.#}, {2:0.#}) dir ({3:0}, {4:0}) power {5} length {6:0.#}: {7}", b.OwnerLaserSource.name,
+					p.x / 2f, p.z / 2f, b.Direction.x, b.Direction.z, b.PowerLevel, b.Scale, cells));
+			}
+			foreach (var boss in UnityEngine.Object.FindObjectsOfType<LaserBoss>())
+			{
+				var p = boss.transform.position;
+				var line = boss.GetComponentInChildren<VolumetricLines.VolumetricLineBehavior>();
+				var hit = ((GameObject)Kit.Get(boss, "m_HitGroundEffect")).transform.position;
+				Write(string.Format(Inv, "boss {0} at grid ({1:0.#}, {2:0.#}): beam down {3:0.#}, hits the ground at ({4:0.#}, {5:0.#}, {6:0.#})",
+					boss.name, p.x / 2f, p.z / 2f, -line.EndPos.y, hit.x, hit.y, hit.z));
+			}
 		}
 
 		static string Actor(string tag)

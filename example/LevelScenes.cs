@@ -25,12 +25,13 @@ namespace Host
 		// Grid of the one section, cubes at grid points (2 units a side): rows z = 0..2 of flat ground
 		// (x = 0..3); a step up at (3,1,0) (its top hides the top of (3,0,0), a blocked face); a wall two
 		// cubes high at (3,1..2,2); north of (1,0,2) a post to jump onto (1,0,3), ground (1,0,4), stairs
-		// (2,1,4) climbing east and their landing (3,1,4). The player starts at Start, the companion beside it.
-		public static readonly Vector3[] Cubes = BuildGrid();
+		// (2,1,4) climbing toward +x and their landing (3,1,4). The player starts at Start, the companion beside it.
+		// (Static fields are set in the order written: the grid is built after the points it names.)
 		public static readonly Vector3 Start = new Vector3(0, 0, 1);
 		public static readonly Vector3 CompanionStart = new Vector3(0, 0, 0);
 		public static readonly Vector3 JumpPost = new Vector3(1, 0, 3);
 		public static readonly Vector3 Stairs = new Vector3(2, 1, 4);
+		public static readonly Vector3[] Cubes = BuildGrid();
 
 		static Vector3[] BuildGrid()
 		{
@@ -52,9 +53,11 @@ namespace Host
 			const NavigationCube.ReachabilityType none = NavigationCube.ReachabilityType.NOT_REACHABLE;
 			if (c == JumpPost)
 				return new (string, object)[] { ("m_Up", NavigationCube.ReachabilityType.JUMP), ("m_East", none), ("m_West", none) };
+			// The cubes' compass: NORTH is +x, WEST is +z (NavigationCube.FACE_DIRECTIONS). The stairs climb toward +x,
+			// so their ground entry is the face toward -x, SOUTH.
 			if (c == Stairs)
-				return new (string, object)[] { ("m_Up", none), ("m_North", none), ("m_South", none), ("m_East", none),
-					("m_West", NavigationCube.ReachabilityType.STAIRS_GROUND_ENTRY) };
+				return new (string, object)[] { ("m_Up", none), ("m_North", none), ("m_East", none), ("m_West", none),
+					("m_South", NavigationCube.ReachabilityType.STAIRS_GROUND_ENTRY) };
 			return new (string, object)[0];
 		}
 
@@ -149,6 +152,7 @@ namespace Host
 			PlaceCamera(cam.transform);
 			var camera = cam.AddComponent<Camera>();
 			camera.fieldOfView = 50;
+			cam.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();	// copied by cinematic cameras
 			Kit.Add<GameCamera>(cam);
 
 			BuildHUD();
@@ -218,7 +222,20 @@ namespace Host
 			var mainMenu = Button(hud, "MainMenuButton");
 			var useIcons = Kit.Go("UseIconCanvas", hud.transform);
 			var counter = Kit.Go("CubesCounter", hud.transform);
-			Kit.Add<HUDCubesCounter>(counter, ("m_CubeIcons", Activator.CreateInstance(typeof(HUDCubesCounter).GetField("m_CubeIcons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType)));
+			// One icon per elemental cube ("<key>Counter", as CompanionAbilityController names them), hidden until counted.
+			var iconsField = typeof(HUDCubesCounter).GetField("m_CubeIcons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			var icons = (System.Collections.IList)Activator.CreateInstance(iconsField.FieldType);
+			foreach (var element in new[] { "fire", "water", "earth", "wind", "void", "hover" })
+			{
+				var iconGo = Kit.Go(element + "CubeIcon", counter.transform);
+				iconGo.AddComponent<Image>();
+				iconGo.SetActive(false);
+				var icon = Activator.CreateInstance(iconsField.FieldType.GetGenericArguments()[0]);
+				Kit.Set(icon, "Type", element + "CubeCounter");
+				Kit.Set(icon, "Icon", iconGo);
+				icons.Add(icon);
+			}
+			Kit.Add<HUDCubesCounter>(counter, ("m_CubeIcons", icons));
 			counter.SetActive(false);
 			var newOutfit = Kit.Go("NewOutfitUnlocked", hud.transform);
 			var wait = Button(hud, "WaitButton"); wait.SetActive(false);
@@ -230,18 +247,35 @@ namespace Host
 			call.GetComponent<AnimatedButton>().onClick.AddListener(callAction.OnClickCallLion);
 			var cinematic = Kit.Go("CinematicContainer", hud.transform);
 			cinematic.SetActive(false);
+			// The cinematic bars (their clip shows them played backward, hides them forward) and the skip button.
+			var bars = Kit.Go("CinematicBars", cinematic.transform);
+			bars.AddComponent<Animation>().AddClip(EngineHost.CreateClip("Cinematics", 0.5f), "Cinematics");
+			var skip = Kit.Ui("SkipButton", bars.transform);
+			skip.AddComponent<Image>();
+			skip.GetComponent<RectTransform>().sizeDelta = new Vector2(160, 80);
+			skip.AddComponent<AnimatedButton>().onClick.AddListener(Kit.Add<ButtonAction>(skip).OnClickSkipCutscene);
+			Kit.Add<CinematicBars>(bars, ("SkipCinematicButton", skip));
 
-			// The speech box starts hidden (its Awake hides it too when first shown).
+			// The speech box is saved shown: its Awake hides it (and must run before the first Show); its box holds the
+			// portrait and the text, with a portrait for each speaker that the lines' tags name.
 			var speech = Kit.Go("Speechbox", hud.transform);
-			speech.SetActive(false);
-			var speechText = Text(Kit.Go("Text", speech.transform), "", 24);
-			var speechBox = Kit.Add<CinematicSpeechbox>(speech, ("m_TextLabel", speechText), ("m_MainContainer", speech));
+			var box = Kit.Go("Box", speech.transform);
+			var portrait = Kit.Ui("Portrait", box.transform).AddComponent<Image>();
+			var speechText = Text(Kit.Ui("Text", box.transform), "", 24);
+			speechText.rectTransform.sizeDelta = new Vector2(900, 160);
+			var speakers = new List<CinematicSpeechbox.Character> {
+				new CinematicSpeechbox.Character { CharacterID = "Lion", CharacterType = DialogCharacter.CharacterType.PLAYER, Sprite = Kit.New<Sprite>("PortraitLion") },
+				new CinematicSpeechbox.Character { CharacterID = "Eden", CharacterType = DialogCharacter.CharacterType.COMPANION, Sprite = Kit.New<Sprite>("PortraitEden") },
+			};
+			var speechBox = Kit.Add<CinematicSpeechbox>(speech, ("m_TextLabel", speechText), ("m_MainContainer", box),
+				("m_CharacterImage", portrait), ("m_Characters", speakers));
 
 			var ui = new StringGameObjectDictionary
 			{
 				{ "curtain", curtain }, { "restartSection", restart }, { "gotoMainMenu", mainMenu },
 				{ "useIconCanvas", useIcons }, { "cubesCounter", counter }, { "newOutfitUnlocked", newOutfit },
 				{ "wait", wait }, { "call", call }, { "cinematicContainer", cinematic }, { "levelIntro", intro },
+				{ "skipCinematic", skip },
 				{ "rateUs", Levels.BuildRateUs(hud.transform) },
 			};
 			CollectibleSection.AddHUDElements(hud.transform, ui);
@@ -312,6 +346,10 @@ namespace Host
 			var p = Kit.Go("Player", section, OnTop(Start));
 			p.tag = "Player";
 			p.layer = LayerMask.NameToLayer("Actor");
+			// Its body: plates and bogs (TriggerController) take the entity's collider, and their trigger volumes meet it.
+			var body = p.AddComponent<BoxCollider>();
+			body.center = new Vector3(0, 1, 0);
+			body.size = new Vector3(1, 2, 1);
 			Kit.Add<SkinController>(p, ("m_SkinType", SkinManager.SkinType.Player));
 			Kit.Add<FightAndDeathSkill>(p, ("m_UnitType", FightAndDeathSkill.UnitType.PLAYER));
 			Kit.Add<PlayerEntity>(p);
@@ -387,6 +425,9 @@ namespace Host
 			var useItem = new PlayerUseItemState();
 			foreach (var s in new[] { "UseSwitch", "UseButton", "PickupItem", "PickupItemInPocket", "SwapItem", "GiveFuelRod", "GiveGateKey", "GiveBrokenLever" })
 				EngineHost.DefineState(c, s, 1f, null, false, useItem);
+			// The lever or button is worked half-way through the clip (PlayerAnimEventReceiver.OnTriggerUseUsable).
+			foreach (var s in new[] { "UseSwitch", "UseButton" })
+				EngineHost.AddAnimationEvent(c, s, 0.5f, "OnTriggerUseUsable");
 			EngineHost.DefineState(c, "UseTeleporter", 1f, "UseTeleporter", false, new PlayerShowHideTeleportIconState());
 			EngineHost.DefineState(c, "CallCompanionWithTeleporter", 1f, "UseTeleporter", false, new PlayerShowHideTeleportIconState());
 			EngineHost.AddAnimationEvent(c, "CallCompanionWithTeleporter", 0.5f, "OnTeleportCompanion");
@@ -398,8 +439,11 @@ namespace Host
 			var carried = new PlayerCarriedByCompanionState();
 			EngineHost.DefineState(c, "StartBeingCarried", 1f, null, false, carried);
 			EngineHost.DefineState(c, "StopBeingCarried", 1f, null, false, carried);
-			EngineHost.DefineState(c, "Die", 2f, "Dead", false, new PlayerDieState());
-			EngineHost.HoldAtEnd(c, "Die");
+			// The death clip (its end completes the death: PlayerDieState) ends in the Dead-tagged pose, held.
+			EngineHost.DefineState(c, "Die", 2f, null, false, new PlayerDieState());
+			EngineHost.DefineState(c, "Dead", 1f, "Dead", false, new PlayerDieState());
+			EngineHost.HoldAtEnd(c, "Dead");
+			EngineHost.AddTransition(c, "Die", "Dead", null);
 			EngineHost.SetDefaultState(c, "Idle");
 
 			// Initialize (set on each section load) re-enters Idle from any state, Idle itself included
@@ -476,6 +520,7 @@ namespace Host
 				EngineHost.DefineState(c, machine + "/" + dir + "StairStep", step, null, false, stairs);
 				EngineHost.SetRootMotion(c, machine + "/" + dir + "StairStep", new Vector3(0, dy, 1) / step, Vector3.zero);
 				EngineHost.AddAnimationEvent(c, machine + "/" + dir + "StairStep", 0f, "OnRootTranslationMode", 0);
+				EngineHost.AddAnimationEvent(c, machine + "/" + dir + "StairStep", 0f, "OnRootRotationMode", 1);	// faces the stairs, not the foot just passed
 				EngineHost.DefineState(c, dir + "StairIdle", 1f, null, true, stairs);
 				EngineHost.AddTransition(c, null, machine + "/StartWalk" + dir + "Stair", machine);
 				EngineHost.AddTransition(c, machine + "/StartWalk" + dir + "Stair", machine + "/" + dir + "StairStep", null);
@@ -511,15 +556,23 @@ namespace Host
 			EngineHost.DefineState(c, "Hack (Start)", 1f, null, false, new CompanionHackState());
 			EngineHost.DefineState(c, "Attack", 1f, null, false, new CompanionAttackState());
 			EngineHost.DefineState(c, "Hit", 1f, null, false, new CompanionHitState());
+			// A lethal hit goes on into the Dead-tagged death clip, whose end makes the companion ready to restart
+			// (CompanionHitState), then into the lying pose, held.
 			EngineHost.DefineState(c, "Die", 2f, "Dead", false, new CompanionHitState());
-			EngineHost.HoldAtEnd(c, "Die");
+			EngineHost.DefineState(c, "Dead", 1f);
+			EngineHost.HoldAtEnd(c, "Dead");
+			EngineHost.AddTransition(c, "Hit", "Die", null);
+			EngineHost.AddTransition(c, "Die", "Dead", null);
 			EngineHost.DefineState(c, "Pushed by Wind", 1f, null, false, new CompanionPushedByWindState());
 			EngineHost.DefineState(c, "Teleport", 1f);
 			EngineHost.DefineState(c, "Stuck", 1f);
 			EngineHost.DefineState(c, "Bounce Back", 0.6f);
 			EngineHost.DefineState(c, "Charge", 1f);
+			// Ability and Craft: the usable is used halfway through (OnUseUsable); leaving the state ends the action.
 			EngineHost.DefineState(c, "Ability", 1f, null, false, new CompanionAbilityState());
-			EngineHost.DefineState(c, "Craft", 1f);
+			EngineHost.AddAnimationEvent(c, "Ability", 0.5f, "OnUseUsable");
+			EngineHost.DefineState(c, "Craft", 1f, null, false, new CompanionAbilityState());
+			EngineHost.AddAnimationEvent(c, "Craft", 0.5f, "OnUseUsable");
 			EngineHost.SetDefaultState(c, "Idle");
 			EngineHost.AddTransition(c, null, "Idle", "Respawn");
 			return c;

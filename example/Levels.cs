@@ -30,6 +30,13 @@ namespace Host
 		// player and the companion (LevelScenes.BuildSection).
 		public static readonly Level[] Labs =
 		{
+			new Level { Name = "Lab_Lasers", Sections = new System.Action[] { LabLasers.Section0 } },
+			new Level { Name = "Lab_Abilities", Sections = new System.Action[] { LabAbilities.Section0 } },
+			new Level { Name = "Lab_Water", Sections = new System.Action[] { LabWater.Section0 } },
+			new Level { Name = "Lab_Enemies", Sections = new System.Action[] { LabEnemies.Section0 } },
+			new Level { Name = "Lab_Cinematics", Sections = new System.Action[] { LabCinematics.Section0 } },
+			new Level { Name = "Lab_Mechanisms", Sections = new System.Action[] { LabMechanisms.Section0 } },
+			new Level { Name = "Lab_Push", Sections = new System.Action[] { LabPush.Section0 } },
 		};
 
 		public static List<string> Names() { return All.Select(l => l.Name).ToList(); }

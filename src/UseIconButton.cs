@@ -34,6 +34,8 @@ public class UseIconButton : MonoBehaviour
 
 	private static bool s_HasAnIconBeenUsedThisTurn;
 	private static int s_ReleaseReadFrame = -1;
+	private bool m_WasOutsideTurn;
+	private bool m_IsHiddenUntilNextTurn;
 
 	/********************* Getters & Setters *********************/
 
@@ -91,13 +93,14 @@ public class UseIconButton : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sends the icon's user to use the usable, and hides the icon until the visibility is updated
-	/// again.
+	/// Sends the icon's user to use the usable, and hides the icon until the next wait for the
+	/// player's move.
 	/// </summary>
 	public void ClickMe()
 	{
 		HasAnIconBeenUsedThisTurn = true;
 		SetIconVisible(false);
+		m_IsHiddenUntilNextTurn = true;
 
 		UsableEntity useable = GetComponent<UsableEntity>();
 		NavigationCube.Face useableFace = NavigationCube.GetCubeFaceOwningEntity(gameObject);
@@ -130,6 +133,25 @@ public class UseIconButton : MonoBehaviour
 	private void Start()
 	{
 		SetIconVisible(CanBeUsedNow());
+	}
+
+	/// <summary>
+	/// Outside a turn (the player's think, no inner turn running) the icon follows whether its user
+	/// can use the usable; once tapped it stays hidden until that wait begins again.
+	/// </summary>
+	private void Update()
+	{
+		TurnManager turnManager = MonoSingleton<TurnManager>.Instance;
+		bool isOutsideTurn = turnManager != null && turnManager.IsPlayerThinkingPhase && !turnManager.IsInnerPhase;
+		if (isOutsideTurn && !m_WasOutsideTurn)
+		{
+			m_IsHiddenUntilNextTurn = false;
+		}
+		if (isOutsideTurn && !m_IsHiddenUntilNextTurn)
+		{
+			SetIconVisible(CanBeUsedNow());
+		}
+		m_WasOutsideTurn = isOutsideTurn;
 	}
 
 	/// <summary>

@@ -67,5 +67,60 @@ namespace Game.Tests
 			Run(s, "tap 1 0 1", "run 2");
 			Assert.Equal(new Vector3(1, 0, 1), GridOf("Player"));
 		}
+
+		static string StateOf(string tag)
+		{
+			var clip = GameObject.FindGameObjectWithTag(tag).GetComponentInChildren<Animator>().GetCurrentAnimatorClipInfo(0);
+			return clip.Length > 0 ? clip[0].clip.name : "";
+		}
+
+		[Fact]
+		public void FarTap_TakesTheFirstStepOfTheAStarPath_AndTapsWorkAfterAHUDClick()
+		{
+			var s = HostSession.Start(LevelScenes.Level);
+			Run(s, "run 8");
+			// (2,0,1) is two cubes east of the start: the tap runs the first step of the A* path toward it.
+			Run(s, "tap 2 0 1", "run 0.2");
+			Assert.StartsWith("RunStart", StateOf("Player"));
+			Run(s, "run 2");
+			Assert.Equal(new Vector3(1, 0, 1), GridOf("Player"));
+			// A click on the HUD is a touch too; the next tap on the ground still moves the player.
+			Run(s, "click HUD/CallButton", "run 3", "tap 2 0 1", "run 2");
+			Assert.Equal(new Vector3(2, 0, 1), GridOf("Player"));
+		}
+
+		[Fact]
+		public void JumpAndStairs_TakeTheirOwnLinks()
+		{
+			var s = HostSession.Start(LevelScenes.Level);
+			Run(s, "run 8", "tap 1 0 1", "run 2", "tap 1 0 2", "run 2");
+			// The post (1,0,3) has a JUMP top: the step onto it is a jump.
+			Run(s, "swipe 1 0 2 1 0 3", "run 0.2");
+			Assert.Equal("Jump", StateOf("Player"));
+			Run(s, "run 2", "swipe 1 0 3 1 0 4", "run 2");
+			Assert.Equal(new Vector3(1, 0, 4), GridOf("Player"));
+			// Up the stairs (their ground entry faces the ground cube) and onto the landing.
+			Run(s, "tap 2 1 4", "run 0.2");
+			Assert.Equal("StartWalkUpStair", StateOf("Player"));
+			Run(s, "run 3");
+			Assert.Equal(LevelScenes.Stairs, GridOf("Player"));
+			Run(s, "tap 3 1 4", "run 3");
+			Assert.Equal(new Vector3(3, 1, 4), GridOf("Player"));
+			Assert.Equal(3f, PositionOf("Player").y, 1);	// on top of the landing (grid y 1)
+		}
+
+		[Fact]
+		public void DrawnPath_GivesSeveralSteps_WithPathSigns()
+		{
+			var s = HostSession.Start(LevelScenes.Level);
+			Run(s, "run 8", "tap 1 0 1", "run 2");
+			int turns = TurnManager.Instance.TurnCount;
+			string output = Run(s, "draw 1 0 1 1 0 2 2 0 2 2 0 1");
+			Assert.Contains("path signs at (2, 1.5, 2)", output);
+			Assert.Contains("(4, 1.5, 4)", output);
+			Run(s, "run 8");
+			Assert.Equal(new Vector3(2, 0, 1), GridOf("Player"));
+			Assert.Equal(turns + 3, TurnManager.Instance.TurnCount);
+		}
 	}
 }

@@ -127,7 +127,8 @@ namespace UnityEngine
 			m_DeltaRotation = Quaternion.identity;
 		}
 
-		internal override void Internal_OnDisable() { ResetRuntime(); }
+		// Deactivating the object resets the state; disabling the component only pauses it where it is.
+		internal override void Internal_OnDisable() { if (!gameObject.activeInHierarchy) ResetRuntime(); }
 
 		State DefaultState()
 		{
@@ -173,6 +174,8 @@ namespace UnityEngine
 						f.SetValue(c, f.GetValue(template));
 			c.name = template.name;
 			m_Clones[template] = c;
+			// A ScriptableObject's OnEnable runs as the instance is made (CompanionClimbState finds its entity there).
+			c.GetType().GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(c, null);
 			return c;
 		}
 

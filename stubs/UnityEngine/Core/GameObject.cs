@@ -98,9 +98,18 @@ namespace UnityEngine
 				foreach (var g in ch.m_GameObject.SelfAndDescendants(includeInactive)) yield return g;
 		}
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+		// The object searched from counts whatever its state (a script that hides its own object in Awake still
+		// finds its children's parts); below it, objects active in themselves.
+		IEnumerable<GameObject> SelfAndActiveSelfDescendants(bool includeInactive, bool root = true)
+		{
+			if (!includeInactive && !root && !m_ActiveSelf) yield break;
+			yield return this;
+			foreach (var ch in m_Transform.m_Children.ToArray())
+				foreach (var g in ch.m_GameObject.SelfAndActiveSelfDescendants(includeInactive, false)) yield return g;
+		}
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
-			foreach (var g in SelfAndDescendants(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; }
+			foreach (var g in SelfAndActiveSelfDescendants(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; }
 			return default;
 		}
 		public Component GetComponentInChildren(Type type, bool includeInactive = false)

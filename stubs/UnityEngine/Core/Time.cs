@@ -12,8 +12,10 @@ namespace UnityEngine
 		public static float timeScale { get; set; } = 1f;
 		internal static void Internal_Reset()
 		{
-			deltaTime = time = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = 0f;
-			frameCount = 0; timeScale = 1f;
+			// The clocks and the frame count go on across a reset, as they would in a running player,
+			// so a value a script keeps from an earlier session never matches a frame of this one.
+			deltaTime = unscaledDeltaTime = 0f;
+			timeScale = 1f;
 		}
 	}
 }

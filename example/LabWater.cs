@@ -1,0 +1,63 @@
+// Host: the lab level "Lab_Water" (job 13), as the editor would have saved it: LevelScenes' grid and, east of
+// it, a pit two cubes deep (floor cubes at grid y = -2) with a water gate that fills it a half cube a turn
+// up to the ground's top: a floating block in the pit rises with the water to ground level (a bridge), and
+// a unit at the bottom of the pit drowns once the water is over it.
+using UnityEngine;
+
+namespace Host
+{
+	public static class LabWater
+	{
+		public static readonly Vector3[] PitFloor = { new Vector3(4, -2, 1), new Vector3(5, -2, 1) };
+		public static readonly Vector3 Block = new Vector3(4, -1, 1);
+		public static readonly Vector3[] WaterCells = { new Vector3(5, -1, 1), new Vector3(5, 0, 1) };
+
+		public static void Section0()
+		{
+			var section = LevelScenes.BuildSection(LevelScenes.Cubes).transform;
+			foreach (var c in PitFloor) Cube(section, c);
+
+			// The water: its gate sits on the pit's floor (top of the floor cubes, world y -3); two tiles of
+			// rise at two steps a tile bring it to the ground's top (world y 1).
+			var root = Kit.Go("WaterRoot", section);
+			Kit.Add<SnapToGrid>(root);
+			foreach (var c in WaterCells)
+			{
+				var cell = Kit.Go("Water_" + c.x + "_" + c.y + "_" + c.z, root.transform);
+				cell.transform.position = c * 2;
+				Kit.Add<SnapToGrid>(cell);
+				Kit.Add<LockKeysOwner>(cell);
+				Kit.Add<WaterEntity>(cell);
+			}
+			var block = Cube(root.transform, Block);
+			block.name = "FloatingBlock";
+			Kit.Add<FloatingBlock>(block);
+
+			var gate = Kit.Go("WaterGate", section);
+			gate.transform.position = new Vector3(10, -3, 2);
+			gate.AddComponent<MeshRenderer>();
+			Kit.Add<WaterGate>(gate, ("m_WaterEntityRoot", root.GetComponent<WaterEntityRoot>() ?? Kit.Add<WaterEntityRoot>(root)),
+				("m_IsActive", true), ("m_MinTileHeight", 0f), ("m_MaxTileHeight", 2f), ("m_WaterDivision", 2));
+
+			// A unit at the bottom of the pit (an AI: the matrix lets water kill it).
+			var fish = Kit.Go("Unit", section);
+			fish.transform.position = new Vector3(10, -3, 2);
+			fish.layer = LayerMask.NameToLayer("Actor");
+			Kit.Add<NavigationCubeConnector>(fish);
+			Kit.Add<FightAndDeathSkill>(fish, ("m_UnitType", FightAndDeathSkill.UnitType.AI));
+		}
+
+		// A navigation cube at a grid point (2 units a side).
+		static GameObject Cube(Transform parent, Vector3 c)
+		{
+			var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, parent);
+			cube.transform.position = c * 2;
+			cube.layer = LayerMask.NameToLayer("Tile");
+			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+			Kit.Add<SnapToGrid>(cube);
+			Kit.Add<NavigationCube>(cube);
+			Kit.Add<InTilePositioning>(cube);
+			return cube;
+		}
+	}
+}

@@ -1,0 +1,35 @@
+// Tests of job 13 (water) on the lab level Lab_Water: an active water gate fills the pit a half cube a turn,
+// the floating block rises with it, and the unit at the bottom drowns.
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class WaterTests : GameTest
+	{
+		static GameObject Find(string path) { return HostSession.Find(path, true); }
+
+		[Fact]
+		public void Job13_TheGateRaisesTheWaterEachTurn_TheBlockFloatsUp_TheUnitDrowns()
+		{
+			var s = HostSession.Start("Lab_Water");
+			Run(s, "run 8");
+			var gate = Find("Section0/WaterGate").transform;
+			var block = Find("Section0/WaterRoot/FloatingBlock").transform;
+			var unit = Object.FindObjectsOfType<FightAndDeathSkill>();
+			Assert.Equal(-3f, gate.position.y, 2);
+			Run(s, "tap 1 0 1", "run 3");
+			Assert.Equal(-2f, gate.position.y, 2);
+			Run(s, "tap 2 0 1", "run 3", "tap 1 0 1", "run 3", "tap 2 0 1", "run 3");
+			Assert.Equal(1f, gate.position.y, 2);	// full: the ground's top
+			Assert.Equal(0f, block.position.y, 2);	// level with the ground
+			Assert.False(System.Array.Find(unit, f => f.name == "Unit").IsAlive);
+
+			// Full, the gate takes no more part in the turns: they go on, the water stays; the block bears the player.
+			Run(s, "tap 3 0 1", "run 3", "tap 4 0 1", "run 3");
+			Assert.Equal(1f, gate.position.y, 2);
+			Assert.Equal(new Vector3(4, 0, 1), NavigationCube.GetCubeFaceOwningEntity(GameObject.FindGameObjectWithTag("Player")).Cube.GridPosition);
+		}
+	}
+}
