@@ -113,6 +113,18 @@ namespace Host
 				("m_LocalSceneNames", new List<string> { level + "_Design" }),
 				("m_ArtSceneNames", new List<string> { level + "_Art" }));
 
+			// The level's turns and camera live with its sections (CinematicCharacter, CinematicContainer and
+			// SoundManager look for the sections and the GameCamera in TurnManager's scene).
+			Kit.Add<TurnManager>(Kit.Go("TurnManager"));
+			// The level camera, looking down at the grid from the south, as the section's anchor places it.
+			var cam = Kit.Go("GameCamera");
+			cam.tag = "MainCamera";
+			PlaceCamera(cam.transform);
+			var camera = cam.AddComponent<Camera>();
+			camera.fieldOfView = 50;
+			cam.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();	// copied by cinematic cameras
+			Kit.Add<GameCamera>(cam);
+
 			// The level's sections (Levels.cs): the first one is BuildSection's grid.
 			Levels.BuildSections(level);
 
@@ -125,7 +137,6 @@ namespace Host
 		{
 			Kit.Add<GlobalParameters>(Kit.Go("GlobalParameters"), ("m_CompanionAbilityUnlockCubeCount", new StringIntDictionary()));
 			Kit.Add<InputManager>(Kit.Go("InputManager"));
-			Kit.Add<TurnManager>(Kit.Go("TurnManager"));
 
 			var lc = Kit.Go("LevelController");
 			Kit.Add<LevelController>(lc);
@@ -145,15 +156,6 @@ namespace Host
 			AddSkinManager(Kit.Go("SkinManager"));
 			Kit.Add<ExplorationItemManager>(Kit.Go("ExplorationItemManager"), ("m_ItemsPlacedPerLevel", Levels.ItemsPlaced()));
 			Kit.Add<WaterEffectManager>(Kit.Go("WaterEffectManager"));
-
-			// The level camera, looking down at the grid from the south, as the section's anchor places it.
-			var cam = Kit.Go("GameCamera");
-			cam.tag = "MainCamera";
-			PlaceCamera(cam.transform);
-			var camera = cam.AddComponent<Camera>();
-			camera.fieldOfView = 50;
-			cam.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();	// copied by cinematic cameras
-			Kit.Add<GameCamera>(cam);
 
 			BuildHUD();
 		}
