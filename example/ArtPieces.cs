@@ -1,16 +1,41 @@
 // Host: the art scene's small set pieces, as the editor would have saved them under its art section: a rock
 // whose script turns it red, a windmill and a memory shard that turn, a viewer orbiting the windmill, a totem
 // and a chest whose Animator parameters follow curves of their legacy clips, a wind chime whose clip rings
-// its AudioSource, an outfit whose parts take custom colours, and a stone guardian whose animation events
-// play its sounds (steps by the material of the cube below, a stomp at a random pitch, a roar).
+// its AudioSource, and an outfit whose parts take custom colours.
+// Also the sound lab "Lab_Sound" (job 17): its design section holds a stone guardian whose animation events play
+// its sounds (steps by the material of the cube below, a stomp at a random pitch, a roar), a cube faced with
+// vines and a shallow pool (a water cell at the surface above a cube) for the player's footsteps.
 using UnityEngine;
 
 namespace Host
 {
 	public static class ArtPieces
 	{
-		// Grid point under the guardian (a cube of section 0).
+		// Grid point under the guardian, the vine-faced cube and the cube under the pool (cubes of section 0).
 		public static readonly Vector3 GuardianCube = new Vector3(2, 0, 2);
+		public static readonly Vector3 VineCube = new Vector3(1, 0, 1);
+		public static readonly Vector3 PoolCube = new Vector3(1, 0, 2);
+
+		public static void SoundSection0()
+		{
+			var section = LevelScenes.BuildSection(LevelScenes.Cubes).transform;
+			Kit.Set(section.Find(CubeName(VineCube)).GetComponent<NavigationCube>(), "m_UpMaterial", NavigationCube.MaterialType.VINE);
+			BuildGuardian(section);
+
+			// The pool: a water cell over the cube, its gate (never opened) holding the surface half a cube above the cube's top.
+			var pool = Kit.Go("Pool", section);
+			Kit.Add<SnapToGrid>(pool);
+			var cell = Kit.Go("Water", pool.transform);
+			cell.transform.position = (PoolCube + Vector3.up) * 2;
+			Kit.Add<SnapToGrid>(cell);
+			Kit.Add<LockKeysOwner>(cell);
+			Kit.Add<WaterEntity>(cell);
+			var gate = Kit.Go("PoolGate", section);
+			gate.transform.position = PoolCube * 2 + new Vector3(0, 1.5f, 0);
+			Kit.Add<WaterGate>(gate, ("m_WaterEntityRoot", Kit.Add<WaterEntityRoot>(pool)), ("m_MinTileHeight", 0f), ("m_MaxTileHeight", 0f));
+		}
+
+		static string CubeName(Vector3 c) { return "Cube_" + c.x + "_" + c.y + "_" + c.z; }
 
 		public static void Build(Transform section)
 		{
@@ -47,8 +72,6 @@ namespace Host
 			outfit.AddComponent<CustomColorsController>();
 			foreach (var part in new[] { "Body", "Hair" })
 				Piece(part, outfit.transform, Vector3.zero, Color.white).AddComponent<CustomColors>();
-
-			BuildGuardian(section);
 		}
 
 		// The guardian: AnimEventSoundPlayer with its sounds on the root; its model's Idle clip steps at 0.25
@@ -58,9 +81,9 @@ namespace Host
 			var g = Kit.Go("Guardian", section, new Vector3(GuardianCube.x * 2, GuardianCube.y * 2 + 1, GuardianCube.z * 2));
 			var roar = Sound(Kit.Go("Roar", g.transform), "GuardianRoar");
 			var stomp = Pitcher(g.transform, "Stomp", "GuardianStomp", 0.8f, 1.2f);
-			var stone = Pitcher(g.transform, "StepStone", "StepStone", 0.9f, 1.1f);
-			var vine = Pitcher(g.transform, "StepVine", "StepVine", 0.9f, 1.1f);
-			var water = Pitcher(g.transform, "StepWater", "StepWater", 0.9f, 1.1f);
+			var stone = Pitcher(g.transform, "GuardianStepStone", "StepStone", 0.9f, 1.1f);
+			var vine = Pitcher(g.transform, "GuardianStepVine", "StepVine", 0.9f, 1.1f);
+			var water = Pitcher(g.transform, "GuardianStepWater", "StepWater", 0.9f, 1.1f);
 			Kit.Add<AnimEventSoundPlayer>(g,
 				("m_SimpleSound", new StringAudioSourceDictionary { { "roar", roar } }),
 				("m_RandomizedSound", new StringRandomSoundPitcherDictionary { { "stomp", stomp } }),

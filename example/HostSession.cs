@@ -61,7 +61,6 @@ namespace Host
 					case "inspect": Inspect(line.Substring(8).Trim()); break;
 					case "where": Where(parts[1]); break;
 					case "lasers": Lasers(); break;
-					case "call": Call(parts[1], parts[2], parts.Skip(3).Select(F).ToArray()); break;
 					case "platform": EngineHost.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), parts[1]); Write("platform " + Application.platform); break;
 					default: Write("unknown command: " + parts[0]); break;
 				}
@@ -328,21 +327,6 @@ namespace Host
 			}
 			var audio = go.GetComponent<AudioSource>();
 			if (audio != null) Write(string.Format(Inv, "  audio {0}, pitch {1:0.###}", audio.isPlaying ? "playing" : "stopped", audio.pitch));
-		}
-
-		// `call PATH Component.Method [numbers]`: a public method that no script of the game calls (a designer's
-		// inspector button), on the component of that type on the object.
-		void Call(string path, string target, float[] args)
-		{
-			var go = Find(path, true);
-			int dot = target.LastIndexOf('.');
-			var comp = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == target.Substring(0, dot));
-			if (comp == null) { Write("no " + target + " at " + path); return; }
-			var m = comp.GetType().GetMethods().First(x => x.Name == target.Substring(dot + 1) && x.GetParameters().Length == args.Length);
-			try { m.Invoke(comp, args.Cast<object>().ToArray()); }
-			catch (System.Reflection.TargetInvocationException x) { throw x.InnerException; }
-			Write("called " + target + " on " + path);
-			EngineHost.Step();
 		}
 
 		void Prefs()

@@ -1,8 +1,10 @@
-// Host: the cinematics lab (job 15) as the editor would have saved it: two plates on the grid, each with a
-// CinematicHandler naming a cinematic scene; the CinematicManager that loads those scenes additively; and the
-// two cinematic scenes: a container (CinematicContainer and its Animator, whose animation events open the
-// speechbox), a cinematic camera, dialog camera anchors, and the player and companion stand-ins of the
-// cinematic (DialogCharacter, tagged CinematicEntity, named like their gameplay counterparts).
+// Host: the cinematics lab (job 15) as the editor would have saved it: plates with a CinematicHandler naming a
+// cinematic scene (in section 0: a dialog, and a cutscene that ends the level before its last section, section 1);
+// the CinematicManager that loads those scenes additively;
+// and the cinematic scenes: a container (CinematicContainer and its Animator, whose animation events open the
+// speechbox), a cinematic camera, dialog camera anchors, and the cinematic's player and companion (tagged
+// CinematicEntity, named like their gameplay counterparts): each a CinematicCharacter with its own skeleton and
+// skinned mesh, its part of the cinematic on its Animator, a SkinController and a DialogCharacter.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,9 +13,11 @@ namespace Host
 	public static class LabCinematics
 	{
 		public const string Talk = "Lab_Cinematics_Talk";	// a dialog, tapped through
-		public const string End = "Lab_Cinematics_End";		// a cutscene that ends the level
+		public const string Chapter = "Lab_Cinematics_Chapter";	// a cutscene that ends the level in section 0 (not the last)
 		public static readonly Vector3 TalkPlate = new Vector3(1, 0, 1);
-		public static readonly Vector3 EndPlate = new Vector3(2, 0, 1);
+		public static readonly Vector3 ChapterPlate = new Vector3(2, 0, 1);
+		// Section 1 (the last): a strip of three cubes at z = 1 from x = StripX, its start first.
+		public const int StripX = 10;
 
 		public static void Section0()
 		{
@@ -24,12 +28,41 @@ namespace Host
 			body.center = new Vector3(0, 0.5f, 0);
 			body.size = new Vector3(0.8f, 1f, 0.8f);
 			Plate(section.transform, TalkPlate, Talk);
-			Plate(section.transform, EndPlate, End);
+			Plate(section.transform, ChapterPlate, Chapter);
 			Kit.Add<CinematicManager>(Kit.Go("CinematicManager"));
 
 			EngineHost.RegisterScene(Talk, () => BuildCinematic(Talk, false,
 				new[] { (0.2f, "CINE_LAB_TALK_01;CINE_LAB_TALK_02"), (0.6f, "CINE_LAB_TALK_03") }));
-			EngineHost.RegisterScene(End, () => BuildCinematic(End, true, new[] { (0.3f, "CINE_LAB_END_01") }));
+			EngineHost.RegisterScene(Chapter, () => BuildCinematic(Chapter, true, new[] { (0.3f, "CINE_LAB_END_01") }));
+		}
+
+		// Section 1: the strip, its start cube first.
+		public static void Section1()
+		{
+			var section = Kit.Go("Section1");
+			Kit.Add<SnapToGrid>(section);
+			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int>()));
+			for (int i = 0; i < 3; i++)
+			{
+				var cube = Kit.Go("Cube_" + (StripX + i) + "_0_1", section.transform, new Vector3((StripX + i) * 2, 0, 2));
+				cube.layer = LayerMask.NameToLayer("Tile");
+				cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+				Kit.Add<SnapToGrid>(cube);
+				Kit.Add<NavigationCube>(cube);
+				Kit.Add<InTilePositioning>(cube);
+				if (i == 0)
+					Kit.Add<CheckpointTrigger>(cube, ("m_Type", CheckpointTrigger.Sequence.SECTION_START), ("m_Face", NavigationCube.Direction.UP));
+			}
+			var center = new Vector3((StripX + 1) * 2, 1, 2);
+			var anchor = Kit.Go("CameraAnchor", section.transform, center);
+			var vol = anchor.AddComponent<BoxCollider>();
+			vol.isTrigger = true;
+			vol.size = new Vector3(8, 6, 6);
+			anchor.layer = LayerMask.NameToLayer("Ignore Raycast");
+			var point = Kit.Go("CameraPoint", anchor.transform);
+			point.transform.position = center + new Vector3(0, 14, -10);
+			point.transform.LookAt(center);
+			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
 		}
 
 		// A plate on the top face of a cube: the player stepping on it starts the cinematic once.
@@ -70,26 +103,31 @@ namespace Host
 					a.transform.LookAt(Vector3.up);
 				}
 
-			Character(root.transform, "Player", DialogCharacter.CharacterType.PLAYER, new Vector3(-1, 0, 0));
-			Character(root.transform, "Companion", DialogCharacter.CharacterType.COMPANION, new Vector3(1, 0, 0));
+			Character(root.transform, name, "Player", SkinManager.SkinType.Player, "Bip01", DialogCharacter.CharacterType.PLAYER, new Vector3(-1, 0, 0));
+			Character(root.transform, name, "Companion", SkinManager.SkinType.Companion, "Eden", DialogCharacter.CharacterType.COMPANION, new Vector3(1, 0, 0));
 		}
 
-		static void Character(Transform root, string name, DialogCharacter.CharacterType type, Vector3 pos)
+		// A cinematic character: its skeleton (the root bone as the modelling tool exports it, turned a quarter
+		// so that its -right is the character's forward) and its skinned mesh; its own clip of the cinematic.
+		static void Character(Transform root, string cinematic, string name, SkinManager.SkinType skin, string bone,
+			DialogCharacter.CharacterType type, Vector3 pos)
 		{
 			var go = Kit.Go(name, root, pos);
 			go.tag = "CinematicEntity";
-			go.AddComponent<Animator>().runtimeAnimatorController = DialogController(name);
+			var rootBone = Kit.Go(bone, go.transform).transform;
+			rootBone.localRotation = Quaternion.Euler(0, 90, 0);
+			var left = Kit.Go("LeftHand", rootBone, new Vector3(-0.3f, 1f, 0.2f)).transform;
+			var right = Kit.Go("RightHand", rootBone, new Vector3(0.3f, 1f, 0.2f)).transform;
+			var mesh = Kit.Go("Mesh", go.transform).AddComponent<SkinnedMeshRenderer>();
+			mesh.rootBone = rootBone;
+			mesh.bones = new[] { rootBone, left, right };
+			var clip = EngineHost.CreateController(cinematic + "_" + name);
+			EngineHost.DefineState(clip, "Cinematic", 4f);
+			EngineHost.HoldAtEnd(clip, "Cinematic");
+			go.AddComponent<Animator>().runtimeAnimatorController = clip;
+			Kit.Add<SkinController>(go, ("m_SkinType", skin));
+			Kit.Add<CinematicCharacter>(go);
 			Kit.Add<DialogCharacter>(go, ("m_Type", type));
-		}
-
-		// A dialog character's states: Idle, and Dialog (the mood clip picked by AnimIndex).
-		static RuntimeAnimatorController DialogController(string name)
-		{
-			var c = EngineHost.CreateController(name + "Dialog");
-			EngineHost.DefineState(c, "Idle", 2f, "Idle", true);
-			EngineHost.DefineState(c, "Dialog", 2f, null, true);
-			EngineHost.SetDefaultState(c, "Idle");
-			return c;
 		}
 	}
 }

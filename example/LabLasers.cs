@@ -4,7 +4,9 @@
 // source B (2,0,1), tapped on, shoots into the crystal from its back. The crystal shoots one beam on (+x) to a
 // receiver (7,0,1) that needs power 2: its event switches source C (6,0,3) on, whose beam (+z) reaches a leak
 // (6,0,5) that restarts the section, and turns the tripwire (1,0,0) off. A block (3,0,2) can be pushed (south) into
-// source B's beam. The laser boss walks a path along z = 0, its beam aimed down at the tiles.
+// source B's beam. The laser boss walks a path along z = 0, its beam aimed down at the tiles. Behind the mirror, an exit
+// receiver (4,0,5) without an event sender ends the section (its LevelSectionEnder) once the turned mirror sends A's
+// beam into it. Section 1 is a row of three cubes at z = 8.
 using System.Collections.Generic;
 using UnityEngine;
 using VolumetricLines;
@@ -16,7 +18,8 @@ namespace Host
 		public const string PowerEvent = "Lab_Lasers_Power";
 		public static readonly Vector3 SourceA = new Vector3(0, 0, 4), Tunnel = new Vector3(2, 0, 4), Mirror = new Vector3(4, 0, 4),
 			Crystal = new Vector3(4, 0, 1), SourceB = new Vector3(2, 0, 1), Receiver = new Vector3(7, 0, 1),
-			SourceC = new Vector3(6, 0, 3), Leak = new Vector3(6, 0, 5), Tripwire = new Vector3(1, 0, 0), Block = new Vector3(3, 0, 2);
+			SourceC = new Vector3(6, 0, 3), Leak = new Vector3(6, 0, 5), Tripwire = new Vector3(1, 0, 0), Block = new Vector3(3, 0, 2),
+			ExitReceiver = new Vector3(4, 0, 5);
 
 		static readonly Quaternion North = Quaternion.Euler(0, 90, 0);	// forward +x
 		static readonly Quaternion West = Quaternion.identity;			// forward +z
@@ -64,6 +67,13 @@ namespace Host
 				("m_OnIdleFX", Kit.Go("IdleFX", receiver.transform).AddComponent<ParticleSystem>()),
 				("m_OnTriggerFX", Kit.Go("TriggerFX", receiver.transform).AddComponent<ParticleSystem>()));
 
+			var exit = Entity("ExitReceiver", section, ExitReceiver, West);
+			Kit.Go("Mesh", exit.transform, new Vector3(0, 1, 0)).AddComponent<MeshRenderer>();
+			Kit.Add<LevelSectionEnder>(exit, ("m_WillWin", true));
+			Kit.Add<LaserReceiver>(exit, ("m_PowerLevelRequired", 1), ("m_LaserReceiverPowerLevelColorRamp", Ramp()),
+				("m_OnIdleFX", Kit.Go("IdleFX", exit.transform).AddComponent<ParticleSystem>()),
+				("m_OnTriggerFX", Kit.Go("TriggerFX", exit.transform).AddComponent<ParticleSystem>()));
+
 			var leak = Entity("LaserLeak", section, Leak, West);
 			var particles = Kit.Go("Particles", leak.transform);
 			particles.SetActive(false);
@@ -78,13 +88,48 @@ namespace Host
 			Kit.Add<BeamTripwire>(trip, ("m_BeamTripwireGameObject", tripBeam));
 
 			// A block that the player pushes (it falls and is re-traced through its LaserPathMonitor).
-			var block = Entity("Block", section, Block, West);
-			Kit.Add<Rigidbody>(block);
+			// A cube of 2 units, its pivot at its centre, a unit above the face (as LabPush's blocks).
+			var block = Kit.Go("Block", section, new Vector3(Block.x * 2, 2, Block.z * 2));
+			block.tag = "Block";
+			block.layer = LayerMask.NameToLayer("Actor");
+			block.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+			block.AddComponent<Rigidbody>().isKinematic = true;
+			Kit.Add<NavigationCubeConnector>(block, ("m_LocalPositionOnFace", Vector3.up));
+			Kit.Add<LaserPathMonitor>(block);
 			Kit.Add<FallingEntity>(block);
 			Kit.Add<BlockingEntity>(block, ("m_BlockingType", BlockingEntity.BlockingType.BLOCK_LASER | BlockingEntity.BlockingType.BLOCK_TILE));
 			Kit.Add<MoveableEntity>(block);
 
 			Boss(section);
+		}
+
+		// Section 1: three cubes at z = 8, its start on the first, its camera anchor over them.
+		public static void Section1()
+		{
+			var section = Kit.Go("Section1");
+			Kit.Add<SnapToGrid>(section);
+			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int>()));
+			for (int x = 0; x < 3; x++)
+			{
+				var cube = Kit.Go("Cube_" + x + "_0_8", section.transform, new Vector3(x * 2, 0, 16));
+				cube.layer = LayerMask.NameToLayer("Tile");
+				cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+				Kit.Add<SnapToGrid>(cube);
+				Kit.Add<NavigationCube>(cube);
+				Kit.Add<InTilePositioning>(cube);
+				if (x == 0)
+					Kit.Add<CheckpointTrigger>(cube, ("m_Type", CheckpointTrigger.Sequence.SECTION_START), ("m_Face", NavigationCube.Direction.UP));
+			}
+			var center = new Vector3(2, 1, 16);
+			var anchor = Kit.Go("CameraAnchor", section.transform, center);
+			var vol = anchor.AddComponent<BoxCollider>();
+			vol.isTrigger = true;
+			vol.size = new Vector3(8, 6, 6);
+			anchor.layer = LayerMask.NameToLayer("Ignore Raycast");
+			var point = Kit.Go("CameraPoint", anchor.transform);
+			point.transform.position = center + new Vector3(0, 14, -10);
+			point.transform.LookAt(center);
+			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
 		}
 
 		// An entity on the top face of the cube at grid point c: a box collider over that face, attached by its connector.
@@ -119,7 +164,7 @@ namespace Host
 		}
 
 		// The beam prefab: a trigger box along its forward axis (scaled by LaserBeam) and its volumetric line.
-		static LaserBeam BeamPrefab()
+		internal static LaserBeam BeamPrefab()
 		{
 			LaserBeam beam = null;
 			EngineHost.CreatePrefab("LaserBeam", go =>

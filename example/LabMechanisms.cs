@@ -5,11 +5,13 @@
 //           cancelled by the second reception, as for a plate: press opens, release does not close), then closes
 //           again after its turns, its path links blocked meanwhile;
 //   (0,0,2) switch A sending "SwitchA": the lamp's EntityEnabler, switch B's PowerEntity, the turntable's
-//           RotatableEntity (on (4,0,0)) and the bars' BlockerToggler (top of (4,0,2), open for 2 turns) listen;
+//           RotatableEntity (on (4,0,0)) and the bars' BlockerToggler (top of (4,0,2), open for 4 turns) listen;
 //   (1,0,2) switch B sending "SwitchB", usable only while its PowerEntity is on; the banner's EntityEnabler waits
 //           for SwitchA then SwitchB in that order;
 //   (2,0,0) a bog, active from the start, that holds the player for a turn;
-//   (5,0,1) a moving platform (its PathRoot: (5,0,1) -> (5,0,3)) whose own plate "Ride" moves it one node.
+//   (5,0,1) a moving platform (its PathRoot: (5,0,1) -> (5,0,3)) whose own plate "Ride" moves it one node;
+//   (1,0,0) a well that charges the companion with water, (4,0,1) the vines bridge's seed: watered through its
+//           use icon, it makes the top of (3,0,3) (the bridge, not reachable until then) reachable.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -26,6 +28,9 @@ namespace Host
 		public static readonly Vector3 Turntable = new Vector3(4, 0, 0);
 		public static readonly Vector3 PlatformStart = new Vector3(5, 0, 1);
 		public static readonly Vector3 PlatformEnd = new Vector3(5, 0, 3);
+		public static readonly Vector3 Well = new Vector3(1, 0, 0);
+		public static readonly Vector3 Seed = new Vector3(4, 0, 1);
+		public static readonly Vector3 Bridge = new Vector3(3, 0, 3);
 
 		static Vector3 World(Vector3 g) { return new Vector3(g.x * 2, g.y * 2, g.z * 2); }
 		static Vector3 OnTop(Vector3 g) { return World(g) + Vector3.up; }
@@ -34,12 +39,17 @@ namespace Host
 		{
 			var cubes = new List<Vector3>();
 			for (int x = 0; x < 5; x++) for (int z = 0; z < 3; z++) cubes.Add(new Vector3(x, 0, z));
+			cubes.Add(Bridge);
 			var section = LevelScenes.BuildSection(cubes).transform;
 			NavigationCube Cube(Vector3 g) => section.Find("Cube_" + g.x + "_" + g.y + "_" + g.z).GetComponent<NavigationCube>();
 
-			// The camera anchor's volume covers the platform's path too.
+			// The camera anchor's volume covers the platform's path too; its point sees the grid from x = 0 to 5.
 			var anchor = section.Find("CameraAnchor");
 			anchor.GetComponent<BoxCollider>().size = new Vector3(24, 10, 20);
+			var center = new Vector3(5, 1, 3);
+			var point = anchor.Find("CameraPoint");
+			point.position = center + new Vector3(0, 18, -13);
+			point.LookAt(center);
 
 			var gateCtrl = GateController();
 
@@ -77,7 +87,7 @@ namespace Host
 			barsAnim.runtimeAnimatorController = gateCtrl;
 			Kit.Add<BlockingEntity>(bars, ("m_BlockingType", BlockingEntity.BlockingType.BLOCK_TILE));
 			Listener(bars, false, false, false, "SwitchA");
-			Kit.Add<BlockerToggler>(bars, ("m_BlockerAnimator", barsAnim), ("m_NumberOfTurnBeforeBeingClosedAgain", 2),
+			Kit.Add<BlockerToggler>(bars, ("m_BlockerAnimator", barsAnim), ("m_NumberOfTurnBeforeBeingClosedAgain", 4),
 				("m_ActivableFaces", new List<NavigationCube.Face> { new NavigationCube.Face(Cube(Bars), NavigationCube.Direction.UP) }));
 
 			// ---- switch B, powered by switch A; the banner wants SwitchA then SwitchB
@@ -100,6 +110,16 @@ namespace Host
 			bogAnim.runtimeAnimatorController = BogController();
 			Kit.Add<UsableEntity>(bog, ("m_AbilityNeededToUse", CompanionAbilityController.Ability.WATER_GROW));
 			Kit.Add<global::Bog>(bog, ("m_ActivateOnStart", true), ("m_Animator", bogAnim));
+
+			// ---- the well (water for the companion) and the vines bridge's seed, each with its companion use icon
+			LabAbilities.Dispenser(LabAbilities.Usable("Well", section, Well, CompanionAbilityController.Ability.NONE, null), "water", true, -1, false);
+			var seed = LabAbilities.Usable("VinesSeed", section, Seed, CompanionAbilityController.Ability.WATER_GROW, "water");
+			Kit.Add<CollapsableEntity>(seed);
+			var seedGfx = Kit.Go("Seed", seed.transform);
+			var vines = seed.AddComponent<Animator>();
+			vines.runtimeAnimatorController = VinesController();
+			Kit.Add<VinesBridge>(seed, ("m_SeedGFX", seedGfx), ("m_AnimatorController", vines),
+				("m_ActivableFaces", new List<NavigationCube.Face> { new NavigationCube.Face(Cube(Bridge), NavigationCube.Direction.UP) }));
 
 			// ---- the moving platform and its path
 			var path = Kit.Go("PlatformPath", section);
@@ -160,6 +180,15 @@ namespace Host
 			EngineHost.DefineState(c, "Gate_AboutToClose", 1f);
 			EngineHost.HoldAtEnd(c, "Gate_Open");
 			EngineHost.SetDefaultState(c, "Gate_Closed");
+			return c;
+		}
+
+		static RuntimeAnimatorController VinesController()
+		{
+			var c = EngineHost.CreateController("VinesBridge");
+			foreach (var s in new[] { "Inactive", "Growing", "Collapsing", "CollapseBridge" })
+				EngineHost.DefineState(c, s, 1f, null, s == "Inactive");
+			EngineHost.SetDefaultState(c, "Inactive");
 			return c;
 		}
 

@@ -186,6 +186,11 @@ namespace Host
 				var right = Kit.Go("RightHand", root.transform, new Vector3(0.3f, 1f, 0.2f));
 				var bag = Kit.Go("Bag", root.transform, new Vector3(0, 1.2f, -0.3f));
 				var pocket = Kit.Go("Pocket", root.transform, new Vector3(0.2f, 0.8f, 0));
+				// The body mesh, skinned on the bones (a cinematic character retargets a copy of it to its own bones).
+				var body = Kit.Go("SkinMesh", go.transform).AddComponent<SkinnedMeshRenderer>();
+				body.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+				body.rootBone = root.transform;
+				body.bones = new[] { root.transform, left.transform, right.transform };
 				var anim = go.AddComponent<Animator>();
 				anim.runtimeAnimatorController = controller;
 				go.AddComponent<RootMovementController>();
@@ -348,10 +353,7 @@ namespace Host
 			var p = Kit.Go("Player", section, OnTop(Start));
 			p.tag = "Player";
 			p.layer = LayerMask.NameToLayer("Actor");
-			// Its body: plates and bogs (TriggerController) take the entity's collider, and their trigger volumes meet it.
-			var body = p.AddComponent<BoxCollider>();
-			body.center = new Vector3(0, 1, 0);
-			body.size = new Vector3(1, 2, 1);
+			AddBody(p);
 			Kit.Add<SkinController>(p, ("m_SkinType", SkinManager.SkinType.Player));
 			Kit.Add<FightAndDeathSkill>(p, ("m_UnitType", FightAndDeathSkill.UnitType.PLAYER));
 			Kit.Add<PlayerEntity>(p);
@@ -364,6 +366,27 @@ namespace Host
 			Kit.Add<OperationContinuousDetector>(p, ("m_PathSign", s_PathSign));
 			Kit.Add<PlayerController>(p);
 			Kit.Add<PlayerMeditationController>(p);
+			// Its footsteps (the skin's step events, through PlayerAnimEventReceiver): one sound per surface.
+			RandomSoundPitcher Step(string clip)
+			{
+				var go = Kit.Go(clip, p.transform);
+				var clipAsset = Kit.New<AudioClip>(clip);
+				Kit.Set(clipAsset, "m_Length", 0.3f);
+				Kit.Add<AudioSource>(go, ("m_Clip", clipAsset), ("m_PlayOnAwake", false));
+				return Kit.Add<RandomSoundPitcher>(go, ("m_MinPitch", 0.9f), ("m_MaxPitch", 1.1f));
+			}
+			Kit.Add<AnimEventSoundPlayer>(p, ("m_SimpleSound", new StringAudioSourceDictionary()), ("m_RandomizedSound", new StringRandomSoundPitcherDictionary()),
+				("m_StepOnStone", Step("StepStone")), ("m_StepOnVine", Step("StepVine")), ("m_StepIntoWater", Step("StepWater")));
+		}
+
+		// An actor's body: plates and bogs (TriggerController) take the entity's collider, and their trigger volumes
+		// meet it. Half a cube high, so that from the camera it hides no top face of the cubes behind it (a tap
+		// that hits an actor stands for a tap on its own face).
+		static void AddBody(GameObject actor)
+		{
+			var body = actor.AddComponent<BoxCollider>();
+			body.center = new Vector3(0, 0.5f, 0);
+			body.size = new Vector3(1, 1, 1);
 		}
 
 		static void BuildCompanion(Transform section)
@@ -371,6 +394,7 @@ namespace Host
 			var c = Kit.Go("Companion", section, OnTop(CompanionStart));
 			c.tag = "Companion";
 			c.layer = LayerMask.NameToLayer("Actor");
+			AddBody(c);
 			var charged = new StringParticleSystemDictionary();
 			foreach (var element in new[] { "void", "water", "fire", "wind", "earth" })
 				charged[element] = Kit.Go("Charged_" + element, c.transform).AddComponent<ParticleSystem>();
@@ -420,6 +444,7 @@ namespace Host
 			EngineHost.DefineState(c, "Wait", 2f, "Idle", false, icons);
 			EngineHost.DefineState(c, "Meditate", 2f, "Idle", true, new PlayerIdleState(), icons);
 			EngineHost.DefineState(c, "Walk", 0.6f, null, false, new PlayerWalkState());
+			EngineHost.AddAnimationEvent(c, "Walk", 0.75f, "OnStepSound");
 			DefinePlayerMoves(c);
 			var pushPull = new PlayerPushPullState();
 			foreach (var s in new[] { "StartPushPull", "PushPullIdle", "Push", "Pull", "AfterPushFinished", "AfterPullFinished", "EndPushPull1", "EndPushPull2", "CancelPushPull" })
@@ -441,6 +466,10 @@ namespace Host
 			var carried = new PlayerCarriedByCompanionState();
 			EngineHost.DefineState(c, "StartBeingCarried", 1f, null, false, carried);
 			EngineHost.DefineState(c, "StopBeingCarried", 1f, null, false, carried);
+			// Picked up, the player rides the companion (held) until the drop-off sets it down on its face's cube.
+			EngineHost.AddAnimationEvent(c, "StartBeingCarried", 1f, "OnGrabbedByCompanion", 1);
+			EngineHost.HoldAtEnd(c, "StartBeingCarried");
+			EngineHost.AddAnimationEvent(c, "StopBeingCarried", 1f, "OnGrabbedByCompanion", 0);
 			// The death clip (its end completes the death: PlayerDieState) ends in the Dead-tagged pose, held.
 			EngineHost.DefineState(c, "Die", 2f, null, false, new PlayerDieState());
 			EngineHost.DefineState(c, "Dead", 1f, "Dead", false, new PlayerDieState());
@@ -488,6 +517,7 @@ namespace Host
 			{
 				EngineHost.AddAnimationEvent(c, "Run/" + s, 0f, "OnRootTranslationMode", 1);
 				EngineHost.AddAnimationEvent(c, "Run/" + s, 0.85f, "OnDecelerate");
+				EngineHost.AddAnimationEvent(c, "Run/" + s, 0.75f, "OnStepSound");	// a foot down late in the step
 			}
 			// After the chained steps above, so that a run already under way goes on with a loop step.
 			EngineHost.AddTransition(c, null, "Run/RunStart", "Run");
@@ -552,8 +582,9 @@ namespace Host
 				EngineHost.AddTransition(c, s, "Climb Idle", null);
 			}
 			var glide = new CompanionGlideState();
+			// The glide loops until the drop-off (CompanionGlideState triggers it on reaching the far plate).
 			foreach (var s in new[] { "Pick Up MC", "Glide", "Drop Off MC" })
-				EngineHost.DefineState(c, s, 1f, null, false, glide);
+				EngineHost.DefineState(c, s, 1f, null, s == "Glide", glide);
 			EngineHost.DefineState(c, "Pickup", 1f);
 			EngineHost.DefineState(c, "Hack (Start)", 1f, null, false, new CompanionHackState());
 			EngineHost.DefineState(c, "Attack", 1f, null, false, new CompanionAttackState());

@@ -30,13 +30,16 @@ namespace Host
 		// player and the companion (LevelScenes.BuildSection).
 		public static readonly Level[] Labs =
 		{
-			new Level { Name = "Lab_Lasers", Sections = new System.Action[] { LabLasers.Section0 } },
+			new Level { Name = "Lab_Lasers", Sections = new System.Action[] { LabLasers.Section0, LabLasers.Section1 } },
 			new Level { Name = "Lab_Abilities", Sections = new System.Action[] { LabAbilities.Section0 } },
 			new Level { Name = "Lab_Water", Sections = new System.Action[] { LabWater.Section0 } },
 			new Level { Name = "Lab_Enemies", Sections = new System.Action[] { LabEnemies.Section0 } },
-			new Level { Name = "Lab_Cinematics", Sections = new System.Action[] { LabCinematics.Section0 } },
+			new Level { Name = "Lab_Cinematics", Sections = new System.Action[] { LabCinematics.Section0, LabCinematics.Section1 } },
+			new Level { Name = "Lab_Sound", Sections = new System.Action[] { ArtPieces.SoundSection0 } },
 			new Level { Name = "Lab_Mechanisms", Sections = new System.Action[] { LabMechanisms.Section0 } },
 			new Level { Name = "Lab_Push", Sections = new System.Action[] { LabPush.Section0 } },
+			new Level { Name = "Lab_Elements", Sections = new System.Action[] { LabElements.Section0 } },
+			new Level { Name = "Lab_Companion", Sections = new System.Action[] { LabCompanion.Section0, LabCompanion.Section1 } },
 		};
 
 		public static List<string> Names() { return All.Select(l => l.Name).ToList(); }

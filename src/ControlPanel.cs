@@ -154,9 +154,9 @@ public class ControlPanel : MonoBehaviour, LevelController.ILevelEntity
 
         for (int i = 0; i < m_VisualGOOfTurnCounter.Count; i++)
         {
-            // Lights index i when NumberOfTurn - i >= counter; for example, 3 turns with counter 2
-            // lights indexes 0 and 1.
-            m_VisualGOOfTurnCounter[i].SetActive(m_State != ControlPanelState.NONE && NumberOfTurn - i >= m_TurnCounter);
+            // Lights index i when NumberOfTurn - i > counter; for example, 3 turns with counter 2
+            // lights index 0.
+            m_VisualGOOfTurnCounter[i].SetActive(m_State != ControlPanelState.NONE && NumberOfTurn - i > m_TurnCounter);
         }
 
         if (m_HackSuccessVisualGO != null)

@@ -3,9 +3,9 @@ using UnityEngine;
 /// <summary>
 /// Lives on an entity's Animator object and, in OnAnimatorMove, moves and turns the entity (its
 /// parent): by the animation's root motion, or toward a target position that is reached by the
-/// end of a given animator state; and with the animation, toward the action direction, or toward
-/// the target position. Animation states and events pick the modes; the entity scripts set the
-/// direction and the target.
+/// end of a given animator state, after which the entity is free again (a moving support carries
+/// it); and with the animation, toward the action direction, or toward the target position.
+/// Animation states and events pick the modes; the entity scripts set the direction and the target.
 /// </summary>
 public class RootMovementController : MonoBehaviour
 {
@@ -48,6 +48,12 @@ public class RootMovementController : MonoBehaviour
 	/// </summary>
 	protected Vector3 m_TargetPosition;
 	protected bool m_IsTargetLocal;
+
+	/// <summary>
+	/// Set once the target is reached: the entity is free again (a moving support carries it) until
+	/// a new target is set.
+	/// </summary>
+	protected bool m_IsTargetReached;
 
 	/********************* Getters & Setters *********************/
 
@@ -106,6 +112,7 @@ public class RootMovementController : MonoBehaviour
 		m_ActionDirection = Entity.forward;
 		m_TargetPosition = Entity.position;
 		m_IsTargetLocal = false;
+		m_IsTargetReached = true;
 	}
 
 	public void SetMoveModes(TranslationMode translationMode, RotationMode rotationMode)
@@ -128,6 +135,7 @@ public class RootMovementController : MonoBehaviour
 		m_ActionDirection = actionDirection;
 		m_TargetPosition = targetPosition;
 		m_IsTargetLocal = !isWorldPosition;
+		m_IsTargetReached = false;
 	}
 
 	/// <summary>
@@ -144,9 +152,11 @@ public class RootMovementController : MonoBehaviour
 		{
 			entity.position += animator.deltaPosition;
 		}
-		else
+		else if (!m_IsTargetReached)
 		{
-			entity.position = StepTowardTarget(entity.position, TargetPosition, animator.GetCurrentAnimatorStateInfo(0), deltaTime);
+			Vector3 target = TargetPosition;
+			entity.position = StepTowardTarget(entity.position, target, animator.GetCurrentAnimatorStateInfo(0), deltaTime);
+			m_IsTargetReached = entity.position == target;
 		}
 
 		switch (m_RotationMode)
@@ -158,7 +168,10 @@ public class RootMovementController : MonoBehaviour
 				TurnToward(entity, m_ActionDirection, deltaTime);
 				break;
 			case RotationMode.ROTATE_TOWARD_TARGET_POSITION:
-				TurnToward(entity, TargetPosition - entity.position, deltaTime);
+				if (!m_IsTargetReached)
+				{
+					TurnToward(entity, TargetPosition - entity.position, deltaTime);
+				}
 				break;
 		}
 	}

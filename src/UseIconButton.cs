@@ -102,10 +102,10 @@ public class UseIconButton : MonoBehaviour
 		SetIconVisible(false);
 		m_IsHiddenUntilNextTurn = true;
 
-		UsableEntity useable = GetComponent<UsableEntity>();
 		NavigationCube.Face useableFace = NavigationCube.GetCubeFaceOwningEntity(gameObject);
 		CompanionEntity companion = CompanionEntity.OptionnalInstance;
 		PlayerController player = PlayerController.OptionnalInstance;
+		UsableEntity useable = GetUsable(m_IconType == IconType.PLAYER ? (player != null ? player.gameObject : null) : (companion != null ? companion.gameObject : null));
 		switch (m_IconType)
 		{
 			case IconType.COMPANION:
@@ -160,15 +160,31 @@ public class UseIconButton : MonoBehaviour
 	/// </summary>
 	protected bool CanBeUsedNow()
 	{
-		UsableEntity useable = GetComponent<UsableEntity>();
 		if (m_IconType == IconType.PLAYER)
 		{
 			PlayerController player = PlayerController.OptionnalInstance;
-			return player != null && useable.CanBeUsed(player.gameObject, true);
+			return player != null && GetUsable(player.gameObject).CanBeUsed(player.gameObject, true);
 		}
 
 		CompanionEntity companion = CompanionEntity.OptionnalInstance;
-		return companion != null && companion.IsFollowing() && useable.CanBeUsed(companion.gameObject, true);
+		return companion != null && companion.IsFollowing() && GetUsable(companion.gameObject).CanBeUsed(companion.gameObject, true);
+	}
+
+	/// <summary>
+	/// The usable that the user can use now, as the player's tap picks it (an object may hold one
+	/// usable per element, such as a burnable's fire and water); else the first one.
+	/// </summary>
+	protected UsableEntity GetUsable(GameObject user)
+	{
+		UsableEntity[] useables = GetComponents<UsableEntity>();
+		foreach (UsableEntity useable in useables)
+		{
+			if (user != null && useable.CanBeUsed(user, true))
+			{
+				return useable;
+			}
+		}
+		return useables[0];
 	}
 
 	protected void SetIconVisible(bool isVisible)

@@ -16,7 +16,8 @@ namespace Game.Tests
 		static string Line => HostSession.Find(Box + "Text", true).GetComponent<Text>().text;
 		static bool InputOn => MonoSingleton<InputManager>.Instance.IsGameplayInputEnabled;
 		static bool Active(string path) => HostSession.Find(path, false) != null;
-		static Animator DialogAnimator(string who) => HostSession.Find(LabCinematics.Talk + "/" + who, true).GetComponent<Animator>();
+		static Animator DialogAnimator(string who) => HostSession.Find(LabCinematics.Talk + "/" + who, true).GetComponent<DialogCharacter>().DialogAnimator;
+		static bool BodyShown => HostSession.Find("Section0/Player/LionSkin(Clone)/SkinMesh", true).activeSelf;
 
 		[Fact]
 		public void Job15_PlateCinematicLocksInputShowsBarsTypesLinesWithSpeakerAndMood_ThenRestores()
@@ -27,6 +28,10 @@ namespace Game.Tests
 			Assert.True(Active("HUD/CinematicContainer/CinematicBars/SkipButton"));
 			Assert.False(Active("HUD/RestartButton"));
 			Assert.False(HostSession.Find("Section0/Player", true).GetComponent<SkinController>().enabled);	// its skin is hidden
+			Assert.False(BodyShown);
+			// The cinematic player wears a copy of the gameplay body, skinned on its own skeleton.
+			var body = HostSession.Find(LabCinematics.Talk + "/Player/SkinMesh(Clone)", true).GetComponent<SkinnedMeshRenderer>();
+			Assert.All(body.bones, b => Assert.Equal(HostSession.Find(LabCinematics.Talk + "/Player/Skin/Bip01", true).transform, b.name == "Bip01" ? b : b.parent));
 
 			Run(s, "run 1.5");
 			Assert.Equal("The plate woke something up.", Line);
@@ -45,6 +50,8 @@ namespace Game.Tests
 			Assert.True(Active("HUD/RestartButton"));
 			Assert.False(Active("HUD/Speechbox"));
 			Assert.True(HostSession.Find("Section0/Player", true).GetComponent<SkinController>().enabled);
+			Assert.True(BodyShown);
+			Assert.False(Active("HUD/CubesCounter"));	// hidden before the cinematic, hidden after
 		}
 
 		// A tap while a line is typing shows the whole line; only the next tap moves on.
@@ -60,19 +67,23 @@ namespace Game.Tests
 			Assert.Equal("The plate woke something up.", Line);
 		}
 
-		// Skipping the cinematic that ends the level runs its default callback: the section (the lab's last) is
-		// completed and the level is left for the next one.
+		// A cutscene that ends the level before its last section completes the section, waits for the curtain to
+		// have faded, then shows the gameplay characters and the HUD again.
 		[Fact]
-		public void SkippingALevelEndingCinematicCompletesTheSection()
+		public void LevelEndingCutsceneBeforeTheLastSection_WaitsForTheCurtainThenRestores()
 		{
 			var s = Lab();
-			Run(s, "tap 1 0 1", "run 1", Skip, "run 2");
-			Assert.True(InputOn);
-			Run(s, "tap 2 0 1", "run 2");
+			Run(s, "tap 1 0 1", "run 1", Skip, "run 2", "tap 2 0 1", "run 2");
 			Assert.False(InputOn);
-			var output = Run(s, Skip, "run 4");
-			Assert.Contains("{is_skipped=True}", output);
-			Assert.Contains("scene W01_L01:", output);
+			Run(s, Skip, "run 0.3");
+			Assert.True(Active("HUD/CinematicContainer"));
+			Assert.NotEqual(Curtain.State.FADE_COMPLETE, Object.FindObjectOfType<Curtain>().CurrentState);
+			Run(s, "run 6");
+			Assert.Equal("Section1", MonoSingleton<LevelController>.Instance.CurrentSection.name);
+			Assert.False(Active("HUD/CinematicContainer"));
+			Assert.True(Active("HUD/RestartButton"));
+			Assert.True(GameObject.FindWithTag("Player").GetComponent<SkinController>().enabled);
+			Assert.True(InputOn);
 		}
 
 		// A PlayOnce cinematic already played is refused, and stopping one that is not playing does nothing.

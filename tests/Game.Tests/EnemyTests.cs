@@ -1,5 +1,6 @@
 // Tests of job 11 (enemies, death and restart) on the enemies lab (LabEnemies): the patroller's attack kills the
-// player, the curtain falls and the section restarts with every entity where it was saved; the HUD's restart too.
+// player, the curtain falls and the section restarts with every entity where it was saved; the HUD's restart too;
+// the stalker's chase; the protector's laser, rest and death; the destroyable, the respawner and a key on restart.
 using Host;
 using UnityEngine;
 using Xunit;
@@ -62,6 +63,58 @@ namespace Game.Tests
 			Assert.True(Find("Walker").transform.forward.x > 0.9f);
 			Run(s, "tap 2 0 1", "run 2");
 			Assert.Equal(new Vector3(2, 0, 4), GridOf("Walker"));
+		}
+
+		[Fact]
+		public void Stalker_WakesOnSight_ThenChasesAlongItsPath()
+		{
+			var s = HostSession.Start("Lab_Enemies");
+			Run(s, "run 8", "tap 1 0 1", "run 2", "tap 2 0 1", "run 2", "tap 2 0 0", "run 2");
+			Assert.Equal(LabEnemies.StalkerAt, GridOf("Stalker"));	// the player two cubes ahead: it wakes
+			Assert.Contains("in idle", Run(s, "where Stalker"));
+			Run(s, "tap 2 0 1", "run 2");
+			Assert.Equal(new Vector3(3, 0, 0), GridOf("Stalker"));
+			Run(s, "tap 1 0 1", "run 2");
+			Assert.Equal(new Vector3(2, 0, 0), GridOf("Stalker"));
+			Assert.True(Find("Stalker").transform.forward.z > 0.9f);	// toward the next face of its path
+		}
+
+		[Fact]
+		public void Protector_FiresOnSight_ThenRests_TheCrateRespawns_TheBushStaysDeadUntilTheRestart()
+		{
+			var s = HostSession.Start("Lab_Enemies");
+			Run(s, "run 8", "tap 0 0 0", "run 3");	// the player on the watched plate: alert
+			Assert.Contains("no beam", Run(s, "lasers"));
+			Run(s, "tap 0 0 1", "run 3");
+			Assert.Contains("beam of Weapon", Run(s, "lasers"));
+			Assert.False(Alive("Bush"));
+			Assert.False(Alive("Crate"));
+			Run(s, "tap 0 0 0", "run 3");
+			Assert.Contains("no beam", Run(s, "lasers"));	// resting
+			Assert.Equal(ProtectorEntity.State.VULNERABLE_REST, Find("Protector").GetComponent<ProtectorEntity>().CurrentState);
+			Run(s, "tap 0 0 1", "run 3");
+			Assert.True(Alive("Crate"));	// its respawner's turn
+			Assert.False(Alive("Bush"));
+			Run(s, "click HUD/RestartButton", "run 4");
+			Assert.True(Alive("Bush"));
+		}
+
+		[Fact]
+		public void Protector_DiesWithItsWeapon_VoidShotDuringItsRest_TheKeyIsBackAfterRestart()
+		{
+			var s = HostSession.Start("Lab_Enemies");
+			Run(s, "run 8", "tap 1 0 1", "run 2", "click HUD/CallButton", "run 3", "click Section0/Cube_1_0_0/VoidShrine/Icon", "run 3");
+			var keys = GameObject.FindGameObjectWithTag("Companion").GetComponent<LockKeysOwner>();
+			Assert.True(keys.HasKey("void"));
+			Run(s, "tap 0 0 1", "run 3", "tap 0 0 0", "run 3", "tap 0 0 1", "run 3", "tap 0 0 0", "run 3");
+			Run(s, "click Section0/Cube_0_0_-2/Weapon/Icon", "run 4");
+			Assert.False(Alive("Weapon"));
+			Assert.Contains("in Die", Run(s, "where Protector"));
+
+			Run(s, "click HUD/RestartButton", "run 4");
+			Assert.False(keys.HasKey("void"));
+			Assert.NotNull(HostSession.Find("Section0/Cube_1_0_0/VoidShrine", false));
+			Assert.True(Alive("Weapon"));
 		}
 	}
 }

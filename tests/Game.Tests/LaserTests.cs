@@ -38,6 +38,30 @@ namespace Game.Tests
 			var turned = Beams("LaserSourceA").Single(b => b.StartWorldPosition.x == 8);
 			Assert.True(Vector3.Distance(new Vector3(0, 0, 1), turned.Direction) < 0.001f);
 			Assert.Empty(Beams("LaserSourceB"));
+
+			// Its beam reaches the exit receiver, which has no event sender: its LevelSectionEnder ends the section.
+			Assert.Contains("current Section1", Run(s, "run 4"));
+		}
+
+		[Fact]
+		public void WalkingIntoABeam_KillsThePlayer_ByLaser()
+		{
+			var s = Start();
+			Run(s, "tap 0 0 4", "run 2", "tap 1 0 1", "run 1.5", "tap 1 0 2", "run 1.5", "tap 1 0 3", "run 1.5", "tap 1 0 4", "run 2");
+			var skill = GameObject.FindWithTag("Player").GetComponent<FightAndDeathSkill>();
+			Assert.False(skill.IsAlive);
+			var death = skill.ActionBeforeMove.ActionForThisTurn == FightAndDeathSkill.ActionType.DIE ? skill.ActionBeforeMove : skill.ActionAfterMove;
+			Assert.Equal(FightAndDeathSkill.DeathType.KILLED_BY_LASER, death.DeathType);
+		}
+
+		[Fact]
+		public void PushingTheBlockIntoABeam_ReTracesIt_ToEndAtTheBlock()
+		{
+			var s = Start();
+			Run(s, "tap 2 0 1", "run 2", "tap 1 0 1", "run 1.5", "tap 1 0 2", "run 1.5", "tap 2 0 2", "run 1.5", "tap 2 0 3", "run 1.5", "tap 3 0 3", "run 1.5");
+			Assert.Contains("beam of LaserSourceB from (2, 1) dir (1, 0) power 1 length 4.1: 3,1,1 4,1,1", Run(s, "lasers"));
+			var output = Run(s, "swipe 3 0 3 3 0 2", "run 3", "lasers");
+			Assert.Contains("beam of LaserSourceB from (2, 1) dir (1, 0) power 1 length 2: 3,1,1\n", output + "\n");
 		}
 
 		[Fact]

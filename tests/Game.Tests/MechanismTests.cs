@@ -48,6 +48,44 @@ namespace Game.Tests
 			Assert.Equal(0f, At("Section0/Cube_4_0_0/Turntable").transform.eulerAngles.y, 1);
 		}
 
+		static NavigationCube.ReachabilityType Top(Vector3 g) { return NavigationCube.GetCubeByGridPosition(g).GetReachabilityByFaceID(NavigationCube.Direction.UP); }
+
+		[Fact]
+		public void BlockerToggler_OpensItsFaceForItsTurns_ThenClosesIt()
+		{
+			var s = HostSession.Start("Lab_Mechanisms");
+			Run(s, "run 8", "tap 0 0 2", "run 2");
+			Assert.Equal(NavigationCube.ReachabilityType.NOT_REACHABLE, Top(LabMechanisms.Bars));
+			// Switch A opens the bars for 4 turns: four steps reach them, the fifth leaves and they close behind.
+			Run(s, "tap 0 0 2", "run 3", "tap 1 0 2", "run 2", "tap 2 0 2", "run 2", "tap 3 0 2", "run 2", "tap 4 0 2", "run 2");
+			Assert.Equal(LabMechanisms.Bars, PlayerGrid());
+			Run(s, "tap 3 0 2", "run 2", "tap 4 0 2", "run 2");
+			Assert.Equal(new Vector3(3, 0, 2), PlayerGrid());
+			Assert.Equal(NavigationCube.ReachabilityType.NOT_REACHABLE, Top(LabMechanisms.Bars));
+		}
+
+		[Fact]
+		public void VinesBridge_WateredByTheCompanionThroughItsUseIcon_BecomesReachable()
+		{
+			var s = HostSession.Start("Lab_Mechanisms");
+			Run(s, "run 8", "tap 1 0 1", "run 2", "click HUD/CallButton", "run 3", "click Section0/Cube_1_0_0/Well/Icon", "run 3");
+			Assert.True(GameObject.FindGameObjectWithTag("Companion").GetComponent<LockKeysOwner>().HasKey("water"));
+			Assert.Equal(NavigationCube.ReachabilityType.NOT_REACHABLE, Top(LabMechanisms.Bridge));
+			Run(s, "click Section0/Cube_4_0_1/VinesSeed/Icon", "run 4");
+			Assert.Equal(NavigationCube.ReachabilityType.WALK_OR_CLIMB, Top(LabMechanisms.Bridge));
+			Run(s, "tap 1 0 2", "run 2", "tap 2 0 2", "run 2", "tap 3 0 2", "run 2", "tap 3 0 3", "run 2");
+			Assert.Equal(LabMechanisms.Bridge, PlayerGrid());
+		}
+
+		[Fact]
+		public void MovingPlatform_ItsPlateMovesItOneNode_CarryingThePlayer()
+		{
+			var s = HostSession.Start("Lab_Mechanisms");
+			Run(s, "run 8", "tap 1 0 1", "run 2", "tap 1 0 2", "run 2", "tap 2 0 2", "run 2", "tap 3 0 2", "run 2", "tap 3 0 1", "run 2", "tap 4 0 1", "run 2", "tap 5 0 1", "run 4");
+			Assert.True(Vector3.Distance(new Vector3(10, 0, 6), At("Section0/Platform").transform.position) < 0.01f);
+			Assert.True(Vector3.Distance(new Vector3(10, 1, 6), GameObject.FindGameObjectWithTag("Player").transform.position) < 0.01f);
+		}
+
 		// A listener on its own object, subscribed to EventManager as a section load does (LoadStateData).
 		static List<string> Listen(bool all, bool cancel, bool ordered, params string[] events)
 		{

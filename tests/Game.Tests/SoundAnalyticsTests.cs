@@ -55,7 +55,8 @@ namespace Game.Tests
 			Assert.True(Art("Totem").GetComponent<Animator>().GetFloat("Glow") > 0.9f);
 			Assert.True(Art("Chest").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Open"));
 
-			Run(s, "call ArtSection0/Outfit CustomColorsController.SetSkinColor 0.9 0.7 0.5");
+			// A designer's setter that no script calls: called on the scene's component.
+			Art("Outfit").GetComponent<CustomColorsController>().SetSkinColor(0.9f, 0.7f, 0.5f);
 			foreach (var part in new[] { "Outfit/Body", "Outfit/Hair" })
 				Assert.Equal(new Color(0.9f, 0.7f, 0.5f), Art(part).GetComponent<Renderer>().sharedMaterial.GetColor("_SkinColor"));
 		}
@@ -96,15 +97,34 @@ namespace Game.Tests
 			Assert.DoesNotContain(s.Output, l => l.StartsWith("Analytics.CustomEvent: FinishLevel"));
 		}
 
-		// AnimEventSoundPlayer starts muted and only a state load of a design section unmutes it: the art
-		// scene's guardian fires its events and nothing plays.
+		// Footsteps by surface (the player's step events): stone, the vine-faced cube, the pool (with a ripple); the
+		// guardian of the design section plays its stomp at a random pitch and its roar.
 		[Fact]
-		public void AnimEventSounds_OutsideADesignSection_StayMuted()
+		public void Job17_FootstepsBySurface_GuardianSoundsInADesignSection()
 		{
-			var s = HostSession.Start(LevelScenes.Level);
-			Run(s, "run 5");
-			Assert.DoesNotContain(s.Output, l => l.StartsWith("audio: Roar") || l.StartsWith("audio: Stomp") || l.StartsWith("audio: Step"));
-			Assert.False(HostSession.Find("ArtSection0/Guardian/Roar", true).GetComponent<AudioSource>().isPlaying);
+			var s = HostSession.Start("Lab_Sound");
+			var start = Run(s, "run 8");
+			Assert.Contains("audio: Stomp plays GuardianStomp at pitch", start);
+			Assert.Contains("audio: Roar plays GuardianRoar at pitch 1", start);
+			Assert.Contains("audio: StepVine plays", Run(s, "tap 1 0 1", "run 2"));
+			Assert.Contains("audio: StepWater plays", Run(s, "tap 1 0 2", "run 1"));
+			Assert.NotEmpty(MonoSingleton<WaterEffectManager>.Instance.Ripples);
+			Run(s, "run 1");
+			Assert.Contains("audio: StepStone plays", Run(s, "tap 2 0 2", "run 2"));
+		}
+
+		// AnimEventSoundPlayer starts muted and only a state load of a design section unmutes it: the player's
+		// step sounds stay silent while a restart reloads the section.
+		[Fact]
+		public void AnimEventSounds_MutedUntilTheSectionStateIsLoaded()
+		{
+			var s = HostSession.Start("Lab_Sound");
+			var steps = HostSession.Find("Section0/Player", true).GetComponent<AnimEventSoundPlayer>();
+			steps.OnStepSound();
+			Assert.DoesNotContain(s.Output, l => l.StartsWith("audio: StepStone"));
+			Run(s, "run 8");
+			steps.OnStepSound();
+			Assert.Contains(s.Output, l => l.StartsWith("audio: StepStone"));
 		}
 	}
 }

@@ -122,5 +122,36 @@ namespace Game.Tests
 			Assert.Equal(new Vector3(2, 0, 1), GridOf("Player"));
 			Assert.Equal(turns + 3, TurnManager.Instance.TurnCount);
 		}
+
+		[Fact]
+		public void AfterAWalk_TheEntityIsFree_SoTheMovingPlatformCarriesThePlayer()
+		{
+			var s = HostSession.Start("Lab_Mechanisms");
+			// The plate opens the gate; the player walks east onto the platform, whose own plate moves it to (5,0,3).
+			Run(s, "run 8", "tap 1 0 1", "run 3", "tap 2 0 1", "run 2", "tap 3 0 1", "run 2", "tap 4 0 1", "run 2", "tap 5 0 1", "run 4");
+			Assert.Equal(6f, HostSession.Find("Section0/Platform", true).transform.position.z, 1);
+			Assert.Equal(6f, PositionOf("Player").z, 1);
+			Assert.Equal(10f, PositionOf("Player").x, 1);
+		}
+
+		[Fact]
+		public void ActorBodies_HideNoTapBehindThem_AndTheCompanionsTriggersAPlate()
+		{
+			var s = HostSession.Start(LevelScenes.Level);
+			// A plate on (1,0,2) that only the companion triggers.
+			var plate = Kit.Go("CompanionPlate", HostSession.Find("Section0", true).transform, new Vector3(2, 1, 4));
+			var box = plate.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			box.size = new Vector3(1.6f, 0.2f, 1.6f);
+			Kit.Add<NavigationCubeConnector>(plate);
+			var trigger = Kit.Add<TriggerController>(plate, ("m_Type", TriggerController.TriggerType.TRIGGER_PLATE), ("m_TagOfTriggerer", new System.Collections.Generic.List<string> { "Companion" }));
+			var heard = new System.Collections.Generic.List<string>();
+			trigger.RegisterTriggerEvent(go => heard.Add(go.tag));
+			Run(s, "run 8", "tap 1 0 1", "run 2", "click HUD/CallButton", "run 3", "tap 1 0 2", "run 2", "tap 2 0 2", "run 3");
+			Assert.Contains("Companion", heard);
+			// Seen from the camera, the top of the post (1,0,3) lies just behind the player on (1,0,2).
+			Run(s, "tap 1 0 2", "run 2", "tap 1 0 3", "run 3");
+			Assert.Equal(LevelScenes.JumpPost, GridOf("Player"));
+		}
 	}
 }
