@@ -1,6 +1,7 @@
 // Host: the exploration items as the editor saved them: the ExplorationItemData assets (the memories under
 // Resources "Memories", a gem beside them), the items placed in a level's section (a memory on a cube, a gem
-// behind a waterfall that GodInteractableWrapper guards), and the HUD's item text and anchor.
+// behind a waterfall that GodInteractableWrapper guards, another behind burnable lianas with a fire brazier for
+// the companion), and the HUD's item text and anchor.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,17 +11,21 @@ namespace Host
 	public static class CollectibleSection
 	{
 		// The memory assets, in Resources "Memories" (made again after each EngineHost.Reset()).
-		static ExplorationItemData s_ForestMemory, s_MountainMemory, s_WaterfallGem;
+		static ExplorationItemData s_ForestMemory, s_MountainMemory, s_WaterfallGem, s_LianasGem;
 
-		// Where the items sit in section 0 (grid points on the cubes' tops).
+		// Where the items sit in section 0 (grid points on the cubes' tops), and the brazier that gives the
+		// companion the fire that burns the lianas.
 		public static readonly Vector3 MemoryCube = new Vector3(2, 0, 2);
 		public static readonly Vector3 GemCube = new Vector3(3, 0, 2);
+		public static readonly Vector3 LianasCube = new Vector3(0, 0, 2);
+		public static readonly Vector3 BrazierCube = new Vector3(0, 0, 0);
 
 		public static void RegisterResources()
 		{
 			s_ForestMemory = Data("Memory_Forest", ExplorationItemData.ExplorationItemDataType.MEMORY_FRAGMENT, "MEM_FOREST");
 			s_MountainMemory = Data("Memory_Mountain", ExplorationItemData.ExplorationItemDataType.MEMORY_FRAGMENT, "MEM_MOUNTAIN");
 			s_WaterfallGem = Data("Gem_Waterfall", ExplorationItemData.ExplorationItemDataType.GEM, "GEM_WATERFALL");
+			s_LianasGem = Data("Gem_Lianas", ExplorationItemData.ExplorationItemDataType.GEM, "GEM_LIANAS");
 			EngineHost.RegisterResource("Memories/" + s_ForestMemory.name, s_ForestMemory);
 			EngineHost.RegisterResource("Memories/" + s_MountainMemory.name, s_MountainMemory);
 		}
@@ -42,7 +47,7 @@ namespace Host
 			return data;
 		}
 
-		// The collectibles of a level's section 0: the forest memory and the covered gem in W01_L01, the
+		// The collectibles of a level's section 0: the forest memory and the two covered gems in W01_L01, the
 		// mountain memory in W02_L01.
 		public static void Build(string level, Transform section)
 		{
@@ -55,6 +60,17 @@ namespace Host
 				fall.AddComponent<MeshRenderer>();
 				var wrapper = Kit.Add<GodInteractableWrapper>(hideout, ("m_Cover", fall));
 				Item("Gem_Waterfall", hideout.transform, GemCube, s_WaterfallGem, wrapper);
+				// The second gem sits behind lianas: burnable by the companion's fire (taken at the brazier), they burn
+				// out after a turn and their fight skill then hides their vines, the cover the wrapper watches.
+				var thicket = Kit.Go("LianasHideout", section);
+				var lianas = LabAbilities.Burnable("Lianas", thicket.transform, LianasCube);
+				Kit.Set(lianas.GetComponent<BurnableEntity>(), "m_BurnMaxDuration", 1);
+				Kit.Set(lianas.GetComponent<BurnableEntity>(), "m_DoesInteractWithOtherBurnables", false);
+				var vines = Kit.Go("Vines", lianas.transform);
+				vines.AddComponent<MeshRenderer>();
+				Kit.Set(lianas.GetComponent<FightAndDeathSkill>(), "m_GameObjectToDisableOnDeath", vines);
+				Item("Gem_Lianas", thicket.transform, LianasCube, s_LianasGem, Kit.Add<GodInteractableWrapper>(thicket, ("m_Cover", vines)));
+				LabAbilities.Dispenser(LabAbilities.Usable("FireBrazier", section, BrazierCube, CompanionAbilityController.Ability.NONE, null), "fire", true, -1, false);
 			}
 			else if (level == "W02_L01")
 				Item("Memory_Mountain", section, MemoryCube, s_MountainMemory, null);

@@ -1,5 +1,6 @@
 // Host: the cinematics lab (job 15) as the editor would have saved it: plates with a CinematicHandler naming a
-// cinematic scene (in section 0: a dialog, and a cutscene that ends the level before its last section, section 1);
+// cinematic scene (in section 0: a dialog, and a cutscene that ends the level before its last section, section 1,
+// which is shown from section 0; in section 1: a cutscene that ends the level);
 // the CinematicManager that loads those scenes additively;
 // and the cinematic scenes: a container (CinematicContainer and its Animator, whose animation events open the
 // speechbox), a cinematic camera, dialog camera anchors, and the cinematic's player and companion (tagged
@@ -14,14 +15,17 @@ namespace Host
 	{
 		public const string Talk = "Lab_Cinematics_Talk";	// a dialog, tapped through
 		public const string Chapter = "Lab_Cinematics_Chapter";	// a cutscene that ends the level in section 0 (not the last)
+		public const string Finale = "Lab_Cinematics_Finale";	// a cutscene that ends the level in section 1 (the last)
 		public static readonly Vector3 TalkPlate = new Vector3(1, 0, 1);
 		public static readonly Vector3 ChapterPlate = new Vector3(2, 0, 1);
 		// Section 1 (the last): a strip of three cubes at z = 1 from x = StripX, its start first.
 		public const int StripX = 10;
+		public static readonly Vector3 FinalePlate = new Vector3(StripX + 1, 0, 1);
 
 		public static void Section0()
 		{
 			var section = LevelScenes.BuildSection(LevelScenes.Cubes);
+			Kit.Set(section.GetComponent<Section>(), "m_VisibleSectionList", new List<int> { 1 });
 			// The player's body: what the plates' trigger volumes meet.
 			var player = section.transform.Find("Player").gameObject;
 			var body = player.AddComponent<BoxCollider>();
@@ -63,6 +67,8 @@ namespace Host
 			point.transform.position = center + new Vector3(0, 14, -10);
 			point.transform.LookAt(center);
 			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+			Plate(section.transform, FinalePlate, Finale);
+			EngineHost.RegisterScene(Finale, () => BuildCinematic(Finale, true, new[] { (0.3f, "CINE_LAB_END_01") }));
 		}
 
 		// A plate on the top face of a cube: the player stepping on it starts the cinematic once.

@@ -449,6 +449,13 @@ namespace Host
 			var pushPull = new PlayerPushPullState();
 			foreach (var s in new[] { "StartPushPull", "PushPullIdle", "Push", "Pull", "AfterPushFinished", "AfterPullFinished", "EndPushPull1", "EndPushPull2", "CancelPushPull" })
 				EngineHost.DefineState(c, s, 0.6f, null, s == "PushPullIdle", pushPull);
+			// A push or pull lets go of the block (the companion waits for that), then the player steps back onto its face.
+			EngineHost.AddAnimationEvent(c, "Push", 1f, "NotifyEndOfPush");
+			EngineHost.AddAnimationEvent(c, "Pull", 1f, "NotifyEndOfPull");
+			EngineHost.AddTransition(c, "Push", "AfterPushFinished", null);
+			EngineHost.AddTransition(c, "Pull", "AfterPullFinished", null);
+			EngineHost.AddTransition(c, "AfterPushFinished", "EndPushPull2", null);
+			EngineHost.AddTransition(c, "AfterPullFinished", "EndPushPull2", null);
 			var useItem = new PlayerUseItemState();
 			foreach (var s in new[] { "UseSwitch", "UseButton", "PickupItem", "PickupItemInPocket", "SwapItem", "GiveFuelRod", "GiveGateKey", "GiveBrokenLever" })
 				EngineHost.DefineState(c, s, 1f, null, false, useItem);
@@ -470,6 +477,9 @@ namespace Host
 			EngineHost.AddAnimationEvent(c, "StartBeingCarried", 1f, "OnGrabbedByCompanion", 1);
 			EngineHost.HoldAtEnd(c, "StartBeingCarried");
 			EngineHost.AddAnimationEvent(c, "StopBeingCarried", 1f, "OnGrabbedByCompanion", 0);
+			// The drop-off hops forward off the companion by the clip's own motion, then the landing spot takes over.
+			EngineHost.SetRootMotion(c, "StopBeingCarried", new Vector3(0, 0, 1.5f), Vector3.zero);
+			EngineHost.AddAnimationEvent(c, "StopBeingCarried", 0.5f, "OnRootTranslationMode", 1);
 			// The death clip (its end completes the death: PlayerDieState) ends in the Dead-tagged pose, held.
 			EngineHost.DefineState(c, "Die", 2f, null, false, new PlayerDieState());
 			EngineHost.DefineState(c, "Dead", 1f, "Dead", false, new PlayerDieState());
@@ -585,6 +595,8 @@ namespace Host
 			// The glide loops until the drop-off (CompanionGlideState triggers it on reaching the far plate).
 			foreach (var s in new[] { "Pick Up MC", "Glide", "Drop Off MC" })
 				EngineHost.DefineState(c, s, 1f, null, s == "Glide", glide);
+			// The pick-up plays to its end (the player reaches the companion and is grabbed) before the glide starts.
+			EngineHost.AddTransition(c, "Pick Up MC", "Glide", "Glide", atEnd: true);
 			EngineHost.DefineState(c, "Pickup", 1f);
 			EngineHost.DefineState(c, "Hack (Start)", 1f, null, false, new CompanionHackState());
 			EngineHost.DefineState(c, "Attack", 1f, null, false, new CompanionAttackState());

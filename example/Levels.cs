@@ -40,6 +40,7 @@ namespace Host
 			new Level { Name = "Lab_Push", Sections = new System.Action[] { LabPush.Section0 } },
 			new Level { Name = "Lab_Elements", Sections = new System.Action[] { LabElements.Section0 } },
 			new Level { Name = "Lab_Companion", Sections = new System.Action[] { LabCompanion.Section0, LabCompanion.Section1 } },
+			new Level { Name = "Lab_Sections", Sections = new System.Action[] { LabSections.Section0, LabSections.Section1 } },
 		};
 
 		public static List<string> Names() { return All.Select(l => l.Name).ToList(); }

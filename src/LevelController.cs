@@ -304,7 +304,7 @@ public class LevelController : MonoSingleton<LevelController>
 		//-------------------------------------------
 		// 7 - Send Add/Remove events that triggers did miss because they were deactivated.
 		//-------------------------------------------
-		foreach (NavigationCubeConnector connector in connectors)
+		foreach (NavigationCubeConnector connector in Sections.Where(arg => arg.gameObject.activeSelf).SelectMany(arg => arg.GetComponentsInChildren<NavigationCubeConnector>(true)))
 		{
 			connector.SendAddRemoveEvents();
 		}

@@ -86,6 +86,20 @@ namespace Game.Tests
 			Assert.True(InputOn);
 		}
 
+		// In the last section, shown from section 0 (so the manager loaded its cinematic at the start), a plate plays a
+		// cutscene that ends the level: skipped, the level is finished and the next one in the list loads.
+		[Fact]
+		public void LevelEndingCutsceneInTheLastSection_FinishesTheLevel()
+		{
+			var s = Lab();
+			Run(s, "tap 1 0 1", "run 1", Skip, "run 2", "tap 2 0 1", "run 2", Skip, "run 7", "tap 11 0 1", "run 2");
+			Assert.False(InputOn);
+			Assert.True(Active("HUD/CinematicContainer"));
+			Run(s, Skip, "run 6");
+			Assert.Equal("W01_L01", UnityEngine.SceneManagement.SceneManager.GetSceneAt(0).name);
+			Assert.False(Active("HUD/CinematicContainer"));
+		}
+
 		// A PlayOnce cinematic already played is refused, and stopping one that is not playing does nothing.
 		[Fact]
 		public void PlayOnceCinematicIsNotPlayedTwice()

@@ -53,14 +53,28 @@ namespace Game.Tests
 			Assert.False(Active("HUD/NewOutfitUnlocked"));
 		}
 
+		// The gem behind lianas: a tap is refused while they stand; the companion's fire (from the brazier) burns
+		// them out a turn later, their vines hidden by their fight skill, and the next tap picks the gem.
 		[Fact]
-		public void ItemBehindItsCover_IsNotPicked()
+		public void ItemBehindLianas_IsNotPicked_UntilTheCompanionsFireBurnedThemOut()
 		{
 			var s = PlayFirstLevel();
-			Run(s, "tap 3 0 2", "run 2");
-			Assert.True(Active("Section0/WaterfallHideout/Gem_Waterfall"));
+			Run(s, "tap 0 0 2", "run 2");
+			Assert.True(Active("Section0/LianasHideout/Gem_Lianas"));
 			Assert.True(InputOn);
 			Assert.Equal("", PlayerPrefs.GetString("ExplorationItemsSaveState"));
+
+			Run(s, "tap 1 0 1", "run 2", "click HUD/CallButton", "run 3", "click Section0/Cube_0_0_0/FireBrazier/Icon", "run 3",
+				"click Section0/Cube_0_0_2/Lianas/Icon", "run 3");
+			Assert.True(HostSession.Find("Section0/Cube_0_0_2/Lianas", true).GetComponent<BurnableEntity>().IsBurning());
+			Run(s, "tap 2 0 1", "run 2");
+			Assert.False(Active("Section0/Cube_0_0_2/Lianas/Vines"));
+
+			Run(s, "tap 0 0 2", "run 2");
+			Assert.Equal("The Lianas Gem", Text("HUD/ExplorationItemText/Name"));
+			Run(s, "tap 2 0 1", "run 1");
+			Assert.False(Active("Section0/LianasHideout/Gem_Lianas"));
+			Assert.Equal("W1_W2_0_GEM_0_Gem_Lianas_Gem_Lianas", PlayerPrefs.GetString("ExplorationItemsSaveState"));
 		}
 
 		[Fact]

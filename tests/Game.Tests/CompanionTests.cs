@@ -62,6 +62,9 @@ namespace Game.Tests
 			Run(s, "tap 2 0 1", "run 3", "tap 3 0 1", "run 3", "click Section0/Cube_3_0_1/HoverPlateA/Icon", "run 5");
 			Assert.Equal(LabCompanion.HoverB, GridOf("Player"));
 			Assert.Equal(LabCompanion.HoverB, GridOf("Companion"));
+			// Drawn there too: the player beside the companion on the far plate's top (its side away from the camera).
+			Assert.True(Vector3.Distance(new Vector3(10, 1, 2.5f), GameObject.FindGameObjectWithTag("Player").transform.position) < 0.05f);
+			Assert.True(Vector3.Distance(new Vector3(10, 1, 1.5f), GameObject.FindGameObjectWithTag("Companion").transform.position) < 0.05f);
 		}
 
 		[Fact]

@@ -23,6 +23,8 @@ namespace Game.Tests
 			Run(s, "swipe 0 0 1 1 0 1", "run 2");
 			Assert.Equal(new Vector3(2, 0, 1), GridOf("Block1"));
 			Assert.Equal(new Vector3(1, 0, 1), GridOf("Player"));
+			// The player steps back from the block onto its face's centre, where it is drawn.
+			Assert.True(Vector3.Distance(new Vector3(2, 1, 2), Find("Player").transform.position) < 0.05f);
 			Assert.Equal(turns + 1, TurnManager.Instance.TurnCount);
 			// The opposite swipe, started on the block, pulls it back.
 			Run(s, "swipe 2 1 1 1 1 1", "run 2");

@@ -206,11 +206,12 @@ namespace UnityEngine
 				if (!Holds(tr)) continue;
 				return tr.To;
 			}
-			// A trigger named like a state enters it.
+			// A trigger named like a state enters it, unless the host gave the transitions that take it there
+			// (then it waits for one of them, e.g. at the end of the state it was set in).
 			foreach (int trig in m_Triggers.ToArray())
 			{
 				State s = m_Controller.FindState(trig);
-				if (s == null) continue;
+				if (s == null || m_Controller.m_Transitions.Exists(tr => tr.To == s && tr.Param == trig)) continue;
 				m_Triggers.Remove(trig);
 				if (s != m_State) return s;
 			}

@@ -1,0 +1,76 @@
+// Host: the lab level "Lab_Sections" (jobs 6 and 14: the entities of a section that is off at level start, and the
+// sections seen from the current one), as the editor would have saved it. Section 0: LevelScenes' grid, section 1
+// visible from it; a rock saved hidden (inactive) on top of (2,0,1); its exit cube (4,0,1) ends the section.
+// Section 1: a strip x = 10..12 at z = 1, its start (10,0,1) first; on top of (11,0,1) a plate sending
+// "Section1Plate", which the lamp's EntityEnabler (lamp off at start) listens to.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Host
+{
+	public static class LabSections
+	{
+		public static readonly Vector3 Rock = new Vector3(2, 0, 1), Exit = new Vector3(4, 0, 1), Plate = new Vector3(11, 0, 1);
+		public const int StripX = 10;
+
+		static Vector3 OnTop(Vector3 g) { return new Vector3(g.x * 2, g.y * 2 + 1, g.z * 2); }
+
+		public static void Section0()
+		{
+			var section = LevelScenes.BuildSection(LevelScenes.Cubes);
+			Kit.Set(section.GetComponent<Section>(), "m_VisibleSectionList", new List<int> { 1 });
+			Cube(section.transform, Exit, CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
+			var rock = Kit.Go("Rock", section.transform, OnTop(Rock));
+			rock.AddComponent<MeshRenderer>();
+			Kit.Add<NavigationCubeConnector>(rock);
+			Kit.Add<BlockingEntity>(rock, ("m_BlockingType", BlockingEntity.BlockingType.BLOCK_TILE));
+			rock.SetActive(false);
+		}
+
+		public static void Section1()
+		{
+			var section = Kit.Go("Section1");
+			Kit.Add<SnapToGrid>(section);
+			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int>()));
+			for (int i = 0; i < 3; i++)
+				Cube(section.transform, new Vector3(StripX + i, 0, 1), i == 0 ? CheckpointTrigger.Sequence.SECTION_START : CheckpointTrigger.Sequence.NONE);
+			var center = new Vector3((StripX + 1) * 2, 1, 2);
+			var anchor = Kit.Go("CameraAnchor", section.transform, center);
+			var vol = anchor.AddComponent<BoxCollider>();
+			vol.isTrigger = true;
+			vol.size = new Vector3(8, 6, 6);
+			var point = Kit.Go("CameraPoint", anchor.transform);
+			point.transform.position = center + new Vector3(0, 14, -10);
+			point.transform.LookAt(center);
+			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+
+			var plate = Kit.Go("Plate", section.transform, OnTop(Plate));
+			var box = plate.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			box.size = new Vector3(1.6f, 0.2f, 1.6f);
+			Kit.Add<NavigationCubeConnector>(plate);
+			Kit.Add<EventSender>(plate, ("m_EventsToSend", new List<string> { "Section1Plate" }));
+			Kit.Add<TriggerController>(plate, ("m_Type", TriggerController.TriggerType.ON_ENTER_ONLY), ("m_TagOfTriggerer", new List<string> { "Player" }));
+
+			var lamp = Kit.Go("Lamp", section.transform, new Vector3(24, 2, 4));
+			lamp.AddComponent<MeshRenderer>();
+			lamp.SetActive(false);
+			var enabler = Kit.Go("LampEnabler", section.transform);
+			Kit.Add<EventListener>(enabler, ("m_EventsToListen", new List<string> { "Section1Plate" }));
+			Kit.Add<EntityEnabler>(enabler, ("m_GameObjectToToggle", lamp));
+		}
+
+		static GameObject Cube(Transform section, Vector3 c, CheckpointTrigger.Sequence checkpoint)
+		{
+			var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, section, c * 2);
+			cube.layer = LayerMask.NameToLayer("Tile");
+			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+			Kit.Add<SnapToGrid>(cube);
+			Kit.Add<NavigationCube>(cube);
+			Kit.Add<InTilePositioning>(cube);
+			if (checkpoint != CheckpointTrigger.Sequence.NONE)
+				Kit.Add<CheckpointTrigger>(cube, ("m_Type", checkpoint), ("m_Face", NavigationCube.Direction.UP));
+			return cube;
+		}
+	}
+}
