@@ -1,7 +1,7 @@
 // Host: the exploration items as the editor saved them: the ExplorationItemData assets (the memories under
 // Resources "Memories", a gem beside them), the items placed in a level's section (a memory on a cube, a gem
-// behind a waterfall that GodInteractableWrapper guards, another behind burnable lianas with a fire brazier for
-// the companion), and the HUD's item text and anchor.
+// behind burnable lianas that GodInteractableWrapper guards, with a fire brazier for the companion), and the
+// HUD's item text and anchor.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,12 +11,11 @@ namespace Host
 	public static class CollectibleSection
 	{
 		// The memory assets, in Resources "Memories" (made again after each EngineHost.Reset()).
-		static ExplorationItemData s_ForestMemory, s_MountainMemory, s_WaterfallGem, s_LianasGem;
+		static ExplorationItemData s_ForestMemory, s_MountainMemory, s_LianasGem;
 
 		// Where the items sit in section 0 (grid points on the cubes' tops), and the brazier that gives the
 		// companion the fire that burns the lianas.
 		public static readonly Vector3 MemoryCube = new Vector3(2, 0, 2);
-		public static readonly Vector3 GemCube = new Vector3(3, 0, 2);
 		public static readonly Vector3 LianasCube = new Vector3(0, 0, 2);
 		public static readonly Vector3 BrazierCube = new Vector3(0, 0, 0);
 
@@ -24,7 +23,6 @@ namespace Host
 		{
 			s_ForestMemory = Data("Memory_Forest", ExplorationItemData.ExplorationItemDataType.MEMORY_FRAGMENT, "MEM_FOREST");
 			s_MountainMemory = Data("Memory_Mountain", ExplorationItemData.ExplorationItemDataType.MEMORY_FRAGMENT, "MEM_MOUNTAIN");
-			s_WaterfallGem = Data("Gem_Waterfall", ExplorationItemData.ExplorationItemDataType.GEM, "GEM_WATERFALL");
 			s_LianasGem = Data("Gem_Lianas", ExplorationItemData.ExplorationItemDataType.GEM, "GEM_LIANAS");
 			EngineHost.RegisterResource("Memories/" + s_ForestMemory.name, s_ForestMemory);
 			EngineHost.RegisterResource("Memories/" + s_MountainMemory.name, s_MountainMemory);
@@ -47,20 +45,14 @@ namespace Host
 			return data;
 		}
 
-		// The collectibles of a level's section 0: the forest memory and the two covered gems in W01_L01, the
+		// The collectibles of a level's section 0: the forest memory and the gem behind lianas in W01_L01, the
 		// mountain memory in W02_L01.
 		public static void Build(string level, Transform section)
 		{
 			if (level == "W01_L01")
 			{
 				Item("Memory_Forest", section, MemoryCube, s_ForestMemory, null);
-				// The gem sits behind a waterfall (a plain mesh, no collider): the cover keeps it from being picked.
-				var hideout = Kit.Go("WaterfallHideout", section);
-				var fall = Kit.Go("Waterfall", hideout.transform, OnTop(GemCube) + new Vector3(0, 0, -1.2f) - section.position);
-				fall.AddComponent<MeshRenderer>();
-				var wrapper = Kit.Add<GodInteractableWrapper>(hideout, ("m_Cover", fall));
-				Item("Gem_Waterfall", hideout.transform, GemCube, s_WaterfallGem, wrapper);
-				// The second gem sits behind lianas: burnable by the companion's fire (taken at the brazier), they burn
+				// The gem sits behind lianas: burnable by the companion's fire (taken at the brazier), they burn
 				// out after a turn and their fight skill then hides their vines, the cover the wrapper watches.
 				var thicket = Kit.Go("LianasHideout", section);
 				var lianas = LabAbilities.Burnable("Lianas", thicket.transform, LianasCube);

@@ -263,7 +263,9 @@ namespace Host
 
 		void Key(string name)
 		{
-			EngineHost.PressButton(name);
+			// A key of the keyboard (KeyCode) or an input button such as Cancel.
+			if (Enum.TryParse(name, out KeyCode key)) EngineHost.PressKey(key);
+			else EngineHost.PressButton(name);
 			EngineHost.Step();
 			EngineHost.Step();
 		}

@@ -47,26 +47,9 @@ namespace Host
 			Kit.Add<SnapToGrid>(section);
 			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int>()));
 			for (int i = 0; i < 3; i++)
-			{
-				var cube = Kit.Go("Cube_" + (StripX + i) + "_0_1", section.transform, new Vector3((StripX + i) * 2, 0, 2));
-				cube.layer = LayerMask.NameToLayer("Tile");
-				cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-				Kit.Add<SnapToGrid>(cube);
-				Kit.Add<NavigationCube>(cube);
-				Kit.Add<InTilePositioning>(cube);
-				if (i == 0)
-					Kit.Add<CheckpointTrigger>(cube, ("m_Type", CheckpointTrigger.Sequence.SECTION_START), ("m_Face", NavigationCube.Direction.UP));
-			}
+				LevelScenes.GridCube(section.transform, new Vector3(StripX + i, 0, 1), i == 0 ? CheckpointTrigger.Sequence.SECTION_START : CheckpointTrigger.Sequence.NONE);
 			var center = new Vector3((StripX + 1) * 2, 1, 2);
-			var anchor = Kit.Go("CameraAnchor", section.transform, center);
-			var vol = anchor.AddComponent<BoxCollider>();
-			vol.isTrigger = true;
-			vol.size = new Vector3(8, 6, 6);
-			anchor.layer = LayerMask.NameToLayer("Ignore Raycast");
-			var point = Kit.Go("CameraPoint", anchor.transform);
-			point.transform.position = center + new Vector3(0, 14, -10);
-			point.transform.LookAt(center);
-			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+			LevelScenes.CameraAnchor(section.transform, center, new Vector3(8, 6, 6), new Vector3(0, 14, -10));
 			Plate(section.transform, FinalePlate, Finale);
 			EngineHost.RegisterScene(Finale, () => BuildCinematic(Finale, true, new[] { (0.3f, "CINE_LAB_END_01") }));
 		}

@@ -23,7 +23,7 @@ namespace Host
 			for (int x = 0; x < 4; x++) for (int z = 0; z < 3; z++) cubes.Add(new Vector3(x, 0, z));
 			cubes.Add(HoverB);
 			var section = LevelScenes.BuildSection(cubes).transform;
-			Checkpoint(Cube(section, End), CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
+			LevelScenes.GridCube(section, End, CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
 
 			// The key plate: entering it dispenses a teleporter key to the player (as often as it is consumed).
 			var plate = Kit.Go("KeyPlate", section, OnTop(KeyPlate));
@@ -85,17 +85,10 @@ namespace Host
 			var section = Kit.Go("Section1");
 			Kit.Add<SnapToGrid>(section);
 			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int> { 0 }));
-			Checkpoint(Cube(section.transform, new Vector3(10, 0, 1)), CheckpointTrigger.Sequence.SECTION_START);
-			Checkpoint(Cube(section.transform, new Vector3(11, 0, 1)), CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
+			LevelScenes.GridCube(section.transform, new Vector3(10, 0, 1), CheckpointTrigger.Sequence.SECTION_START);
+			LevelScenes.GridCube(section.transform, new Vector3(11, 0, 1), CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
 			var center = new Vector3(21, 1, 2);
-			var anchor = Kit.Go("CameraAnchor", section.transform, center);
-			var vol = anchor.AddComponent<BoxCollider>();
-			vol.isTrigger = true;
-			vol.size = new Vector3(6, 6, 6);
-			var point = Kit.Go("CameraPoint", anchor.transform);
-			point.transform.position = center + new Vector3(0, 14, -10);
-			point.transform.LookAt(center);
-			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+			LevelScenes.CameraAnchor(section.transform, center, new Vector3(6, 6, 6), new Vector3(0, 14, -10));
 		}
 
 		static RandomSoundPitcher Sound(GameObject owner, string clip)
@@ -103,23 +96,6 @@ namespace Host
 			var go = Kit.Go(clip, owner.transform);
 			Kit.Add<AudioSource>(go, ("m_Clip", Kit.New<AudioClip>(clip)), ("m_PlayOnAwake", false));
 			return Kit.Add<RandomSoundPitcher>(go);
-		}
-
-		static GameObject Cube(Transform section, Vector3 c)
-		{
-			var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, section);
-			cube.transform.position = c * 2;
-			cube.layer = LayerMask.NameToLayer("Tile");
-			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-			Kit.Add<SnapToGrid>(cube);
-			Kit.Add<NavigationCube>(cube);
-			Kit.Add<InTilePositioning>(cube);
-			return cube;
-		}
-
-		static void Checkpoint(GameObject cube, CheckpointTrigger.Sequence type)
-		{
-			Kit.Add<CheckpointTrigger>(cube, ("m_Type", type), ("m_Face", NavigationCube.Direction.UP));
 		}
 	}
 }

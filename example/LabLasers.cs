@@ -31,13 +31,7 @@ namespace Host
 			var section = LevelScenes.BuildSection(cubes).transform;
 
 			// The camera anchor covers the larger floor.
-			var anchor = section.Find("CameraAnchor");
-			var center = new Vector3(7, 1, 5);
-			anchor.position = center;
-			anchor.GetComponent<BoxCollider>().size = new Vector3(18, 8, 14);
-			var point = anchor.Find("CameraPoint");
-			point.position = center + new Vector3(0, 22, -16);
-			point.LookAt(center);
+			LevelScenes.MoveCameraAnchor(section, new Vector3(7, 1, 5), new Vector3(18, 8, 14), new Vector3(0, 22, -16));
 
 			var beam = BeamPrefab();
 			Source("LaserSourceA", section, SourceA, North, beam, null);
@@ -110,26 +104,9 @@ namespace Host
 			Kit.Add<SnapToGrid>(section);
 			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int>()));
 			for (int x = 0; x < 3; x++)
-			{
-				var cube = Kit.Go("Cube_" + x + "_0_8", section.transform, new Vector3(x * 2, 0, 16));
-				cube.layer = LayerMask.NameToLayer("Tile");
-				cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-				Kit.Add<SnapToGrid>(cube);
-				Kit.Add<NavigationCube>(cube);
-				Kit.Add<InTilePositioning>(cube);
-				if (x == 0)
-					Kit.Add<CheckpointTrigger>(cube, ("m_Type", CheckpointTrigger.Sequence.SECTION_START), ("m_Face", NavigationCube.Direction.UP));
-			}
+				LevelScenes.GridCube(section.transform, new Vector3(x, 0, 8), x == 0 ? CheckpointTrigger.Sequence.SECTION_START : CheckpointTrigger.Sequence.NONE);
 			var center = new Vector3(2, 1, 16);
-			var anchor = Kit.Go("CameraAnchor", section.transform, center);
-			var vol = anchor.AddComponent<BoxCollider>();
-			vol.isTrigger = true;
-			vol.size = new Vector3(8, 6, 6);
-			anchor.layer = LayerMask.NameToLayer("Ignore Raycast");
-			var point = Kit.Go("CameraPoint", anchor.transform);
-			point.transform.position = center + new Vector3(0, 14, -10);
-			point.transform.LookAt(center);
-			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+			LevelScenes.CameraAnchor(section.transform, center, new Vector3(8, 6, 6), new Vector3(0, 14, -10));
 		}
 
 		// An entity on the top face of the cube at grid point c: a box collider over that face, attached by its connector.

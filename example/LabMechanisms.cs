@@ -44,12 +44,7 @@ namespace Host
 			NavigationCube Cube(Vector3 g) => section.Find("Cube_" + g.x + "_" + g.y + "_" + g.z).GetComponent<NavigationCube>();
 
 			// The camera anchor's volume covers the platform's path too; its point sees the grid from x = 0 to 5.
-			var anchor = section.Find("CameraAnchor");
-			anchor.GetComponent<BoxCollider>().size = new Vector3(24, 10, 20);
-			var center = new Vector3(5, 1, 3);
-			var point = anchor.Find("CameraPoint");
-			point.position = center + new Vector3(0, 18, -13);
-			point.LookAt(center);
+			LevelScenes.MoveCameraAnchor(section, new Vector3(5, 1, 3), new Vector3(24, 10, 20), new Vector3(0, 18, -13));
 
 			var gateCtrl = GateController();
 
@@ -107,7 +102,7 @@ namespace Host
 			// ---- the bog
 			var bog = Trigger("Bog", section, Bog, TriggerController.TriggerType.ON_ENTER_ONLY);
 			var bogAnim = bog.AddComponent<Animator>();
-			bogAnim.runtimeAnimatorController = BogController();
+			bogAnim.runtimeAnimatorController = Controller("Bog", "Idle", "Growing", "Catching", "UnCatching");
 			Kit.Add<UsableEntity>(bog, ("m_AbilityNeededToUse", CompanionAbilityController.Ability.WATER_GROW));
 			Kit.Add<global::Bog>(bog, ("m_ActivateOnStart", true), ("m_Animator", bogAnim));
 
@@ -117,7 +112,7 @@ namespace Host
 			Kit.Add<CollapsableEntity>(seed);
 			var seedGfx = Kit.Go("Seed", seed.transform);
 			var vines = seed.AddComponent<Animator>();
-			vines.runtimeAnimatorController = VinesController();
+			vines.runtimeAnimatorController = Controller("VinesBridge", "Inactive", "Growing", "Collapsing", "CollapseBridge");
 			Kit.Add<VinesBridge>(seed, ("m_SeedGFX", seedGfx), ("m_AnimatorController", vines),
 				("m_ActivableFaces", new List<NavigationCube.Face> { new NavigationCube.Face(Cube(Bridge), NavigationCube.Direction.UP) }));
 
@@ -183,21 +178,13 @@ namespace Host
 			return c;
 		}
 
-		static RuntimeAnimatorController VinesController()
+		// A controller of one-second states, the first one looping and the default.
+		static RuntimeAnimatorController Controller(string name, params string[] states)
 		{
-			var c = EngineHost.CreateController("VinesBridge");
-			foreach (var s in new[] { "Inactive", "Growing", "Collapsing", "CollapseBridge" })
-				EngineHost.DefineState(c, s, 1f, null, s == "Inactive");
-			EngineHost.SetDefaultState(c, "Inactive");
-			return c;
-		}
-
-		static RuntimeAnimatorController BogController()
-		{
-			var c = EngineHost.CreateController("Bog");
-			foreach (var s in new[] { "Idle", "Growing", "Catching", "UnCatching" })
-				EngineHost.DefineState(c, s, 1f, null, s == "Idle");
-			EngineHost.SetDefaultState(c, "Idle");
+			var c = EngineHost.CreateController(name);
+			foreach (var s in states)
+				EngineHost.DefineState(c, s, 1f, null, s == states[0]);
+			EngineHost.SetDefaultState(c, states[0]);
 			return c;
 		}
 	}

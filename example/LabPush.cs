@@ -31,13 +31,7 @@ namespace Host
 		{
 			var section = LevelScenes.BuildSection(Ground).transform;
 			// The camera anchor over this lab's cubes (x -1..4, z 0..5), a little higher to see them all.
-			var center = new Vector3(3, 0, 5);
-			var anchor = section.Find("CameraAnchor");
-			anchor.position = center;
-			anchor.GetComponent<BoxCollider>().size = new Vector3(14, 8, 14);
-			var point = anchor.Find("CameraPoint");
-			point.position = center + new Vector3(0, 20, -14);
-			point.LookAt(center);
+			LevelScenes.MoveCameraAnchor(section, new Vector3(3, 0, 5), new Vector3(14, 8, 14), new Vector3(0, 20, -14));
 
 			MoveableBlock(section, "Block1", Block1);
 			MoveableBlock(section, "Block2", Block2);
@@ -107,12 +101,7 @@ namespace Host
 		// A navigation cube of the lab (replacing none of BuildSection's): collider on the Tile layer, its animator if any.
 		static GameObject Cube(Transform section, Vector3 g, RuntimeAnimatorController controller)
 		{
-			var cube = Kit.Go("Cube_" + g.x + "_" + g.y + "_" + g.z, section, new Vector3(g.x * 2, g.y * 2, g.z * 2));
-			cube.layer = LayerMask.NameToLayer("Tile");
-			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-			Kit.Add<SnapToGrid>(cube);
-			Kit.Add<NavigationCube>(cube);
-			Kit.Add<InTilePositioning>(cube);
+			var cube = LevelScenes.GridCube(section, g);
 			if (controller != null) cube.AddComponent<Animator>().runtimeAnimatorController = controller;
 			return cube;
 		}

@@ -19,7 +19,7 @@ namespace Host
 		{
 			var section = LevelScenes.BuildSection(LevelScenes.Cubes);
 			Kit.Set(section.GetComponent<Section>(), "m_VisibleSectionList", new List<int> { 1 });
-			Cube(section.transform, Exit, CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
+			LevelScenes.GridCube(section.transform, Exit, CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
 			var rock = Kit.Go("Rock", section.transform, OnTop(Rock));
 			rock.AddComponent<MeshRenderer>();
 			Kit.Add<NavigationCubeConnector>(rock);
@@ -33,16 +33,9 @@ namespace Host
 			Kit.Add<SnapToGrid>(section);
 			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int>()));
 			for (int i = 0; i < 3; i++)
-				Cube(section.transform, new Vector3(StripX + i, 0, 1), i == 0 ? CheckpointTrigger.Sequence.SECTION_START : CheckpointTrigger.Sequence.NONE);
+				LevelScenes.GridCube(section.transform, new Vector3(StripX + i, 0, 1), i == 0 ? CheckpointTrigger.Sequence.SECTION_START : CheckpointTrigger.Sequence.NONE);
 			var center = new Vector3((StripX + 1) * 2, 1, 2);
-			var anchor = Kit.Go("CameraAnchor", section.transform, center);
-			var vol = anchor.AddComponent<BoxCollider>();
-			vol.isTrigger = true;
-			vol.size = new Vector3(8, 6, 6);
-			var point = Kit.Go("CameraPoint", anchor.transform);
-			point.transform.position = center + new Vector3(0, 14, -10);
-			point.transform.LookAt(center);
-			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+			LevelScenes.CameraAnchor(section.transform, center, new Vector3(8, 6, 6), new Vector3(0, 14, -10));
 
 			var plate = Kit.Go("Plate", section.transform, OnTop(Plate));
 			var box = plate.AddComponent<BoxCollider>();
@@ -58,19 +51,6 @@ namespace Host
 			var enabler = Kit.Go("LampEnabler", section.transform);
 			Kit.Add<EventListener>(enabler, ("m_EventsToListen", new List<string> { "Section1Plate" }));
 			Kit.Add<EntityEnabler>(enabler, ("m_GameObjectToToggle", lamp));
-		}
-
-		static GameObject Cube(Transform section, Vector3 c, CheckpointTrigger.Sequence checkpoint)
-		{
-			var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, section, c * 2);
-			cube.layer = LayerMask.NameToLayer("Tile");
-			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-			Kit.Add<SnapToGrid>(cube);
-			Kit.Add<NavigationCube>(cube);
-			Kit.Add<InTilePositioning>(cube);
-			if (checkpoint != CheckpointTrigger.Sequence.NONE)
-				Kit.Add<CheckpointTrigger>(cube, ("m_Type", checkpoint), ("m_Face", NavigationCube.Direction.UP));
-			return cube;
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace Host
 		public static void Section0()
 		{
 			var section = LevelScenes.BuildSection(LevelScenes.Cubes).transform;
-			foreach (var c in PitFloor) Cube(section, c);
+			foreach (var c in PitFloor) LevelScenes.GridCube(section, c);
 
 			// The water: its gate sits on the pit's floor (top of the floor cubes, world y -3); two tiles of
 			// rise at two steps a tile bring it to the ground's top (world y 1).
@@ -29,7 +29,7 @@ namespace Host
 				Kit.Add<LockKeysOwner>(cell);
 				Kit.Add<WaterEntity>(cell);
 			}
-			var block = Cube(root.transform, Block);
+			var block = LevelScenes.GridCube(root.transform, Block);
 			block.name = "FloatingBlock";
 			Kit.Add<FloatingBlock>(block);
 
@@ -45,19 +45,6 @@ namespace Host
 			fish.layer = LayerMask.NameToLayer("Actor");
 			Kit.Add<NavigationCubeConnector>(fish);
 			Kit.Add<FightAndDeathSkill>(fish, ("m_UnitType", FightAndDeathSkill.UnitType.AI));
-		}
-
-		// A navigation cube at a grid point (2 units a side).
-		static GameObject Cube(Transform parent, Vector3 c)
-		{
-			var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, parent);
-			cube.transform.position = c * 2;
-			cube.layer = LayerMask.NameToLayer("Tile");
-			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-			Kit.Add<SnapToGrid>(cube);
-			Kit.Add<NavigationCube>(cube);
-			Kit.Add<InTilePositioning>(cube);
-			return cube;
 		}
 	}
 }

@@ -114,8 +114,10 @@ namespace Host
 				("m_ArtSceneNames", new List<string> { level + "_Art" }));
 
 			// The level's turns and camera live with its sections (CinematicCharacter, CinematicContainer and
-			// SoundManager look for the sections and the GameCamera in TurnManager's scene).
-			Kit.Add<TurnManager>(Kit.Go("TurnManager"));
+			// SoundManager look for the sections and the GameCamera in TurnManager's scene). TurnManager sits
+			// under ScenesManager's object, so it stays active while the other roots are hidden: the loading
+			// screen's end (SoundManager.AttachAudioListenerToGameCamera) finds it before the level starts.
+			Kit.Add<TurnManager>(Kit.Go("TurnManager", sm.transform));
 			// The level camera, looking down at the grid from the south, as the section's anchor places it.
 			var cam = Kit.Go("GameCamera");
 			cam.tag = "MainCamera";
@@ -161,9 +163,10 @@ namespace Host
 		}
 
 		static readonly Vector3 GridCenter = new Vector3(4, 1, 4);
+		static readonly Vector3 CameraOffset = new Vector3(0, 16, -12);
 		static void PlaceCamera(Transform t)
 		{
-			t.position = GridCenter + new Vector3(0, 16, -12);
+			t.position = GridCenter + CameraOffset;
 			t.LookAt(GridCenter);
 		}
 
@@ -317,33 +320,55 @@ namespace Host
 			Kit.Add<SnapToGrid>(section);
 			Kit.Add<Section>(section, ("m_Index", 0), ("m_VisibleSectionList", new List<int>()));
 
-			int tile = LayerMask.NameToLayer("Tile");
 			foreach (var c in cubes)
-			{
-				var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, section.transform, new Vector3(c.x * 2, c.y * 2, c.z * 2));
-				cube.layer = tile;
-				var box = cube.AddComponent<BoxCollider>();
-				box.size = new Vector3(2, 2, 2);
-				Kit.Add<SnapToGrid>(cube);
-				Kit.Add<NavigationCube>(cube, CubeFaces(c));
-				Kit.Add<InTilePositioning>(cube);
-				if (c == Start)
-					Kit.Add<CheckpointTrigger>(cube, ("m_Type", CheckpointTrigger.Sequence.SECTION_START), ("m_Face", NavigationCube.Direction.UP));
-			}
-
-			// The camera anchor: its volume covers the section; its point is where the camera sits.
-			var anchor = Kit.Go("CameraAnchor", section.transform, GridCenter);
-			var vol = anchor.AddComponent<BoxCollider>();
-			vol.isTrigger = true;
-			vol.size = new Vector3(10, 8, 12);
-			anchor.layer = LayerMask.NameToLayer("Ignore Raycast");	// a volume only: taps go through it to the items
-			var point = Kit.Go("CameraPoint", anchor.transform);
-			PlaceCamera(point.transform);
-			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+				GridCube(section.transform, c, c == Start ? CheckpointTrigger.Sequence.SECTION_START : CheckpointTrigger.Sequence.NONE, CubeFaces(c));
+			CameraAnchor(section.transform, GridCenter, new Vector3(10, 8, 12), CameraOffset);
 
 			BuildPlayer(section.transform);
 			BuildCompanion(section.transform);
 			return section;
+		}
+
+		// A navigation cube at grid point g (2 units a side) under parent, with a checkpoint on its top face unless NONE.
+		internal static GameObject GridCube(Transform parent, Vector3 g, CheckpointTrigger.Sequence checkpoint = CheckpointTrigger.Sequence.NONE,
+			params (string, object)[] faces)
+		{
+			var cube = Kit.Go("Cube_" + g.x + "_" + g.y + "_" + g.z, parent);
+			cube.transform.position = g * 2;
+			cube.layer = LayerMask.NameToLayer("Tile");
+			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+			Kit.Add<SnapToGrid>(cube);
+			Kit.Add<NavigationCube>(cube, faces);
+			Kit.Add<InTilePositioning>(cube);
+			if (checkpoint != CheckpointTrigger.Sequence.NONE)
+				Kit.Add<CheckpointTrigger>(cube, ("m_Type", checkpoint), ("m_Face", NavigationCube.Direction.UP));
+			return cube;
+		}
+
+		// A section's camera anchor: its volume (size) around center; its point, where the camera sits, at center + offset.
+		internal static GameObject CameraAnchor(Transform section, Vector3 center, Vector3 size, Vector3 offset)
+		{
+			var anchor = Kit.Go("CameraAnchor", section, center);
+			var vol = anchor.AddComponent<BoxCollider>();
+			vol.isTrigger = true;
+			vol.size = size;
+			anchor.layer = LayerMask.NameToLayer("Ignore Raycast");	// a volume only: taps go through it to the items
+			var point = Kit.Go("CameraPoint", anchor.transform);
+			point.transform.position = center + offset;
+			point.transform.LookAt(center);
+			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
+			return anchor;
+		}
+
+		// Moves section 0's camera anchor (BuildSection's) over a lab's own cubes.
+		internal static void MoveCameraAnchor(Transform section, Vector3 center, Vector3 size, Vector3 offset)
+		{
+			var anchor = section.Find("CameraAnchor");
+			anchor.position = center;
+			anchor.GetComponent<BoxCollider>().size = size;
+			var point = anchor.Find("CameraPoint");
+			point.position = center + offset;
+			point.LookAt(center);
 		}
 
 		static Vector3 OnTop(Vector3 grid) { return new Vector3(grid.x * 2, grid.y * 2 + 1, grid.z * 2); }

@@ -20,7 +20,7 @@ namespace Host
 
 		public static readonly Level[] All =
 		{
-			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 2, MemoryFragments = 1 },
+			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 1, MemoryFragments = 1 },
 			new Level { Name = "W01_L02", Sections = new System.Action[] { FirstSection, () => Strip(1, 4) }, Gems = 3 },
 			new Level { Name = "W02_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 1, MemoryFragments = 1 },
 		};
@@ -89,7 +89,7 @@ namespace Host
 		{
 			LevelScenes.BuildSection();
 			var section = GameObject.Find("Section0");
-			Cube(section.transform, Exit, CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
+			LevelScenes.GridCube(section.transform, Exit, CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
 		}
 
 		// Section `index`: a row of `length` cubes at grid x = StripX.., z = 1; the first is its start, the last its end.
@@ -99,33 +99,12 @@ namespace Host
 			Kit.Add<SnapToGrid>(section);
 			Kit.Add<Section>(section, ("m_Index", index), ("m_VisibleSectionList", new List<int>()));
 			for (int i = 0; i < length; i++)
-				Cube(section.transform, new Vector3(StripX + i, 0, 1),
+				LevelScenes.GridCube(section.transform, new Vector3(StripX + i, 0, 1),
 					i == 0 ? CheckpointTrigger.Sequence.SECTION_START : i == length - 1 ? CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL : CheckpointTrigger.Sequence.NONE);
 
 			// The camera anchor: its volume covers the strip, its point is where the camera sits.
 			var center = new Vector3((StripX + (length - 1) / 2f) * 2, 1, 2);
-			var anchor = Kit.Go("CameraAnchor", section.transform, center);
-			var vol = anchor.AddComponent<BoxCollider>();
-			vol.isTrigger = true;
-			vol.size = new Vector3(length * 2 + 2, 6, 6);
-			var point = Kit.Go("CameraPoint", anchor.transform);
-			point.transform.position = center + new Vector3(0, 14, -10);
-			point.transform.LookAt(center);
-			Kit.Add<SectionCameraAnchor>(anchor, ("m_CameraAnchor", point.transform));
-		}
-
-		// A navigation cube at a grid point (2 units a side), with a checkpoint on its top face unless NONE.
-		static GameObject Cube(Transform section, Vector3 c, CheckpointTrigger.Sequence checkpoint)
-		{
-			var cube = Kit.Go("Cube_" + c.x + "_" + c.y + "_" + c.z, section, new Vector3(c.x * 2, c.y * 2, c.z * 2) - section.position);
-			cube.layer = LayerMask.NameToLayer("Tile");
-			cube.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-			Kit.Add<SnapToGrid>(cube);
-			Kit.Add<NavigationCube>(cube);
-			Kit.Add<InTilePositioning>(cube);
-			if (checkpoint != CheckpointTrigger.Sequence.NONE)
-				Kit.Add<CheckpointTrigger>(cube, ("m_Type", checkpoint), ("m_Face", NavigationCube.Direction.UP));
-			return cube;
+			LevelScenes.CameraAnchor(section.transform, center, new Vector3(length * 2 + 2, 6, 6), new Vector3(0, 14, -10));
 		}
 	}
 }

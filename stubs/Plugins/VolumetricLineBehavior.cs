@@ -7,12 +7,10 @@ namespace VolumetricLines
 	{
 		[SerializeField] Color m_LineColor = Color.white;
 		[SerializeField] float m_LineWidth = 1f;
-		[SerializeField] Vector3 m_StartPos = Vector3.zero;
 		[SerializeField] Vector3 m_EndPos = new Vector3(0f, 0f, 100f);
 
 		public Color LineColor { get { return m_LineColor; } set { m_LineColor = value; } }
 		public float LineWidth { get { return m_LineWidth; } set { m_LineWidth = value; } }
-		public Vector3 StartPos { get { return m_StartPos; } set { m_StartPos = value; } }
 		public Vector3 EndPos { get { return m_EndPos; } set { m_EndPos = value; } }
 	}
 }

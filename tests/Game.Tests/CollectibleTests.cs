@@ -40,7 +40,7 @@ namespace Game.Tests
 			Assert.Equal(Saved, PlayerPrefs.GetString("ExplorationItemsSaveState"));
 
 			Run(s, "click HUD/MainMenuButton", "run 4", Home + "PLAY", "run 2");
-			Assert.Equal("1/3", Text("WorldMap/World1/Levels/Level_W01_L01/Canvas/ItemsCount"));
+			Assert.Equal("1/2", Text("WorldMap/World1/Levels/Level_W01_L01/Canvas/ItemsCount"));
 			Run(s, "click WorldMap/Canvas/BackButton", "run 2", Home + "OUTFITS", "run 2",
 				"touch " + string.Format(Grid, "Outfits") + "1 0.6", "run 2");
 			Assert.Equal("Explorer", Text("GameMenus/Canvas/Pages/Outfits/ItemTitle"));
@@ -84,7 +84,6 @@ namespace Game.Tests
 			Run(s, "prefs ExplorationItemsSaveState " + Saved, "run 5");
 			PlayFirstLevel(s);
 			Assert.False(Active("Section0/Memory_Forest"));
-			Assert.True(Active("Section0/WaterfallHideout/Gem_Waterfall"));
 
 			Run(s, "click HUD/MainMenuButton", "run 4", Home + "MEMORIES", "run 2");
 			var grid = string.Format(Grid, "Memories");

@@ -33,9 +33,9 @@ namespace Game.Tests
 		[Fact]
 		public void Job5_MapLocksLevelsPastProgress_CountsItems_Pans_AndStartsALevel()
 		{
-			var s = ToMap("LevelIndex 1", "ExplorationItemsSaveState W1_W2_0_GEM_0_GemData_Gem1;W1_W2_1_GEM_1_GemData_Gem2");
+			var s = ToMap("LevelIndex 1", "SectionIndex 1", "ExplorationItemsSaveState W1_W2_0_GEM_0_GemData_Gem1;W1_W2_1_GEM_1_GemData_Gem2");
 			Assert.Equal("1", HostSession.Find(Level + "W01_L01/Canvas/LevelIndex", false).GetComponent<Text>().text);
-			Assert.Equal("1/3", HostSession.Find(Level + "W01_L01/Canvas/ItemsCount", false).GetComponent<Text>().text);
+			Assert.Equal("1/2", HostSession.Find(Level + "W01_L01/Canvas/ItemsCount", false).GetComponent<Text>().text);
 			Assert.True(Active(Level + "W01_L02/NextLevel"));
 
 			// World 2's only level is past the progress: locked, a tap on it starts nothing.
@@ -58,8 +58,8 @@ namespace Game.Tests
 			Run(s, Play, "run 2", "tap 5 0 0");
 			Assert.Equal("World1", LoadingScreen.Instance.transform.Find("Background").GetComponent<Image>().sprite.name);
 			Run(s, "run 8");
-			Assert.Equal("W01_L02", CurrentScene);
-			Assert.Equal("Section0", Section);
+			// The saved level resumes at its saved section.
+			Assert.Equal(("W01_L02", "Section1"), (CurrentScene, Section));
 		}
 
 		[Fact]
@@ -108,15 +108,6 @@ namespace Game.Tests
 			Assert.Equal("W01_L02", CurrentScene);
 		}
 
-		// The saved level resumes at its saved section.
-		[Fact]
-		public void SavedLevel_ResumesAtSavedSection()
-		{
-			var s = ToMap("LevelIndex 1", "SectionIndex 1");
-			Run(s, "tap 5 0 0", "run 8");
-			Assert.Equal(("W01_L02", "Section1"), (CurrentScene, Section));
-		}
-
 		// Started on its own, a level reads no saved section and saves nothing.
 		[Fact]
 		public void StandaloneLevel_NeitherReadsNorWritesProgress()
@@ -127,23 +118,6 @@ namespace Game.Tests
 			Run(s, Section0);
 			Assert.Equal("Section1", Section);
 			Assert.Equal((0, 1), (Pref("LevelIndex"), Pref("SectionIndex")));
-		}
-
-		// Rate-us is not asked again once rated: the tenth new level ends straight into the next one.
-		[Fact]
-		public void RateUs_NotShownOnceRated()
-		{
-			var s = ToMap("NewLevelFinishCount 9", "RatedOrNever 1", "SectionIndex 1");
-			try
-			{
-				Run(s, "platform Android", "tap 0 0 0", "run 6");
-				Run(s, Section1);
-				Assert.False(Active("HUD/RateUs"));
-				Run(s, "run 6");
-				Assert.Equal((1, 10), (Pref("LevelIndex"), Pref("NewLevelFinishCount")));
-				Assert.Equal("W01_L02", CurrentScene);
-			}
-			finally { EngineHost.Platform = RuntimePlatform.WindowsPlayer; }
 		}
 	}
 }

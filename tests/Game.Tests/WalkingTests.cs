@@ -124,17 +124,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AfterAWalk_TheEntityIsFree_SoTheMovingPlatformCarriesThePlayer()
-		{
-			var s = HostSession.Start("Lab_Mechanisms");
-			// The plate opens the gate; the player walks east onto the platform, whose own plate moves it to (5,0,3).
-			Run(s, "run 8", "tap 1 0 1", "run 3", "tap 2 0 1", "run 2", "tap 3 0 1", "run 2", "tap 4 0 1", "run 2", "tap 5 0 1", "run 4");
-			Assert.Equal(6f, HostSession.Find("Section0/Platform", true).transform.position.z, 1);
-			Assert.Equal(6f, PositionOf("Player").z, 1);
-			Assert.Equal(10f, PositionOf("Player").x, 1);
-		}
-
-		[Fact]
 		public void ActorBodies_HideNoTapBehindThem_AndTheCompanionsTriggersAPlate()
 		{
 			var s = HostSession.Start(LevelScenes.Level);

@@ -11,7 +11,6 @@ namespace UnityEngine
 		readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
 
 		public AnimationClip clip { get { return m_Clip; } set { m_Clip = value; } }
-		public bool playAutomatically { get { return m_PlayAutomatically; } set { m_PlayAutomatically = value; } }
 
 		public void AddClip(AnimationClip clip, string newName)
 		{

@@ -30,7 +30,6 @@ namespace UnityEngine
 		public Avatar avatar { get { return m_Avatar; } set { m_Avatar = value; } }
 		public float speed { get { return m_Speed; } set { m_Speed = value; } }
 		public AnimatorCullingMode cullingMode { get { return m_CullingMode; } set { m_CullingMode = value; } }
-		public bool applyRootMotion { get { return m_ApplyRootMotion; } set { m_ApplyRootMotion = value; } }
 		public Vector3 deltaPosition { get { return m_DeltaPosition; } }
 		public Quaternion deltaRotation { get { return m_DeltaRotation; } }
 

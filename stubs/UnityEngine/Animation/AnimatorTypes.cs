@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+	public enum AnimatorCullingMode { AlwaysAnimate = 0, CullCompletely = 2 }
 
 	public struct AnimatorStateInfo
 	{
@@ -20,7 +20,6 @@ namespace UnityEngine
 			int h = Animator.StringToHash(name);
 			return h == shortNameHash || h == fullPathHash;
 		}
-		public bool IsTag(string tag) { return Animator.StringToHash(tag) == tagHash; }
 	}
 
 	public struct AnimatorTransitionInfo
@@ -34,7 +33,6 @@ namespace UnityEngine
 	{
 		internal AnimationClip m_Clip;
 		public AnimationClip clip { get { return m_Clip; } }
-		public float weight { get { return 1f; } }
 	}
 
 	// The controller asset: the states, transitions and events that the host defines (EngineHost.Animation.cs).

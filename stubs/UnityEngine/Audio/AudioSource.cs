@@ -13,9 +13,9 @@ namespace UnityEngine
 		[SerializeField] Audio.AudioMixerGroup m_Output;
 		[SerializeField] float m_Volume = 1f;
 		[SerializeField] float m_Pitch = 1f;
-		[SerializeField] bool m_Loop, m_Mute;
+		[SerializeField] bool m_Loop;
 		[SerializeField] bool m_PlayOnAwake = true;
-		bool m_Playing, m_Paused;
+		bool m_Playing;
 		float m_Time;
 
 		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
@@ -23,27 +23,23 @@ namespace UnityEngine
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-		public bool mute { get { return m_Mute; } set { m_Mute = value; } }
 		public float time { get { return m_Time; } set { m_Time = value; } }
-		public bool isPlaying { get { return m_Playing && !m_Paused; } }
+		public bool isPlaying { get { return m_Playing; } }
 
 		public void Play()
 		{
 			if (!isActiveAndEnabled) return;
 			m_Playing = m_Clip != null;
-			m_Paused = false;
 			m_Time = 0f;
 			if (m_Playing) EngineHost.Print(string.Format(System.Globalization.CultureInfo.InvariantCulture, "audio: {0} plays {1} at pitch {2:0.###}", name, m_Clip.name, m_Pitch));
 		}
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
-		public void Stop() { m_Playing = m_Paused = false; m_Time = 0f; }
-		public void Pause() { m_Paused = m_Playing; }
+		public void Stop() { m_Playing = false; m_Time = 0f; }
 
 		internal override void Internal_OnEnable() { if (m_PlayOnAwake) Play(); }
-		internal override void Internal_OnDisable() { m_Playing = m_Paused = false; }
+		internal override void Internal_OnDisable() { m_Playing = false; }
 		internal override void Internal_FrameUpdate()
 		{
-			if (!m_Playing || m_Paused) return;
+			if (!m_Playing) return;
 			m_Time += Time.deltaTime * Mathf.Abs(m_Pitch);
 			if (m_Time >= m_Clip.length) { if (m_Loop && m_Clip.length > 0f) m_Time %= m_Clip.length; else Stop(); }
 		}

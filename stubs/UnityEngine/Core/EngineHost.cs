@@ -468,7 +468,6 @@ namespace UnityEngine
 			s_SceneBuilders.RemoveAll(b => b.key == k);
 			s_SceneBuilders.Add((k, builder));
 		}
-		internal static int SceneBuildCount => s_SceneBuilders.Count;
 		internal static string SceneKeyAt(int index) => index >= 0 && index < s_SceneBuilders.Count ? s_SceneBuilders[index].key : null;
 		static SceneData ActiveSceneOrDefault()
 		{

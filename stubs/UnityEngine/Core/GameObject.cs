@@ -184,7 +184,6 @@ namespace UnityEngine
 		}
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => EngineHost.LiveObjects().FirstOrDefault(g => g.m_Tag == tag && g.activeInHierarchy);
-		public static GameObject[] FindGameObjectsWithTag(string tag) => EngineHost.LiveObjects().Where(g => g.m_Tag == tag && g.activeInHierarchy).ToArray();
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

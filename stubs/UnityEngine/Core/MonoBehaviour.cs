@@ -11,7 +11,6 @@ namespace UnityEngine
 		internal bool m_Started;
 		internal List<Coroutine> m_Coroutines = new List<Coroutine>();
 
-		public static void print(object message) => Debug.Log(message);
 
 		public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutineNamed(routine, null);
 		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
@@ -41,7 +40,6 @@ namespace UnityEngine
 		public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) c.Stop(); }
 
 		public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time, -1f);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineHost.AddInvoke(this, methodName, time, repeatRate);
 		public void CancelInvoke() => EngineHost.CancelInvoke(this, null);
 		public void CancelInvoke(string methodName) => EngineHost.CancelInvoke(this, methodName);
 		public bool IsInvoking(string methodName) => EngineHost.IsInvoking(this, methodName);
@@ -81,25 +79,6 @@ namespace UnityEngine
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public virtual void Reset() { }
-	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting => !m_Predicate();
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting => m_Predicate();
-	}
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_Done;
@@ -107,7 +86,6 @@ namespace UnityEngine
 		public bool isDone => m_Done;
 		public float progress => m_Progress;
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 		public event Action<AsyncOperation> completed;
 		internal void Complete() { m_Done = true; m_Progress = 1f; completed?.Invoke(this); }
 	}

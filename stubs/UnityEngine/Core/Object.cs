@@ -18,7 +18,6 @@ namespace UnityEngine
 			set { if (this is Component c) c.m_GameObject.m_Name = value; else m_Name = value; }
 		}
 		public int GetInstanceID() => m_InstanceID;
-		internal static int NewId() => ++s_NextId;
 
 		static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.m_Destroyed;
 		public static implicit operator bool(Object o) => Alive(o);

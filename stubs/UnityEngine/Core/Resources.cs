@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -12,7 +11,6 @@ namespace UnityEngine
 		public TextAsset() { }
 		public TextAsset(string text) { m_Text = text ?? ""; }
 		public string text => m_Text;
-		public byte[] bytes => Encoding.UTF8.GetBytes(m_Text);
 		public override string ToString() => m_Text;
 	}
 

@@ -20,7 +20,6 @@ namespace UnityEngine.SceneManagement
 		public string path => m_Data?.path;
 		public bool isLoaded => m_Data != null && m_Data.isLoaded;
 		public int buildIndex => m_Data?.buildIndex ?? -1;
-		public int rootCount => EngineHost.RootsOf(m_Data).Length;
 		public bool IsValid() => m_Data != null;
 		public GameObject[] GetRootGameObjects() => EngineHost.RootsOf(m_Data);
 		public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
@@ -32,7 +31,6 @@ namespace UnityEngine.SceneManagement
 	public static class SceneManager
 	{
 		public static int sceneCount => EngineHost.s_Scenes.Count;
-		public static int sceneCountInBuildSettings => EngineHost.SceneBuildCount;
 		public static Scene GetSceneAt(int index) => new Scene(EngineHost.s_Scenes[index]);
 		public static Scene GetActiveScene() => new Scene(EngineHost.s_ActiveScene);
 		public static bool SetActiveScene(Scene scene)
@@ -43,7 +41,6 @@ namespace UnityEngine.SceneManagement
 		}
 		public static Scene GetSceneByName(string name) => new Scene(EngineHost.s_Scenes.FirstOrDefault(s => EngineHost.SceneMatches(s, name)));
 		public static Scene GetSceneByPath(string scenePath) => new Scene(EngineHost.s_Scenes.FirstOrDefault(s => s.path == scenePath));
-		public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(EngineHost.s_Scenes.FirstOrDefault(s => s.buildIndex == buildIndex));
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 		public static void LoadScene(string sceneName, LoadSceneMode mode) => EngineHost.QueueSceneLoad(sceneName, mode);
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadScene(EngineHost.SceneKeyAt(sceneBuildIndex) ?? "#" + sceneBuildIndex, mode);

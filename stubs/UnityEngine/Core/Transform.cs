@@ -28,7 +28,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; Changed(); } }
 		public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = Quaternion.Normalize(value); Changed(); } }
 		public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; Changed(); } }
-		public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
 		public Vector3 position
 		{
@@ -129,7 +128,6 @@ namespace UnityEngine
 			Changed();
 			if (wasActive != m_GameObject.activeInHierarchy) EngineHost.HierarchyActivationChanged(m_GameObject);
 		}
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
 		public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
 		public int childCount => m_Children.Count;
@@ -147,7 +145,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) => Find(n);
 		public bool IsChildOf(Transform p)
 		{
 			for (var t = this; t != null; t = t.m_Parent) if (t == p) return true;
@@ -161,9 +158,6 @@ namespace UnityEngine
 			list.Remove(this);
 			list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
 		}
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
 		public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
 		// Swaps this transform for another kind (RectTransform) keeping pose and hierarchy.

@@ -10,16 +10,14 @@ namespace UnityEngine.EventSystems
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+		public enum InputButton { Left = 0 }
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-		public int pointerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
 		public Vector2 pressPosition { get; set; }
 		public InputButton button { get; set; }
 		public int clickCount { get; set; }
-		public GameObject pointerPress { get; set; }
 		public bool eligibleForClick { get; set; }
 	}
 }

@@ -4,7 +4,6 @@ namespace UnityEngine.EventSystems
 	public class EventSystem : UIBehaviour
 	{
 		static EventSystem s_Current;
-		GameObject m_Selected;
 
 		public static EventSystem current
 		{
@@ -12,8 +11,6 @@ namespace UnityEngine.EventSystems
 			set { s_Current = value; }
 		}
 
-		public GameObject currentSelectedGameObject { get { return m_Selected; } }
-		public void SetSelectedGameObject(GameObject selected) { m_Selected = selected; }
 
 		internal override void Internal_OnEnable() { if (s_Current == null) s_Current = this; }
 		internal override void Internal_OnDisable() { if (s_Current == this) s_Current = null; }

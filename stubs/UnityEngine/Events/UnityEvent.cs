@@ -76,15 +76,10 @@ namespace UnityEngine.Events
 			m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = method, m_Argument = argument, m_HasArgument = true });
 		}
 
-		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-		public Object GetPersistentTarget(int index) { return m_PersistentCalls[index].m_Target; }
-		public string GetPersistentMethodName(int index) { return m_PersistentCalls[index].m_MethodName; }
 
 		// Removes runtime listeners only, as the engine does.
-		public void RemoveAllListeners() { m_Listeners.Clear(); }
 
 		protected void AddDelegate(Delegate d) { if (d != null) m_Listeners.Add(d); }
-		protected void RemoveDelegate(Delegate d) { m_Listeners.Remove(d); }
 
 		// Persistent calls first, then runtime listeners, on a snapshot so listeners may change the list.
 		protected void InvokeAll(object[] args, Action<Delegate> callRuntime)
@@ -98,7 +93,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
 		public void Invoke() { InvokeAll(new object[0], d => ((UnityAction)d)()); }
 	}
 
@@ -106,7 +100,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveDelegate(call); }
 		public void Invoke(T0 arg0) { InvokeAll(new object[] { arg0 }, d => ((UnityAction<T0>)d)(arg0)); }
 	}
 }

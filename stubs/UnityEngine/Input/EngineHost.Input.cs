@@ -28,8 +28,6 @@ namespace UnityEngine
 		// A key: down this frame, up the next.
 		public static void PressKey(KeyCode key) { Input.s_Keys.Press(key); }
 
-		public static void SetScreenSize(int width, int height) { Screen.s_Width = width; Screen.s_Height = height; }
-
 		static partial void OnReset_Input()
 		{
 			Input.Internal_Reset();

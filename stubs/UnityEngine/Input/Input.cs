@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
 
-	public enum KeyCode { None = 0, Escape = 27, Space = 32, C = 99 }
+	public enum KeyCode { Space = 32, C = 99 }
 
 	public struct Touch
 	{
@@ -26,7 +26,6 @@ namespace UnityEngine
 		{
 			readonly HashSet<T> m_Down = new HashSet<T>(), m_Held = new HashSet<T>(), m_Up = new HashSet<T>(), m_ReleaseNext = new HashSet<T>();
 			public bool Down(T k) { return m_Down.Contains(k); }
-			public bool Held(T k) { return m_Held.Contains(k); }
 			public bool Up(T k) { return m_Up.Contains(k); }
 			public void Press(T k) { if (m_Held.Add(k)) m_Down.Add(k); m_ReleaseNext.Add(k); }
 			public void EndFrame()
@@ -46,7 +45,6 @@ namespace UnityEngine
 		static GameObject s_MouseDownTarget;
 
 		public static bool simulateMouseWithTouches = true;
-		public static bool multiTouchEnabled = true;
 
 		public static int touchCount { get { return s_Touches.Count; } }
 		public static Touch[] touches { get { return s_Touches.ToArray(); } }
@@ -57,13 +55,9 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return button >= 0 && button < 3 && s_MouseDown[button]; }
 		public static bool GetMouseButtonUp(int button) { return button >= 0 && button < 3 && s_MouseUp[button]; }
 
-		public static bool GetButton(string buttonName) { return s_Buttons.Held(buttonName); }
-		public static bool GetButtonDown(string buttonName) { return s_Buttons.Down(buttonName); }
 		public static bool GetButtonUp(string buttonName) { return s_Buttons.Up(buttonName); }
 
-		public static bool GetKey(KeyCode key) { return s_Keys.Held(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_Keys.Down(key); }
-		public static bool GetKeyUp(KeyCode key) { return s_Keys.Up(key); }
 
 		// Sets the mouse; a change of a button's held state makes it down/up for this frame.
 		internal static void SetMouse(Vector2 position, bool button0)

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Collider, BoxCollider, SphereCollider and Rigidbody: shapes seen by physics
+// Stand-in for the engine's Collider, BoxCollider and Rigidbody: shapes seen by physics
 // queries and triggers through their world-space axis-aligned bounds (no dynamics).
 using System;
 using System.Collections.Generic;
@@ -59,30 +59,10 @@ namespace UnityEngine
 		public override Bounds bounds { get { return WorldBox(m_Center, m_Size); } }
 	}
 
-	public class SphereCollider : Collider
-	{
-		[SerializeField] Vector3 m_Center = Vector3.zero;
-		[SerializeField] float m_Radius = 0.5f;
-
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public float radius { get { return m_Radius; } set { m_Radius = value; } }
-		public override Bounds bounds
-		{
-			get
-			{
-				Vector3 s = transform.lossyScale;
-				float r = m_Radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-				return new Bounds(transform.TransformPoint(m_Center), new Vector3(2f * r, 2f * r, 2f * r));
-			}
-		}
-	}
-
 	public class Rigidbody : Component
 	{
 		[SerializeField] bool m_IsKinematic;
-		[SerializeField] bool m_UseGravity = true;
 
 		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
-		public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
 	}
 }

@@ -34,17 +34,14 @@ namespace UnityEngine
 
 		public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		public void SetColor(string name, Color value) { m_Colors[name] = value; }
 		public Color GetColor(string name) { return m_Colors.TryGetValue(name, out var c) ? c : Color.white; }
 		public void SetFloat(string name, float value) { m_Floats[name] = value; }
 		public float GetFloat(string name) { return m_Floats.TryGetValue(name, out var f) ? f : 0f; }
 		public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
-		public Texture GetTexture(string name) { return m_Textures.TryGetValue(name, out var t) ? t : null; }
 		public bool HasProperty(string name) { return m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name) || m_Textures.ContainsKey(name); }
 		public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
 		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
 	}
 }

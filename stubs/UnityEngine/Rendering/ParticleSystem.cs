@@ -1,4 +1,4 @@
-// Stand-in for the engine's ParticleSystem: play/stop/pause state over time (emission for its duration, particles for their lifetime); nothing is drawn.
+// Stand-in for the engine's ParticleSystem: play/stop state over time (emission for its duration, particles for their lifetime); nothing is drawn.
 namespace UnityEngine
 {
 	public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
@@ -10,7 +10,7 @@ namespace UnityEngine
 		[SerializeField] float m_Duration = 5f;
 		[SerializeField] float m_StartLifetime = 5f;
 		[SerializeField] float m_SimulationSpeed = 1f;
-		bool m_Playing, m_Emitting, m_Paused, m_Alive;
+		bool m_Playing, m_Emitting, m_Alive;
 		float m_Time, m_LastEmit;
 
 		public struct MainModule
@@ -22,10 +22,7 @@ namespace UnityEngine
 		}
 		public MainModule main { get { return new MainModule { m_System = this }; } }
 
-		public bool isPlaying { get { return m_Playing && !m_Paused; } }
-		public bool isEmitting { get { return m_Emitting && !m_Paused; } }
-		public bool isStopped { get { return !m_Playing && !m_Paused && !m_Alive; } }
-		public bool isPaused { get { return m_Paused; } }
+		public bool isPlaying { get { return m_Playing; } }
 		public int particleCount { get { return m_Alive ? 1 : 0; } }
 		public bool IsAlive(bool withChildren = true)
 		{
@@ -42,10 +39,6 @@ namespace UnityEngine
 		{
 			foreach (var ps in withChildren ? Children() : new[] { this }) ps.StopOne(stopBehavior);
 		}
-		public void Pause(bool withChildren = true)
-		{
-			foreach (var ps in withChildren ? Children() : new[] { this }) ps.m_Paused = ps.m_Playing || ps.m_Alive;
-		}
 		public void Clear(bool withChildren = true)
 		{
 			foreach (var ps in withChildren ? Children() : new[] { this }) ps.m_Alive = ps.m_Emitting;
@@ -56,13 +49,11 @@ namespace UnityEngine
 		void PlayOne()
 		{
 			if (!gameObject.activeInHierarchy) return;
-			if (m_Paused) { m_Paused = false; return; }
 			if (!m_Playing) m_Time = 0f;
 			m_Playing = m_Emitting = m_Alive = true;
 		}
 		void StopOne(ParticleSystemStopBehavior behavior)
 		{
-			m_Paused = false;
 			if (m_Emitting) m_LastEmit = m_Time;
 			m_Playing = m_Emitting = false;
 			if (behavior == ParticleSystemStopBehavior.StopEmittingAndClear) m_Alive = false;
@@ -74,7 +65,7 @@ namespace UnityEngine
 
 		internal override void Internal_FrameUpdate()
 		{
-			if (m_Paused || !m_Alive) return;
+			if (!m_Alive) return;
 			m_Time += Time.deltaTime * m_SimulationSpeed;
 			if (m_Emitting && !m_Looping && m_Time >= m_Duration) { m_Emitting = false; m_LastEmit = m_Duration; }
 			if (!m_Emitting && m_Time >= m_LastEmit + m_StartLifetime) { m_Alive = false; m_Playing = false; }

@@ -1,7 +1,7 @@
 // Stand-in for the engine's textures, sprites and fonts: sizes and references only; no pixels are kept.
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { ARGB32 = 5 }
 
 	public class Texture : Object
 	{

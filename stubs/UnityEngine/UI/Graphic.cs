@@ -17,7 +17,7 @@ namespace UnityEngine.UI
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
+		public enum Type { Simple }
 
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Type m_Type = Type.Simple;
