@@ -24,11 +24,13 @@ public class MemoriesCarousel : MonoBehaviour
     }
     void OnMenuEnter(){
         Init();
+        Singleton<AnalyticsManager>.Instance.LogEnterGallery();
         // Fog is saved on enter and restored on exit, so enter and exit must alternate.
         m_FogSetting = RenderSettings.fog;
         RenderSettings.fog = false;
     }
     void OnMenuExit(){
+        Singleton<AnalyticsManager>.Instance.LogExitGallery();
         RenderSettings.fog = m_FogSetting;
     }
 }

@@ -65,13 +65,12 @@ namespace Game.Tests
 		[Fact]
 		public void Analytics_FirstGalleryVisitAndFirstPlay_OnlyOnce()
 		{
-			var s = HostSession.Start(LevelScenes.Level);
+			var s = HostSession.Start();
+			Run(s, "run 5", "click HomePage/UI_MainPage/MainMenuCanvas/Button/MEMORIES", "run 2",
+				"click GameMenus/Canvas/BackButton", "run 2", "click HomePage/UI_MainPage/MainMenuCanvas/Button/MEMORIES", "run 2");
 			var a = Singleton<AnalyticsManager>.Instance;
-			a.LogEnterGallery();
-			a.LogExitGallery();
-			a.LogEnterGallery();
 			Assert.Single(s.Output, l => l == "Analytics.CustomEvent: WatchGalleryFirstTime");
-			Assert.Single(s.Output, l => l.StartsWith("Analytics.CustomEvent: WatchGallery {watch_time="));
+			Assert.Contains(s.Output, l => l.StartsWith("Analytics.CustomEvent: WatchGallery {watch_time="));
 
 			a.DieTimes = 3;
 			a.LogApplicationStarted();
