@@ -589,7 +589,15 @@ namespace UnityEngine
 			ProcessDestroyQueue();
 			ProcessSceneLoads();
 			Input.Internal_EndFrame();
+			// Application.Quit ends the player after this frame: the scripts get OnApplicationQuit once.
+			if (QuitRequested && !s_QuitSent)
+			{
+				s_QuitSent = true;
+				foreach (var c in s_Components.ToArray())
+					if (c is MonoBehaviour mb && mb.m_Live && !mb.m_Destroyed) Call(mb, FindMessage(mb.GetType(), "OnApplicationQuit", null));
+			}
 		}
+		static bool s_QuitSent;
 		public static void Run(float seconds)
 		{
 			int n = Math.Max(1, (int)Math.Ceiling(seconds / FrameTime - 1E-4));
@@ -603,7 +611,7 @@ namespace UnityEngine
 			s_DestroyQueue.Clear(); s_PendingLoads.Clear(); s_Scenes.Clear(); s_SceneBuilders.Clear(); s_Resources.Clear();
 			s_ActiveScene = null; s_DontDestroyScene = null; s_LoadingScene = null; s_Suspend = 0; s_CreatingAsset = 0;
 			Time.Internal_Reset();
-			QuitRequested = false;
+			QuitRequested = s_QuitSent = false;
 			PlayerPrefs.Internal_Load();
 			OnReset_Input(); OnReset_Physics(); OnReset_Animation(); OnReset_Audio(); OnReset_Rendering(); OnReset_UI();
 		}
