@@ -176,8 +176,10 @@ namespace Host
 				lines.Add("  title \"" + ((Text)Kit.Get(intro, "m_Label")).text + "\" / \"" + ((Text)Kit.Get(intro, "m_Subtitle")).text + "\", intro " + intro.CurrentState);
 			var sm = MonoSingleton<ScenesManager>.Instance;
 			var input = MonoSingleton<InputManager>.Instance;
+			var turns = MonoSingleton<TurnManager>.Instance;
 			lines.Add("  gameplay input " + (input != null && input.IsGameplayInputEnabled ? "enabled" : "locked")
-				+ "; LevelStarted " + (sm != null && (bool)Kit.Get(sm, "m_CanGoBackToMainMenu") ? "heard" : "not heard"));
+				+ "; LevelStarted " + (sm != null && (bool)Kit.Get(sm, "m_CanGoBackToMainMenu") ? "heard" : "not heard")
+				+ "; turn " + (turns != null ? turns.TurnCount : 0));
 			var status = string.Join("\n", lines);
 			if (status == m_LastLevelStatus) return;
 			m_LastLevelStatus = status;
@@ -278,7 +280,7 @@ namespace Host
 			Write(string.Format(Inv, "{0}: activeSelf={1} activeInHierarchy={2} position=({3:0.##}, {4:0.##}, {5:0.##})",
 				path, go.activeSelf, go.activeInHierarchy, pos.x, pos.y, pos.z));
 			var text = go.GetComponent<Text>() ?? go.GetComponentInChildren<Text>(true);
-			if (text != null) Write("  text: " + (text.text ?? "").Replace("\n", "\\n"));
+			if (text != null) Write("  text: " + (text.text ?? "").Replace("\n", "\\n") + " (font " + (text.font != null ? text.font.name : "none") + " " + text.fontSize + ")");
 			var image = go.GetComponent<Image>();
 			if (image != null) Write(string.Format(Inv, "  image: alpha {0:0.##}, sprite {1}", image.color.a, image.sprite != null ? image.sprite.name : "none"));
 		}
