@@ -387,7 +387,8 @@ namespace Host
 			Kit.Add<LockKeysOwner>(p);
 			Kit.Add<MovingEntityMonitor>(p);
 			Kit.Add<FallingEntity>(p);
-			Kit.Add<MoveableByWind>(p);
+			// Blown, it is moved by its wind states (PlayerPushedByWindState), not by the component's own Update.
+			Kit.Add<MoveableByWind>(p, ("m_IsMoveByAnimation", true));
 			Kit.Add<OperationContinuousDetector>(p, ("m_PathSign", s_PathSign));
 			Kit.Add<PlayerController>(p);
 			Kit.Add<PlayerMeditationController>(p);
@@ -432,8 +433,6 @@ namespace Host
 			Kit.Add<LockKeysOwner>(c);
 			Kit.Add<CompanionAbilityController>(c);
 			Kit.Add<CompanionEntity>(c, ("m_ChargedElementParticleSystems", charged));
-			Kit.Add<OperationContinuousDetector>(c, ("m_PathSign", s_PathSign));
-			Kit.Add<CompanionController>(c);
 		}
 
 		// ---------------------------------------------------------------- level-design scene
@@ -495,6 +494,19 @@ namespace Host
 			var wind = new PlayerPushedByWindState();
 			foreach (var s in new[] { "StartBeingPushedByWind", "PushedByWindStart", "PushedByWindLoop", "PushedByWindStop", "PushedByWindFallAndLand", "PushedByWindAndBlocked", "PushedByWindAndBlockedStart" })
 				EngineHost.DefineState(c, s, 0.6f, null, false, wind);
+			// The wind-up plays into the push start, whose clip pushes the player back by its own motion until the
+			// next node's spot takes over (OnRootTranslationMode 1). Each pushed segment (start, loop, fall and land)
+			// ends in PushedByWindTransition, an empty pass-through (as the companion's): the segment's exit
+			// (PlayerPushedByWindState) sets the trigger for what follows (PushedByWind: the loop, StopBeingPushedByWind:
+			// the stop; the others are named like their states) and the spot the next state reaches by its end.
+			EngineHost.DefineState(c, "PushedByWindTransition", 0.6f);
+			EngineHost.AddTransition(c, "StartBeingPushedByWind", "PushedByWindStart", null);
+			EngineHost.SetRootMotion(c, "PushedByWindStart", new Vector3(0, 0, -1f), Vector3.zero);
+			EngineHost.AddAnimationEvent(c, "PushedByWindStart", 0.5f, "OnRootTranslationMode", 1);
+			foreach (var s in new[] { "PushedByWindStart", "PushedByWindLoop", "PushedByWindFallAndLand" })
+				EngineHost.AddTransition(c, s, "PushedByWindTransition", null);
+			EngineHost.AddTransition(c, "PushedByWindTransition", "PushedByWindLoop", "PushedByWind");
+			EngineHost.AddTransition(c, "PushedByWindTransition", "PushedByWindStop", "StopBeingPushedByWind");
 			var carried = new PlayerCarriedByCompanionState();
 			EngineHost.DefineState(c, "StartBeingCarried", 1f, null, false, carried);
 			EngineHost.DefineState(c, "StopBeingCarried", 1f, null, false, carried);

@@ -20,7 +20,7 @@ namespace Host
 
 		public static readonly Level[] All =
 		{
-			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 1, MemoryFragments = 1 },
+			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => { Strip(1, 3); PoisonPlant(1, Poison); } }, Gems = 1, MemoryFragments = 1 },
 			new Level { Name = "W01_L02", Sections = new System.Action[] { FirstSection, () => Strip(1, 4) }, Gems = 3 },
 			new Level { Name = "W02_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 1, MemoryFragments = 1 },
 		};
@@ -59,6 +59,22 @@ namespace Host
 		{
 			foreach (var build in All.Concat(Labs).First(l => l.Name == level).Sections) build();
 			CollectibleSection.Build(level, GameObject.Find("Section0").transform);
+		}
+
+		// W01_L01's hazard: a poisonous plant on a cube beside section 1's strip (next to its middle cube, away
+		// from the camera, off the walk along the strip); stepping onto it kills the player.
+		public static readonly Vector3 Poison = new Vector3(StripX + 1, 0, 2);
+
+		static void PoisonPlant(int index, Vector3 g)
+		{
+			var section = GameObject.Find("Section" + index).transform;
+			LevelScenes.GridCube(section, g);
+			var plant = Kit.Go("PoisonPlant", section, new Vector3(g.x * 2, g.y * 2 + 1, g.z * 2));
+			plant.AddComponent<BoxCollider>().size = new Vector3(1, 1, 1);
+			Kit.Add<NavigationCubeConnector>(plant);
+			Kit.Add<FightAndDeathSkill>(plant, ("m_UnitType", FightAndDeathSkill.UnitType.POISONOUS_ORGANIC));
+			Kit.Add<MoveableByWind>(plant);
+			Kit.Add<PoisonousOrganicEntity>(plant);
 		}
 
 		// The loading screen's background for each world (Resources "LoadingScreenBackgrounds/World<N>"): blank placeholders.

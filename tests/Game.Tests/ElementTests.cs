@@ -66,6 +66,8 @@ namespace Game.Tests
 			Run(s, "tap 1 0 2", "run 4");
 			var player = GameObject.FindGameObjectWithTag("Player");
 			Assert.Equal(new Vector3(1, 0, 4), NavigationCube.GetCubeFaceOwningEntity(player).Cube.GridPosition);
+			// and is drawn there: on that cube's top (its centre (2, 1, 8)), not between cubes.
+			Assert.True(Vector3.Distance(new Vector3(2, 1, 8), player.transform.position) < 1f, player.transform.position.ToString());
 		}
 	}
 }

@@ -29,13 +29,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job18_RestartInTheProgressionLevel_IsCounted()
+		public void Job18_RestartAndDeathInTheProgressionLevel_AreCounted()
 		{
 			var s = HostSession.Start();
 			Run(s, "run 5", "click HomePage/UI_MainPage/MainMenuCanvas/Button/PLAY", "run 2", "tap 0 0 0", "run 6", "click HUD/RestartButton", "run 4");
 			Assert.Equal(1, PlayerPrefs.GetInt("FirstPlay"));
 			Assert.Equal(1, PlayerPrefs.GetInt("RestartTimes"));
 			Assert.Equal(0, PlayerPrefs.GetInt("DieTimes"));
+
+			// Into section 1 and onto the poisonous plant beside its strip: the player's death is logged.
+			Run(s, "tap 1 0 1", "run 2", "tap 2 0 1", "run 2", "tap 3 0 1", "run 2", "tap 4 0 1", "run 6", "tap 11 0 1", "run 2", "tap 11 0 2", "run 8");
+			Assert.Equal(1, PlayerPrefs.GetInt("DieTimes"));
 		}
 
 		[Fact]
