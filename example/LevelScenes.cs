@@ -427,7 +427,8 @@ namespace Host
 			Kit.Add<SkinController>(c, ("m_SkinType", SkinManager.SkinType.Companion));
 			Kit.Add<FightAndDeathSkill>(c, ("m_UnitType", FightAndDeathSkill.UnitType.COMPANION));
 			Kit.Add<FallingEntity>(c);
-			Kit.Add<MoveableByWind>(c);
+			// Blown, it is moved by its wind states (CompanionPushedByWindState), not by the component's own Update.
+			Kit.Add<MoveableByWind>(c, ("m_IsMoveByAnimation", true));
 			Kit.Add<NavigationCubeConnector>(c);
 			Kit.Add<MovingEntityMonitor>(c);
 			Kit.Add<LockKeysOwner>(c);
@@ -645,7 +646,23 @@ namespace Host
 			EngineHost.HoldAtEnd(c, "Dead");
 			EngineHost.AddTransition(c, "Hit", "Die", null);
 			EngineHost.AddTransition(c, "Die", "Dead", null);
-			EngineHost.DefineState(c, "Pushed by Wind", 1f, null, false, new CompanionPushedByWindState());
+			// Blown: the wind-up (entered by its trigger, CompanionEntity.OnBlewStart) plays into the push start, whose
+			// clip pushes the companion back by its own motion until the next node's spot takes over (OnRootTranslationMode 1).
+			// Each pushed segment (start, loop, fall end) ends in the empty "Pushed by wind transition"; the segment's exit
+			// (CompanionPushedByWindState) sets the trigger for what follows (Pushed by Wind: the loop, Pushed by Wind End:
+			// the end, Fall, Pushed by Wind Start, Idle) and the spot the next state reaches by its end.
+			var wind = new CompanionPushedByWindState();
+			foreach (var s in new[] { "Pushed by Wind", "Pushed by Wind (Start)", "Pushed by Wind (Loop)", "Pushed by Wind (End)", "Fall", "Fall (End)", "Pushed by wind transition" })
+				EngineHost.DefineState(c, s, 0.6f, null, false, wind);
+			EngineHost.AddTransition(c, "Pushed by Wind", "Pushed by Wind (Start)", null);
+			EngineHost.SetRootMotion(c, "Pushed by Wind (Start)", new Vector3(0, 0, -1f), Vector3.zero);
+			EngineHost.AddAnimationEvent(c, "Pushed by Wind (Start)", 0.5f, "OnRootTranslationMode", 1);
+			EngineHost.AddTransition(c, "Fall", "Fall (End)", null);
+			foreach (var s in new[] { "Pushed by Wind (Start)", "Pushed by Wind (Loop)", "Fall (End)" })
+				EngineHost.AddTransition(c, s, "Pushed by wind transition", null);
+			foreach (var (trigger, s) in new[] { ("Pushed by Wind", "Pushed by Wind (Loop)"), ("Pushed by Wind End", "Pushed by Wind (End)"),
+				("Fall", "Fall"), ("Pushed by Wind Start", "Pushed by Wind (Start)") })
+				EngineHost.AddTransition(c, "Pushed by wind transition", s, trigger);
 			EngineHost.DefineState(c, "Teleport", 1f);
 			EngineHost.DefineState(c, "Stuck", 1f);
 			EngineHost.DefineState(c, "Bounce Back", 0.6f);

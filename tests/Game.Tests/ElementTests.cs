@@ -1,6 +1,6 @@
 // Tests of job 12 (the companion's elements on their targets) on the lab level Lab_Elements: water puts out a
 // burning bush (its second usable), earth petrifies a golem for two turns, void shoots a shade, wind woken on
-// its totem blows the player along its line.
+// its totem blows the player, and the companion that follows it, along its line.
 using Host;
 using UnityEngine;
 using Xunit;
@@ -68,6 +68,10 @@ namespace Game.Tests
 			Assert.Equal(new Vector3(1, 0, 4), NavigationCube.GetCubeFaceOwningEntity(player).Cube.GridPosition);
 			// and is drawn there: on that cube's top (its centre (2, 1, 8)), not between cubes.
 			Assert.True(Vector3.Distance(new Vector3(2, 1, 8), player.transform.position) < 1f, player.transform.position.ToString());
+			// The companion, following it into the line, is blown too and lands on the same cube's top.
+			var companion = GameObject.FindGameObjectWithTag("Companion");
+			Assert.Equal(new Vector3(1, 0, 4), NavigationCube.GetCubeFaceOwningEntity(companion).Cube.GridPosition);
+			Assert.True(Vector3.Distance(new Vector3(2, 1, 8), companion.transform.position) < 1f, companion.transform.position.ToString());
 		}
 	}
 }
