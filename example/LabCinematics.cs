@@ -18,9 +18,8 @@ namespace Host
 		public const string Finale = "Lab_Cinematics_Finale";	// a cutscene that ends the level in section 1 (the last)
 		public static readonly Vector3 TalkPlate = new Vector3(1, 0, 1);
 		public static readonly Vector3 ChapterPlate = new Vector3(2, 0, 1);
-		// Section 1 (the last): a strip of three cubes at z = 1 from x = StripX, its start first.
-		public const int StripX = 10;
-		public static readonly Vector3 FinalePlate = new Vector3(StripX + 1, 0, 1);
+		// Section 1 (the last): a strip of three cubes at z = 1 from x = Levels.StripX, its start first.
+		public static readonly Vector3 FinalePlate = new Vector3(Levels.StripX + 1, 0, 1);
 
 		public static void Section0()
 		{
@@ -43,13 +42,7 @@ namespace Host
 		// Section 1: the strip, its start cube first.
 		public static void Section1()
 		{
-			var section = Kit.Go("Section1");
-			Kit.Add<SnapToGrid>(section);
-			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int>()));
-			for (int i = 0; i < 3; i++)
-				LevelScenes.GridCube(section.transform, new Vector3(StripX + i, 0, 1), i == 0 ? CheckpointTrigger.Sequence.SECTION_START : CheckpointTrigger.Sequence.NONE);
-			var center = new Vector3((StripX + 1) * 2, 1, 2);
-			LevelScenes.CameraAnchor(section.transform, center, new Vector3(8, 6, 6), new Vector3(0, 14, -10));
+			var section = Levels.Strip(1, 3, CheckpointTrigger.Sequence.NONE).gameObject;
 			Plate(section.transform, FinalePlate, Finale);
 			EngineHost.RegisterScene(Finale, () => BuildCinematic(Finale, true, new[] { (0.3f, "CINE_LAB_END_01") }));
 		}

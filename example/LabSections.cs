@@ -11,7 +11,6 @@ namespace Host
 	public static class LabSections
 	{
 		public static readonly Vector3 Rock = new Vector3(2, 0, 1), Exit = new Vector3(4, 0, 1), Plate = new Vector3(11, 0, 1);
-		public const int StripX = 10;
 
 		static Vector3 OnTop(Vector3 g) { return new Vector3(g.x * 2, g.y * 2 + 1, g.z * 2); }
 
@@ -29,13 +28,7 @@ namespace Host
 
 		public static void Section1()
 		{
-			var section = Kit.Go("Section1");
-			Kit.Add<SnapToGrid>(section);
-			Kit.Add<Section>(section, ("m_Index", 1), ("m_VisibleSectionList", new List<int>()));
-			for (int i = 0; i < 3; i++)
-				LevelScenes.GridCube(section.transform, new Vector3(StripX + i, 0, 1), i == 0 ? CheckpointTrigger.Sequence.SECTION_START : CheckpointTrigger.Sequence.NONE);
-			var center = new Vector3((StripX + 1) * 2, 1, 2);
-			LevelScenes.CameraAnchor(section.transform, center, new Vector3(8, 6, 6), new Vector3(0, 14, -10));
+			var section = Levels.Strip(1, 3, CheckpointTrigger.Sequence.NONE).gameObject;
 
 			var plate = Kit.Go("Plate", section.transform, OnTop(Plate));
 			var box = plate.AddComponent<BoxCollider>();

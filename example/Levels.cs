@@ -109,18 +109,19 @@ namespace Host
 		}
 
 		// Section `index`: a row of `length` cubes at grid x = StripX.., z = 1; the first is its start, the last its end.
-		static void Strip(int index, int length)
+		internal static Transform Strip(int index, int length, CheckpointTrigger.Sequence end = CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL)
 		{
 			var section = Kit.Go("Section" + index);
 			Kit.Add<SnapToGrid>(section);
 			Kit.Add<Section>(section, ("m_Index", index), ("m_VisibleSectionList", new List<int>()));
 			for (int i = 0; i < length; i++)
 				LevelScenes.GridCube(section.transform, new Vector3(StripX + i, 0, 1),
-					i == 0 ? CheckpointTrigger.Sequence.SECTION_START : i == length - 1 ? CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL : CheckpointTrigger.Sequence.NONE);
+					i == 0 ? CheckpointTrigger.Sequence.SECTION_START : i == length - 1 ? end : CheckpointTrigger.Sequence.NONE);
 
 			// The camera anchor: its volume covers the strip, its point is where the camera sits.
 			var center = new Vector3((StripX + (length - 1) / 2f) * 2, 1, 2);
 			LevelScenes.CameraAnchor(section.transform, center, new Vector3(length * 2 + 2, 6, 6), new Vector3(0, 14, -10));
+			return section.transform;
 		}
 	}
 }
