@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -77,8 +78,7 @@ public class UseIconButton : MonoBehaviour
 	/// </summary>
 	public static void ResetRuntime()
 	{
-		s_HasAnIconBeenUsedThisTurn = false;
-		s_ReleaseReadFrame = -1;
+		HasAnIconBeenUsedThisTurn = false;
 	}
 
 	/// <summary>
@@ -163,11 +163,11 @@ public class UseIconButton : MonoBehaviour
 		if (m_IconType == IconType.PLAYER)
 		{
 			PlayerController player = PlayerController.OptionnalInstance;
-			return player != null && GetUsable(player.gameObject).CanBeUsed(player.gameObject, true);
+			return player != null && GetComponents<UsableEntity>().Any(useable => useable.CanBeUsed(player.gameObject, true));
 		}
 
 		CompanionEntity companion = CompanionEntity.OptionnalInstance;
-		return companion != null && companion.IsFollowing() && GetUsable(companion.gameObject).CanBeUsed(companion.gameObject, true);
+		return companion != null && companion.IsFollowing() && GetComponents<UsableEntity>().Any(useable => useable.CanBeUsed(companion.gameObject, true));
 	}
 
 	/// <summary>
