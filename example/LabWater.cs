@@ -1,16 +1,17 @@
 // Host: the lab level "Lab_Water" (job 13), as the editor would have saved it: LevelScenes' grid and, east of
 // it, a pit two cubes deep (floor cubes at grid y = -2) with a water gate that fills it a half cube a turn
-// up to the ground's top: a floating block in the pit rises with the water to ground level (a bridge), and
-// a unit at the bottom of the pit drowns once the water is over it.
+// up to the ground's top: a floating block in the pit rises with the water to ground level (a bridge), a
+// unit at the bottom of the pit drowns once the water is over it, and a bush burning on a step of the pit is
+// put out when the water reaches it.
 using UnityEngine;
 
 namespace Host
 {
 	public static class LabWater
 	{
-		public static readonly Vector3[] PitFloor = { new Vector3(4, -2, 1), new Vector3(5, -2, 1) };
+		public static readonly Vector3[] PitFloor = { new Vector3(4, -2, 1), new Vector3(5, -2, 1), new Vector3(6, -1, 1) };
 		public static readonly Vector3 Block = new Vector3(4, -1, 1);
-		public static readonly Vector3[] WaterCells = { new Vector3(5, -1, 1), new Vector3(5, 0, 1) };
+		public static readonly Vector3[] WaterCells = { new Vector3(5, -1, 1), new Vector3(5, 0, 1), new Vector3(6, 0, 1) };
 
 		public static void Section0()
 		{
@@ -45,6 +46,11 @@ namespace Host
 			fish.layer = LayerMask.NameToLayer("Actor");
 			Kit.Add<NavigationCubeConnector>(fish);
 			Kit.Add<FightAndDeathSkill>(fish, ("m_UnitType", FightAndDeathSkill.UnitType.AI));
+
+			// The bush, burning from the start and until water reaches it.
+			var bush = LabAbilities.Burnable("Bush", section, PitFloor[2]).GetComponent<BurnableEntity>();
+			Kit.Set(bush, "m_State", BurnableEntity.State.BURNING);
+			Kit.Set(bush, "m_BurnMaxDuration", -1);
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Tests of job 13 (water) on the lab level Lab_Water: an active water gate fills the pit a half cube a turn,
-// the floating block rises with it, and the unit at the bottom drowns.
+// the floating block rises with it, the unit at the bottom drowns, and the bush on the pit's step is put out.
 using Host;
 using UnityEngine;
 using Xunit;
@@ -11,20 +11,23 @@ namespace Game.Tests
 		static GameObject Find(string path) { return HostSession.Find(path, true); }
 
 		[Fact]
-		public void Job13_TheGateRaisesTheWaterEachTurn_TheBlockFloatsUp_TheUnitDrowns()
+		public void Job13_TheGateRaisesTheWaterEachTurn_TheBlockFloatsUp_TheUnitDrowns_TheFireGoesOut()
 		{
 			var s = HostSession.Start("Lab_Water");
 			Run(s, "run 8");
 			var gate = Find("Section0/WaterGate").transform;
 			var block = Find("Section0/WaterRoot/FloatingBlock").transform;
 			var unit = Object.FindObjectsOfType<FightAndDeathSkill>();
+			var bush = Find("Section0/Cube_6_-1_1/Bush").GetComponent<BurnableEntity>();
 			Assert.Equal(-3f, gate.position.y, 2);
 			Run(s, "tap 1 0 1", "run 3");
 			Assert.Equal(-2f, gate.position.y, 2);
+			Assert.True(bush.IsBurning());	// the water is not up to the step yet
 			Run(s, "tap 2 0 1", "run 3", "tap 1 0 1", "run 3", "tap 2 0 1", "run 3");
 			Assert.Equal(1f, gate.position.y, 2);	// full: the ground's top
 			Assert.Equal(0f, block.position.y, 2);	// level with the ground
 			Assert.False(System.Array.Find(unit, f => f.name == "Unit").IsAlive);
+			Assert.True(bush.IsNotBurning());
 
 			// Full, the gate takes no more part in the turns: they go on, the water stays; the block bears the player.
 			Run(s, "tap 3 0 1", "run 3", "tap 4 0 1", "run 3");
