@@ -72,12 +72,7 @@ namespace Host
 			Kit.Add<NavigationCubeConnector>(unit);
 			Kit.Add<FightAndDeathSkill>(unit, ("m_UnitType", FightAndDeathSkill.UnitType.AI));
 
-			var plant = Kit.Go("PoisonPlant", section, OnTop(Poison));
-			plant.AddComponent<BoxCollider>().size = new Vector3(1, 1, 1);
-			Kit.Add<NavigationCubeConnector>(plant);
-			Kit.Add<FightAndDeathSkill>(plant, ("m_UnitType", FightAndDeathSkill.UnitType.POISONOUS_ORGANIC));
-			Kit.Add<MoveableByWind>(plant);
-			Kit.Add<PoisonousOrganicEntity>(plant);
+			Levels.PoisonPlant(section, Poison);
 		}
 
 		public static void Section1()

@@ -69,6 +69,12 @@ namespace Host
 		{
 			var section = GameObject.Find("Section" + index).transform;
 			LevelScenes.GridCube(section, g);
+			PoisonPlant(section, g);
+		}
+
+		// A poisonous plant on the top of the section's cube g.
+		public static void PoisonPlant(Transform section, Vector3 g)
+		{
 			var plant = Kit.Go("PoisonPlant", section, new Vector3(g.x * 2, g.y * 2 + 1, g.z * 2));
 			plant.AddComponent<BoxCollider>().size = new Vector3(1, 1, 1);
 			Kit.Add<NavigationCubeConnector>(plant);
