@@ -83,10 +83,11 @@ namespace Host
 			Kit.Add<PoisonousOrganicEntity>(plant);
 		}
 
-		// The loading screen's background for each world (Resources "LoadingScreenBackgrounds/World<N>"): blank placeholders.
+		// The loading screen's background for each world (Resources "LoadingScreenBackgrounds/World<N>"; the home page's load asks for
+		// World0): blank placeholders.
 		public static void RegisterResources()
 		{
-			foreach (int world in All.Select(l => TimelineManager.GetWorldIndexFromLevelName(l.Name, 0)).Distinct())
+			foreach (int world in All.Select(l => l.Name).Append("HomePage").Select(n => TimelineManager.GetWorldIndexFromLevelName(n, 0)).Distinct())
 			{
 				var sprite = Kit.New<Sprite>("World" + world);
 				EngineHost.RegisterResource("LoadingScreenBackgrounds/World" + world, sprite);

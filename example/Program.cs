@@ -1,4 +1,4 @@
-// Host entry: `dotnet run --project example [level] [--commands FILE]` — one command a line from the file or stdin.
+// Host entry: `dotnet run --project example [level] [--platform NAME] [--commands FILE]` — one command a line from the file or stdin.
 using System;
 using System.IO;
 
@@ -12,6 +12,7 @@ namespace Host
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--commands" && i + 1 < args.Length) file = args[++i];
+				else if (args[i] == "--platform" && i + 1 < args.Length) UnityEngine.EngineHost.Platform = Enum.Parse<UnityEngine.RuntimePlatform>(args[++i]);
 				else level = args[i];
 			}
 			var session = HostSession.Start(level, Console.WriteLine);

@@ -3,6 +3,7 @@ using System.Linq;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -28,6 +29,31 @@ namespace Game.Tests
 			// The Launcher outlives the boot scene, its loading panel gone.
 			var launcher = EngineHost.DontDestroyOnLoadRoots().Single(g => g.name == "Launcher");
 			Assert.Null(launcher.transform.Find("LoadingPanel"));
+		}
+
+		// On Android with no main OBB the Launcher fetches it and waits for it, then goes on; the next boot finds it.
+		[Fact]
+		public void Boot_OnAndroid_FetchesTheMissingObbOnce_ThenShowsTheHomePage()
+		{
+			EngineHost.Platform = RuntimePlatform.Android;
+			try
+			{
+				var s = HostSession.Start();
+				var panel = HostSession.Find("Launcher/LoadingPanel", false).GetComponent<Text>();
+				Run(s, "run 1");
+				Assert.Contains("Main = MISSING", panel.text);
+				Assert.DoesNotContain("Intro_TLK.mp4", string.Join("\n", s.Output));
+				Run(s, "run 5");
+				Assert.Matches("Main = .*main\\..*\\.obb", panel.text);
+				Assert.NotNull(HostSession.Find("HomePage", false));
+
+				s = HostSession.Start();
+				Run(s, "run 5");
+				var again = string.Join("\n", s.Output);
+				Assert.DoesNotContain("FetchOBB", again);
+				Assert.Contains("Intro_TLK.mp4", again);
+			}
+			finally { EngineHost.Platform = RuntimePlatform.WindowsPlayer; }
 		}
 	}
 }
