@@ -171,7 +171,7 @@ namespace Host
 			string Names(string field) => string.Join(", ", ((System.Collections.IEnumerable)Kit.Get(lc, field)).Cast<Section>().Select(x => x.name));
 			var lines = new List<string> { "level: sections [" + Names("m_Sections") + "], art [" + Names("m_ArtSections") + "], current " + (lc.CurrentSection != null ? lc.CurrentSection.name : "none") };
 			lines.Add("  " + Actor("Player") + "; " + Actor("Companion"));
-			var intro = MonoSingleton<HUD>.Instance != null ? MonoSingleton<HUD>.Instance.GetComponentInChildren<LevelIntro>(true) : null;
+			var intro = UnityEngine.Object.FindObjectOfType<LevelIntro>();
 			if (intro != null)
 				lines.Add("  title \"" + ((Text)Kit.Get(intro, "m_Label")).text + "\" / \"" + ((Text)Kit.Get(intro, "m_Subtitle")).text + "\", intro " + intro.CurrentState);
 			var sm = MonoSingleton<ScenesManager>.Instance;

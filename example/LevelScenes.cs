@@ -127,6 +127,15 @@ namespace Host
 			cam.AddComponent<UnityStandardAssets.ImageEffects.VignetteAndChromaticAberration>();	// copied by cinematic cameras
 			Kit.Add<GameCamera>(cam);
 
+			// The level title, a root of its own: hidden with the others, it wakes after StartGameLogic's input reset,
+			// so its lock holds until the curtains have opened over the intro clip.
+			var intro = Kit.Go("LevelIntro");
+			intro.AddComponent<Canvas>();
+			intro.AddComponent<Animation>().AddClip(EngineHost.CreateClip("LevelIntro", 3f), "LevelIntro");
+			var label = Text(Kit.Go("Title", intro.transform), Level, 60);
+			var sub = Text(Kit.Go("Subtitle", intro.transform), Level + "_SUB", 36);
+			Kit.Add<LevelIntro>(intro, ("m_Label", label), ("m_Subtitle", sub));
+
 			// The level's sections (Levels.cs): the first one is BuildSection's grid.
 			Levels.BuildSections(level);
 
@@ -220,14 +229,6 @@ namespace Host
 			img.color = new Color(0, 0, 0, 0);
 			Kit.Add<Curtain>(curtain);
 
-			// The level title: the curtains open over the intro clip, then input is given back.
-			var intro = Kit.Go("LevelIntro", hud.transform);
-			var animation = intro.AddComponent<Animation>();
-			animation.AddClip(EngineHost.CreateClip("LevelIntro", 3f), "LevelIntro");
-			var label = Text(Kit.Go("Title", intro.transform), Level, 60);
-			var sub = Text(Kit.Go("Subtitle", intro.transform), Level + "_SUB", 36);
-			Kit.Add<LevelIntro>(intro, ("m_Label", label), ("m_Subtitle", sub));
-
 			var restart = Button(hud, "RestartButton");
 			var mainMenu = Button(hud, "MainMenuButton");
 			var useIcons = Kit.Go("UseIconCanvas", hud.transform);
@@ -284,7 +285,7 @@ namespace Host
 			{
 				{ "curtain", curtain }, { "restartSection", restart }, { "gotoMainMenu", mainMenu },
 				{ "useIconCanvas", useIcons }, { "cubesCounter", counter }, { "newOutfitUnlocked", newOutfit },
-				{ "wait", wait }, { "call", call }, { "cinematicContainer", cinematic }, { "levelIntro", intro },
+				{ "wait", wait }, { "call", call }, { "cinematicContainer", cinematic },
 				{ "skipCinematic", skip },
 				{ "rateUs", Levels.BuildRateUs(hud.transform) },
 			};

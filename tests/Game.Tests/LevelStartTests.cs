@@ -23,7 +23,8 @@ namespace Game.Tests
 				s = HostSession.Start();
 				Run(s, "run 5", "click HomePage/UI_MainPage/MainMenuCanvas/Button/PLAY", "run 2", "tap 0 0 0");
 			}
-			Run(s, "run 6");
+			// A tap during the intro: input is locked until LevelStarted, so nobody moves.
+			Run(s, "run 1", "tap 1 0 1", "run 6");
 
 			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i)).ToList();
 			Assert.Equal(new[] { LevelScenes.Level, LevelScenes.GlobalScene, LevelScenes.DesignScene, LevelScenes.ArtScene }, scenes.Select(x => x.name));
@@ -44,8 +45,11 @@ namespace Game.Tests
 			Assert.True((bool)Kit.Get(MonoSingleton<ScenesManager>.Instance, "m_CanGoBackToMainMenu"));
 			Assert.True(GameObject.FindGameObjectWithTag("Player").GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Meditate"));
 			Assert.True(MonoSingleton<InputManager>.Instance.IsGameplayInputEnabled);
+			Assert.Equal(0, MonoSingleton<TurnManager>.Instance.TurnCount);
+			Run(s, "tap 1 0 1", "run 2");
+			Assert.Equal(1, MonoSingleton<TurnManager>.Instance.TurnCount);
 
-			var title = HostSession.Find("HUD/LevelIntro/Title", true).GetComponent<Text>().text;
+			var title = HostSession.Find("LevelIntro/Title", true).GetComponent<Text>().text;
 			Assert.Equal(standalone ? LevelScenes.Level : LocalizationManager.GetString(LevelScenes.Level), title);
 			Assert.NotEqual(standalone, title != LevelScenes.Level);
 		}
