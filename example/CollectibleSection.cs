@@ -3,6 +3,7 @@
 // behind burnable lianas that GodInteractableWrapper guards, with a fire brazier for the companion), and the
 // HUD's item text and anchor.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -47,25 +48,40 @@ namespace Host
 
 		// The collectibles of a level's section 0: the forest memory and the gem behind lianas in W01_L01, the
 		// mountain memory in W02_L01.
+		static ExplorationItemData[] Items(string level)
+		{
+			if (level == "W01_L01") return new[] { s_ForestMemory, s_LianasGem };
+			return level == "W02_L01" ? new[] { s_MountainMemory } : new ExplorationItemData[0];
+		}
+
+		// ExplorationItemManager's count of the items placed in a level, from the items that Build places there.
+		public static ExplorationItemManager.ItemsCount ItemsPlaced(string level)
+		{
+			var types = Items(level).Select(d => d.Type).ToList();
+			return new ExplorationItemManager.ItemsCount { Gems = types.Count(t => t == ExplorationItemData.ExplorationItemDataType.GEM),
+				MemoryFragments = types.Count(t => t == ExplorationItemData.ExplorationItemDataType.MEMORY_FRAGMENT) };
+		}
+
 		public static void Build(string level, Transform section)
 		{
-			if (level == "W01_L01")
-			{
-				Item("Memory_Forest", section, MemoryCube, s_ForestMemory, null);
-				// The gem sits behind lianas: burnable by the companion's fire (taken at the brazier), they burn
-				// out after a turn and their fight skill then hides their vines, the cover the wrapper watches.
-				var thicket = Kit.Go("LianasHideout", section);
-				var lianas = LabAbilities.Burnable("Lianas", thicket.transform, LianasCube);
-				Kit.Set(lianas.GetComponent<BurnableEntity>(), "m_BurnMaxDuration", 1);
-				Kit.Set(lianas.GetComponent<BurnableEntity>(), "m_DoesInteractWithOtherBurnables", false);
-				var vines = Kit.Go("Vines", lianas.transform);
-				vines.AddComponent<MeshRenderer>();
-				Kit.Set(lianas.GetComponent<FightAndDeathSkill>(), "m_GameObjectToDisableOnDeath", vines);
-				Item("Gem_Lianas", thicket.transform, LianasCube, s_LianasGem, Kit.Add<GodInteractableWrapper>(thicket, ("m_Cover", vines)));
-				LabAbilities.Dispenser(LabAbilities.Usable("FireBrazier", section, BrazierCube, CompanionAbilityController.Ability.NONE, null), "fire", true, -1, false);
-			}
-			else if (level == "W02_L01")
-				Item("Memory_Mountain", section, MemoryCube, s_MountainMemory, null);
+			foreach (var data in Items(level))
+				if (data == s_LianasGem) LianasGem(section);
+				else Item(data.name, section, MemoryCube, data, null);
+		}
+
+		// The gem sits behind lianas: burnable by the companion's fire (taken at the brazier), they burn out after
+		// a turn and their fight skill then hides their vines, the cover the wrapper watches.
+		static void LianasGem(Transform section)
+		{
+			var thicket = Kit.Go("LianasHideout", section);
+			var lianas = LabAbilities.Burnable("Lianas", thicket.transform, LianasCube);
+			Kit.Set(lianas.GetComponent<BurnableEntity>(), "m_BurnMaxDuration", 1);
+			Kit.Set(lianas.GetComponent<BurnableEntity>(), "m_DoesInteractWithOtherBurnables", false);
+			var vines = Kit.Go("Vines", lianas.transform);
+			vines.AddComponent<MeshRenderer>();
+			Kit.Set(lianas.GetComponent<FightAndDeathSkill>(), "m_GameObjectToDisableOnDeath", vines);
+			Item("Gem_Lianas", thicket.transform, LianasCube, s_LianasGem, Kit.Add<GodInteractableWrapper>(thicket, ("m_Cover", vines)));
+			LabAbilities.Dispenser(LabAbilities.Usable("FireBrazier", section, BrazierCube, CompanionAbilityController.Ability.NONE, null), "fire", true, -1, false);
 		}
 
 		static Vector3 OnTop(Vector3 grid) { return new Vector3(grid.x * 2, grid.y * 2 + 1.5f, grid.z * 2); }

@@ -9,20 +9,19 @@ namespace Host
 {
 	public static class Levels
 	{
-		// A level: its name ("W<world>_L<level>", as TimelineManager reads the world from it), the builders of
-		// its sections (each makes one Section root in the main scene), and the exploration items placed in it.
+		// A level: its name ("W<world>_L<level>", as TimelineManager reads the world from it) and the builders of
+		// its sections (each makes one Section root in the main scene).
 		public class Level
 		{
 			public string Name;
 			public System.Action[] Sections;
-			public int Gems, MemoryFragments;
 		}
 
 		public static readonly Level[] All =
 		{
-			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => { Strip(1, 3); PoisonPlant(1, Poison); } }, Gems = 1, MemoryFragments = 1 },
-			new Level { Name = "W01_L02", Sections = new System.Action[] { FirstSection, () => Strip(1, 4) }, Gems = 3 },
-			new Level { Name = "W02_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) }, Gems = 1, MemoryFragments = 1 },
+			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => { Strip(1, 3); PoisonPlant(1, Poison); } } },
+			new Level { Name = "W01_L02", Sections = new System.Action[] { FirstSection, () => Strip(1, 4) } },
+			new Level { Name = "W02_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) } },
 		};
 
 		// Levels that are not in TimelineManager's list: each shows one job's mechanics, started on its own
@@ -45,10 +44,10 @@ namespace Host
 
 		public static List<string> Names() { return All.Select(l => l.Name).ToList(); }
 
-		// ExplorationItemManager.m_ItemsPlacedPerLevel, in the order of the level list.
+		// ExplorationItemManager.m_ItemsPlacedPerLevel, in the order of the level list: what CollectibleSection places.
 		public static List<ExplorationItemManager.ItemsCount> ItemsPlaced()
 		{
-			return All.Select(l => new ExplorationItemManager.ItemsCount { Gems = l.Gems, MemoryFragments = l.MemoryFragments }).ToList();
+			return All.Select(l => CollectibleSection.ItemsPlaced(l.Name)).ToList();
 		}
 
 		// Where the exit of section 0 is (beside LevelScenes' grid), and where section 1 starts (grid x).

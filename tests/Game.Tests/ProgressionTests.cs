@@ -33,7 +33,7 @@ namespace Game.Tests
 		[Fact]
 		public void Job5_MapLocksLevelsPastProgress_CountsItems_Pans_AndStartsALevel()
 		{
-			var s = ToMap("LevelIndex 1", "SectionIndex 1", "ExplorationItemsSaveState W1_W2_0_GEM_0_GemData_Gem1;W1_W2_1_GEM_1_GemData_Gem2");
+			var s = ToMap("LevelIndex 1", "SectionIndex 1", "ExplorationItemsSaveState W1_W2_0_GEM_0_Gem_Lianas_Gem_Lianas");
 			Assert.Equal("1", HostSession.Find(Level + "W01_L01/Canvas/LevelIndex", false).GetComponent<Text>().text);
 			Assert.Equal("1/2", HostSession.Find(Level + "W01_L01/Canvas/ItemsCount", false).GetComponent<Text>().text);
 			Assert.True(Active(Level + "W01_L02/NextLevel"));
@@ -41,6 +41,7 @@ namespace Game.Tests
 			// World 2's only level is past the progress: locked, a tap on it starts nothing.
 			Run(s, "click WorldMap/Canvas/Next", "tap 0 0 0", "run 1");
 			Assert.True(Active("WorldMap/World2/Levels/Level_W02_L01/LockIcon"));
+			Assert.Equal("0/1", HostSession.Find("WorldMap/World2/Levels/Level_W02_L01/Canvas/ItemsCount", false).GetComponent<Text>().text);
 			Assert.Equal("HomePage", CurrentScene);
 			Assert.True(Active("WorldMap/World2"));
 
