@@ -277,8 +277,7 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 	}
 	public void LogExitGallery()
 	{
-		// MinValue means the gallery was never entered. The start time is not cleared here, so
-		// exiting twice reports time since the same entry.
+		// MinValue means the gallery was never entered.
 		if (m_WatchGalleryStartTime != DateTime.MinValue)
 		{
 			m_WatchGalleryParams[PARAM_WATCH_TIME] = (float)DateTime.Now.Subtract(m_WatchGalleryStartTime).TotalSeconds;

@@ -29,6 +29,7 @@ public class GameMenus : MonoBehaviour
             case "memories":
             case "outfits":
                 SendMenuExitMsg();
+                m_CurrentPageID = null;
                 MonoSingleton<Launcher>.Instance.OpenScene("HomePage", true, false);
                 break;
             case "settings_language":

@@ -65,7 +65,7 @@ namespace Game.Tests
 				Assert.Equal(new Color(0.9f, 0.7f, 0.5f), Art(part).GetComponent<Renderer>().sharedMaterial.GetColor("_SkinColor"));
 		}
 
-		// The gallery's first visit sends its own event once per install; the first launch zeroes the counters, later ones keep them.
+		// The gallery's first visit sends its own event once per install, a visit left one timed exit; the first launch zeroes the counters, later ones keep them.
 		[Fact]
 		public void Analytics_FirstGalleryVisitAndFirstPlay_OnlyOnce()
 		{
@@ -74,7 +74,7 @@ namespace Game.Tests
 				"click GameMenus/Canvas/BackButton", "run 2", "click HomePage/UI_MainPage/MainMenuCanvas/Button/MEMORIES", "run 2");
 			var a = Singleton<AnalyticsManager>.Instance;
 			Assert.Single(s.Output, l => l == "Analytics.CustomEvent: WatchGalleryFirstTime");
-			Assert.Contains(s.Output, l => l.StartsWith("Analytics.CustomEvent: WatchGallery {watch_time="));
+			Assert.Single(s.Output, l => l.StartsWith("Analytics.CustomEvent: WatchGallery {watch_time="));	// the first visit's exit, once
 
 			a.DieTimes = 3;
 			a.LogApplicationStarted();
