@@ -492,7 +492,11 @@ namespace Host
 			EngineHost.DefineState(c, "CallCompanionWithTeleporter", 1f, "UseTeleporter", false, new PlayerShowHideTeleportIconState());
 			EngineHost.AddAnimationEvent(c, "CallCompanionWithTeleporter", 0.5f, "OnTeleportCompanion");
 			EngineHost.DefineState(c, "AskCompanionToStay", 1f);
-			EngineHost.DefineState(c, "WaitWhileCompanionHack", 1f, null, true);
+			EngineHost.DefineState(c, "WaitWhileCompanionHack", 1f, null, true, useItem);
+			// Its trigger enters it from any state, itself included: each hack round re-enters it, whose behaviour
+			// ends the player's turn.
+			EngineHost.AddTransition(c, null, "WaitWhileCompanionHack", "WaitWhileCompanionHack");
+			EngineHost.AddTransition(c, "WaitWhileCompanionHack", "WaitWhileCompanionHack", "WaitWhileCompanionHack");
 			var wind = new PlayerPushedByWindState();
 			foreach (var s in new[] { "StartBeingPushedByWind", "PushedByWindStart", "PushedByWindLoop", "PushedByWindStop", "PushedByWindFallAndLand", "PushedByWindAndBlocked", "PushedByWindAndBlockedStart" })
 				EngineHost.DefineState(c, s, 0.6f, null, false, wind);
@@ -637,7 +641,10 @@ namespace Host
 			// The pick-up plays to its end (the player reaches the companion and is grabbed) before the glide starts.
 			EngineHost.AddTransition(c, "Pick Up MC", "Glide", "Glide", atEnd: true);
 			EngineHost.DefineState(c, "Pickup", 1f);
-			EngineHost.DefineState(c, "Hack (Start)", 1f, null, false, new CompanionHackState());
+			// A hack round: the start clip plays into Hack, whose behaviour walks up to the panel and hacks it once.
+			EngineHost.DefineState(c, "Hack (Start)", 0.3f);
+			EngineHost.DefineState(c, "Hack", 1f, null, false, new CompanionHackState());
+			EngineHost.AddTransition(c, "Hack (Start)", "Hack", null);
 			EngineHost.DefineState(c, "Attack", 1f, null, false, new CompanionAttackState());
 			EngineHost.DefineState(c, "Hit", 1f, null, false, new CompanionHitState());
 			// A lethal hit goes on into the Dead-tagged death clip, whose end makes the companion ready to restart

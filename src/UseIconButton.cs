@@ -93,8 +93,8 @@ public class UseIconButton : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sends the icon's user to use the usable, and hides the icon until the next wait for the
-	/// player's move.
+	/// Sends the icon's user to use the usable (the companion hacks a control panel), and hides the
+	/// icon until the next wait for the player's move.
 	/// </summary>
 	public void ClickMe()
 	{
@@ -109,7 +109,11 @@ public class UseIconButton : MonoBehaviour
 		switch (m_IconType)
 		{
 			case IconType.COMPANION:
-				if (companion != null)
+				if (companion != null && GetComponent<ControlPanel>() != null)
+				{
+					companion.CommandHack(useable);
+				}
+				else if (companion != null)
 				{
 					companion.CommandUse(useable, useableFace, useable.UseTransformAnchor);
 				}

@@ -24,7 +24,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Job12_TheCompanionHacksThePanel_OneMarkerATurn_ThenItIsDone()
+		public void Job12_TheCompanionHacksThePanel_OneMarkerATurn_AMoveInterrupts_ThenItIsDone()
 		{
 			var s = StartOnKeyPlate();
 			var panel = Find(Panel).GetComponent<ControlPanel>();
@@ -32,10 +32,17 @@ namespace Game.Tests
 			Assert.Equal(ControlPanel.ControlPanelState.BEING_HACKED, panel.State);
 			Assert.True(Find(Panel + "/Marker0").activeSelf);
 			Assert.False(Find(Panel + "/Marker1").activeSelf);
-			Run(s, "click " + Panel + "/Icon", "run 3", "click " + Panel + "/Icon", "run 3");
+			Assert.True(GameObject.FindGameObjectWithTag("Player").GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("WaitWhileCompanionHack"));
+
+			// A move of the player interrupts the hack; a later one starts again (its start sound again).
+			Run(s, "tap 1 0 2", "run 3");
+			Assert.Equal(ControlPanel.ControlPanelState.NONE, panel.State);
+			Assert.False(Find(Panel + "/Marker0").activeSelf);
+			Run(s, "tap 1 0 1", "run 3", "click " + Panel + "/Icon", "run 3", "click " + Panel + "/Icon", "run 3", "click " + Panel + "/Icon", "run 3");
 			Assert.Equal(ControlPanel.ControlPanelState.HACK_COMPLETE, panel.State);
 			Assert.True(Find(Panel + "/Marker2").activeSelf);
 			Assert.True(Find(Panel + "/Hacked").activeSelf);
+			Assert.Equal(2, s.Output.FindAll(l => l.StartsWith("audio: HackStart plays")).Count);
 		}
 
 		[Fact]
