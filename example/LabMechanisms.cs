@@ -134,7 +134,7 @@ namespace Host
 		}
 
 		// An EventListener with its rules, listening to the events named.
-		static EventListener Listener(GameObject go, bool all, bool cancelOnSecond, bool ordered, params string[] events)
+		internal static EventListener Listener(GameObject go, bool all, bool cancelOnSecond, bool ordered, params string[] events)
 		{
 			return Kit.Add<EventListener>(go, ("m_AreAllEventsRequired", all), ("m_ShouldCancelEventIfReceivedASecondTime", cancelOnSecond),
 				("m_IsReceivingOrderRequired", ordered), ("m_EventsToListen", events.ToList()));
@@ -155,7 +155,7 @@ namespace Host
 		}
 
 		// A lever used from its own tile: UsableEntity (open, usable at will), its EventSender and SwitchEntity.
-		static GameObject Switch(string name, Transform parent, Vector3 grid, string evt)
+		internal static GameObject Switch(string name, Transform parent, Vector3 grid, string evt)
 		{
 			var go = Kit.Go(name, parent, OnTop(grid));
 			Kit.Add<NavigationCubeConnector>(go);

@@ -1,5 +1,6 @@
-// Tests of job 13 (water) on the lab level Lab_Water: an active water gate fills the pit a half cube a turn,
-// the floating block rises with it, the unit at the bottom drowns, and the bush on the pit's step is put out.
+// Tests of job 13 (water) on the lab level Lab_Water: the water gate, opened by its lever, fills the pit a half cube
+// a turn, the floating block rises with it, the unit at the bottom drowns, the bush on the pit's step is put out;
+// the lever used again drains it.
 using Host;
 using UnityEngine;
 using Xunit;
@@ -11,7 +12,7 @@ namespace Game.Tests
 		static GameObject Find(string path) { return HostSession.Find(path, true); }
 
 		[Fact]
-		public void Job13_TheGateRaisesTheWaterEachTurn_TheBlockFloatsUp_TheUnitDrowns_TheFireGoesOut()
+		public void Job13_TheLeverOpensTheGate_TheWaterRisesEachTurn_TheBlockFloatsUp_TheUnitDrowns_TheFireGoesOut_ThenItDrains()
 		{
 			var s = HostSession.Start("Lab_Water");
 			Run(s, "run 8");
@@ -19,8 +20,9 @@ namespace Game.Tests
 			var block = Find("Section0/WaterRoot/FloatingBlock").transform;
 			var unit = Object.FindObjectsOfType<FightAndDeathSkill>();
 			var bush = Find("Section0/Cube_6_-1_1/Bush").GetComponent<BurnableEntity>();
-			Assert.Equal(-3f, gate.position.y, 2);
 			Run(s, "tap 1 0 1", "run 3");
+			Assert.Equal(-3f, gate.position.y, 2);	// closed: a turn goes by, the water stays
+			Run(s, "tap 1 0 2", "run 3", "tap 1 0 2", "run 3", "tap 1 0 1", "run 3");	// the lever opens it
 			Assert.Equal(-2f, gate.position.y, 2);
 			Assert.True(bush.IsBurning());	// the water is not up to the step yet
 			Run(s, "tap 2 0 1", "run 3", "tap 1 0 1", "run 3", "tap 2 0 1", "run 3");
@@ -33,6 +35,10 @@ namespace Game.Tests
 			Run(s, "tap 3 0 1", "run 3", "tap 4 0 1", "run 3");
 			Assert.Equal(1f, gate.position.y, 2);
 			Assert.Equal(new Vector3(4, 0, 1), NavigationCube.GetCubeFaceOwningEntity(GameObject.FindGameObjectWithTag("Player")).Cube.GridPosition);
+
+			// The lever used again closes the gate and drains the pit.
+			Run(s, "tap 3 0 1", "run 3", "tap 2 0 1", "run 3", "tap 2 0 2", "run 3", "tap 1 0 2", "run 3", "tap 1 0 2", "run 3", "tap 1 0 1", "run 3");
+			Assert.Equal(-3f, gate.position.y, 2);
 		}
 	}
 }
