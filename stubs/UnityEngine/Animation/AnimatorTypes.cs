@@ -67,10 +67,5 @@ namespace UnityEngine
 			foreach (var s in m_States) if (s.Path == name || s.Name == name) return s;
 			return FindState(Animator.StringToHash(name));
 		}
-
-		public AnimationClip[] animationClips
-		{
-			get { var l = new List<AnimationClip>(); foreach (var s in m_States) l.Add(s.Clip); return l.ToArray(); }
-		}
 	}
 }

@@ -34,7 +34,6 @@ namespace UnityEngine
 
 		public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
 		public bool Contains(Vector3 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
-		public bool Overlaps(Rect o) { return o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax; }
 
 		public static bool operator ==(Rect p, Rect q) { return p.m_XMin == q.m_XMin && p.m_YMin == q.m_YMin && p.m_Width == q.m_Width && p.m_Height == q.m_Height; }
 		public static bool operator !=(Rect p, Rect q) { return !(p == q); }

@@ -6,8 +6,6 @@ namespace UnityEngine
 	{
 		public static void Log(object message) => EngineHost.Print(message?.ToString() ?? "Null");
 		public static void Log(object message, Object context) => Log(message);
-		public static void LogWarning(object message) => EngineHost.Print("Warning: " + message);
-		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => EngineHost.Print("Error: " + message);
 		public static void LogError(object message, Object context) => LogError(message);
 	}

@@ -297,7 +297,6 @@ namespace UnityEngine
 		static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
 		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat) => s_Invokes.Add(new PendingInvoke { owner = mb, method = method, time = Time.time + time, repeat = repeat });
 		internal static void CancelInvoke(MonoBehaviour mb, string method) => s_Invokes.RemoveAll(i => i.owner == (object)mb && (method == null || i.method == method));
-		internal static bool IsInvoking(MonoBehaviour mb, string method) => s_Invokes.Any(i => i.owner == (object)mb && i.method == method);
 		static void RunInvokes()
 		{
 			foreach (var i in s_Invokes.ToArray())
@@ -358,7 +357,7 @@ namespace UnityEngine
 		{
 			var go = new GameObject(src.m_Name);
 			if (src.m_Transform.GetType() != typeof(Transform)) go.m_Transform.ReplaceWith((Transform)Activator.CreateInstance(src.m_Transform.GetType(), true));
-			go.m_ActiveSelf = src.m_ActiveSelf; go.tag = src.tag; go.layer = src.layer; go.isStatic = src.isStatic;
+			go.m_ActiveSelf = src.m_ActiveSelf; go.tag = src.tag; go.layer = src.layer;
 			map[src] = go; map[src.m_Transform] = go.m_Transform;
 			var st = src.m_Transform; var dt = go.m_Transform;
 			dt.m_LocalPosition = st.m_LocalPosition; dt.m_LocalRotation = st.m_LocalRotation; dt.m_LocalScale = st.m_LocalScale;
@@ -570,7 +569,6 @@ namespace UnityEngine
 			float dt = FrameTime;
 			Time.frameCount++;
 			Time.unscaledDeltaTime = dt;
-			Time.unscaledTime += dt;
 			Time.realtimeSinceStartup += dt;
 			Time.deltaTime = dt * Time.timeScale;
 			Time.time += Time.deltaTime;

@@ -31,7 +31,6 @@ namespace UnityEngine
 		public GameObject gameObject => this;
 		public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public bool CompareTag(string tag) => m_Tag == tag;
 		public Scene scene => new Scene(m_Scene);
 

@@ -42,7 +42,6 @@ namespace UnityEngine
 		public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time, -1f);
 		public void CancelInvoke() => EngineHost.CancelInvoke(this, null);
 		public void CancelInvoke(string methodName) => EngineHost.CancelInvoke(this, methodName);
-		public bool IsInvoking(string methodName) => EngineHost.IsInvoking(this, methodName);
 	}
 
 	public class YieldInstruction { }

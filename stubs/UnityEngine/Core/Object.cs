@@ -36,8 +36,6 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj) => Destroy(obj, 0f);
 		public static void Destroy(Object obj, float t) { if (Alive(obj)) EngineHost.QueueDestroy(obj, t); }
-		public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (Alive(obj)) EngineHost.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target) => EngineHost.MarkDontDestroyOnLoad(target);
 
 		public static Object Instantiate(Object original) => EngineHost.Clone(original, null, false, false, default, default);

@@ -59,23 +59,9 @@ namespace UnityEngine
 			return Div(Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition), m_LocalScale);
 		}
 		public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-		public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-		public Vector3 TransformVector(Vector3 v)
-		{
-			var r = m_LocalRotation * Vector3.Scale(m_LocalScale, v);
-			return m_Parent != null ? m_Parent.TransformVector(r) : r;
-		}
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			if (m_Parent != null) v = m_Parent.InverseTransformVector(v);
-			return Div(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
-		}
 
 		public void Translate(Vector3 t) => Translate(t, Space.Self);
-		public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
+		public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.Self ? rotation * t : t;
 		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
 		public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
 		public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);

@@ -15,9 +15,6 @@ namespace UnityEngine.EventSystems
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public InputButton button { get; set; }
-		public int clickCount { get; set; }
-		public bool eligibleForClick { get; set; }
 	}
 }

@@ -7,13 +7,13 @@ namespace UnityEngine
 		// This frame's touches, as given; the mouse follows the first one.
 		public static void SetTouches(params UnityEngine.Touch[] touches) { Input.SetTouches(touches); }
 
-		// One finger (id 0) at a screen position in a phase; deltaPosition from its last position.
+		// One finger at a screen position in a phase; deltaPosition from its last position.
 		public static void Touch(Vector2 screenPos, TouchPhase phase)
 		{
 			Vector2 last = Input.s_Touches.Count > 0 ? Input.s_Touches[0].position : screenPos;
 			var t = new UnityEngine.Touch
 			{
-				fingerId = 0, position = screenPos, phase = phase, tapCount = 1, deltaTime = Time.deltaTime,
+				position = screenPos, phase = phase, deltaTime = Time.deltaTime,
 				deltaPosition = phase == TouchPhase.Began ? Vector2.zero : screenPos - last,
 			};
 			Input.SetTouches(new[] { t });

@@ -47,15 +47,6 @@ namespace UnityEngine
 			return new Vector3(Math.Clamp(p.x, a.x, b.x), Math.Clamp(p.y, a.y, b.y), Math.Clamp(p.z, a.z, b.z));
 		}
 
-		public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			float enter, exit; Vector3 n;
-			if (!Slab(ray, out enter, out exit, out n) || exit < 0f) { distance = 0f; return false; }
-			distance = Math.Max(enter, 0f);
-			return true;
-		}
-
 		// Slab test: entry/exit distances along the ray and the normal of the entry face.
 		internal bool Slab(Ray ray, out float enter, out float exit, out Vector3 normal)
 		{

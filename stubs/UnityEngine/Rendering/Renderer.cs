@@ -25,11 +25,6 @@ namespace UnityEngine
 			}
 			set { sharedMaterial = value; m_Instanced = true; }
 		}
-		public Material[] materials
-		{
-			get { if (!m_Instanced) Instance(); return (Material[])m_Materials.Clone(); }
-			set { m_Materials = value ?? new Material[0]; m_Instanced = true; }
-		}
 
 		void Instance()
 		{

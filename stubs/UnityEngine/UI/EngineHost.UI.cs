@@ -13,8 +13,7 @@ namespace UnityEngine
 			if (target == null || !target.activeInHierarchy || IsRaycastBlocked(target.transform)) return false;
 			var data = new PointerEventData(EventSystem.current)
 			{
-				position = screenPosition, pressPosition = screenPosition, button = PointerEventData.InputButton.Left,
-				clickCount = 1, eligibleForClick = true
+				position = screenPosition, button = PointerEventData.InputButton.Left
 			};
 			bool handled = SendUI<IPointerDownHandler>(target, h => h.OnPointerDown(data));
 			handled |= SendUI<IPointerUpHandler>(target, h => h.OnPointerUp(data));
