@@ -26,6 +26,7 @@ namespace Host
 			MainFont = Kit.New<Font>("MainFont");
 			TitleFont = Kit.New<Font>("TitleFont");
 			Mixer = Kit.New<AudioMixer>("MasterMixer");
+			Kit.Set(Mixer, "m_Groups", new List<AudioMixerGroup> { Kit.New<AudioMixerGroup>("Master/SFX") });
 			Levels.Clear();
 			RegisterLevels();
 			EngineHost.RegisterScene(Boot, BuildBoot);

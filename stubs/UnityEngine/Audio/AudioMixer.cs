@@ -13,17 +13,10 @@ namespace UnityEngine.Audio
 		public bool SetFloat(string name, float value) { m_Floats[name] = value; return true; }
 		public bool GetFloat(string name, out float value) { return m_Floats.TryGetValue(name, out value); }
 
-		// Groups are addressed by name or path ("Master/SFX"); a missing one is created, as the host defines none.
+		// The groups that the host gives the mixer, named by their path ("Master/SFX"), addressed by name or path.
 		public AudioMixerGroup[] FindMatchingGroups(string subPath)
 		{
-			var found = m_Groups.FindAll(g => g.name == subPath || g.name.EndsWith("/" + subPath) || g.name.StartsWith(subPath + "/"));
-			if (found.Count == 0)
-			{
-				var g = new AudioMixerGroup { name = subPath };
-				m_Groups.Add(g);
-				found.Add(g);
-			}
-			return found.ToArray();
+			return m_Groups.FindAll(g => g.name == subPath || g.name.EndsWith("/" + subPath) || g.name.StartsWith(subPath + "/")).ToArray();
 		}
 	}
 }
