@@ -6,9 +6,6 @@ using UnityEngine.UI;
 
 namespace Host
 {
-	// The image-effect blur that the menu transition camera carries (a renderer-side asset: does nothing here).
-	public class BlurEffect : MonoBehaviour { }
-
 	public static partial class Scenes
 	{
 		static void BuildBoot()
@@ -41,7 +38,7 @@ namespace Host
 			// The page-transition controller: its own camera and blur; it deactivates itself in Awake.
 			var transitions = Kit.Go("MenuPagesTransitions");
 			var cam = Cam("TransitionCamera", transitions.transform, new Vector3(0, 0, -10));
-			Kit.Add<MenuPagesTransitionsController>(transitions, ("m_Camera", cam), ("m_BlurEffect", cam.gameObject.AddComponent<BlurEffect>()));
+			Kit.Add<MenuPagesTransitionsController>(transitions, ("m_Camera", cam), ("m_BlurEffect", cam.gameObject.AddComponent<UnityStandardAssets.ImageEffects.BlurEffect>()));
 
 			launcher.AddComponent<Launcher>();
 		}
