@@ -25,11 +25,6 @@ namespace Host
 		{
 			var section = LevelScenes.BuildSection(LevelScenes.Cubes);
 			Kit.Set(section.GetComponent<Section>(), "m_VisibleSectionList", new List<int> { 1 });
-			// The player's body: what the plates' trigger volumes meet.
-			var player = section.transform.Find("Player").gameObject;
-			var body = player.AddComponent<BoxCollider>();
-			body.center = new Vector3(0, 0.5f, 0);
-			body.size = new Vector3(0.8f, 1f, 0.8f);
 			Plate(section.transform, TalkPlate, Talk);
 			Plate(section.transform, ChapterPlate, Chapter);
 			Kit.Add<CinematicManager>(Kit.Go("CinematicManager"));

@@ -14,8 +14,6 @@ namespace Host
 	{
 		public const string Level = "W01_L01";
 		public const string GlobalScene = "Global";
-		// The main scene's folder under Assets; its design and art scenes are loaded by "<folder>/<name>".
-		public const string Folder = "Levels/W01_L01/";
 		public const string DesignScene = Level + "_Design";
 		public const string ArtScene = Level + "_Art";
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Screen: a fixed portrait screen (1080x1920) the host may resize.
+// Stand-in for the engine's Screen: a fixed portrait screen (1080x1920).
 namespace UnityEngine
 {
 	public static class Screen
