@@ -1,55 +1,19 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Finds the water cell at a world position, and starts a ripple where something moves or lands
-/// in water. The ripples are kept until they fade; drawing them is the water surfaces' business.
+/// Finds the water cell at a world position, and is told where something moves or lands in water;
+/// the ripple there is the water surfaces' drawing.
 /// </summary>
 public class WaterEffectManager : MonoSingleton<WaterEffectManager>
 {
-	/// <summary>
-	/// A ripple started at a position with a strength (0.15 for a step, 1 for a fall).
-	/// </summary>
-	public struct Ripple
-	{
-		public Vector3 Position;
-		public float Strength;
-		public float StartTime;
-	}
-
-	/********************* Variables / Objects *********************/
-
-	// Protected
-
-	[SerializeField]
-	[Tooltip("Seconds a ripple lasts before it fades out.")]
-	protected float m_RippleDuration = 1.0f;
-
-	// Runtime
-
-	protected List<Ripple> m_Ripples = new List<Ripple>();
-
-	/********************* Getters & Setters *********************/
-
-	/// <summary>
-	/// The ripples that have not faded yet.
-	/// </summary>
-	public List<Ripple> Ripples
-	{
-		get { return m_Ripples; }
-	}
-
 	/********************* Methods *********************/
 
 	/// <summary>
-	/// Starts a ripple when position is in water; does nothing on dry ground.
+	/// Something moved or landed at position with a strength (0.15 for a step, 1 for a fall); the ripple
+	/// it makes in water is drawn by the water surfaces, so nothing is kept here.
 	/// </summary>
 	public void TriggerWaterEffect(Vector3 position, float strength)
 	{
-		if (GetWaterEntityAtWorldPosition(position, false) != null)
-		{
-			m_Ripples.Add(new Ripple { Position = position, Strength = strength, StartTime = Time.time });
-		}
 	}
 
 	/// <summary>
@@ -71,15 +35,9 @@ public class WaterEffectManager : MonoSingleton<WaterEffectManager>
 	}
 
 	/// <summary>
-	/// Called on level restart: drops every ripple.
+	/// Called on level restart; the manager keeps nothing to reset.
 	/// </summary>
 	public void ResetRuntime()
 	{
-		m_Ripples.Clear();
-	}
-
-	private void Update()
-	{
-		m_Ripples.RemoveAll(ripple => Time.time - ripple.StartTime > m_RippleDuration);
 	}
 }

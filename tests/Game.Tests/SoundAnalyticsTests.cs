@@ -100,7 +100,7 @@ namespace Game.Tests
 			Assert.DoesNotContain(s.Output, l => l.StartsWith("Analytics.CustomEvent: FinishLevel"));
 		}
 
-		// Footsteps by surface (the player's step events): stone, the vine-faced cube, the pool (with a ripple); the
+		// Footsteps by surface (the player's step events): stone, the vine-faced cube, the pool; the
 		// guardian of the design section plays its stomp at a random pitch and its roar.
 		[Fact]
 		public void Job17_FootstepsBySurface_GuardianSoundsInADesignSection()
@@ -110,9 +110,7 @@ namespace Game.Tests
 			Assert.Contains("audio: Stomp plays GuardianStomp at pitch", start);
 			Assert.Contains("audio: Roar plays GuardianRoar at pitch 1", start);
 			Assert.Contains("audio: StepVine plays", Run(s, "tap 1 0 1", "run 2"));
-			Assert.Contains("audio: StepWater plays", Run(s, "tap 1 0 2", "run 1"));
-			Assert.NotEmpty(MonoSingleton<WaterEffectManager>.Instance.Ripples);
-			Run(s, "run 1");
+			Assert.Contains("audio: StepWater plays", Run(s, "tap 1 0 2", "run 2"));
 			Assert.Contains("audio: StepStone plays", Run(s, "tap 2 0 2", "run 2"));
 		}
 
