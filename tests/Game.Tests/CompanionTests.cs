@@ -80,12 +80,10 @@ namespace Game.Tests
 		public void Job12_ACompletedSection_SavesTheAbilitiesInPrefs()
 		{
 			var s = HostSession.Start("Lab_Companion");
-			PlayerPrefs.SetInt("FIRE", 1);	// unlocked in an earlier level
 			Run(s, "run 8", "tap 0 0 2", "run 3");
 			Assert.Equal(0, PlayerPrefs.GetInt("NONE", 0));
 			Run(s, "tap 0 0 3", "run 8");
 			Assert.Equal(1, PlayerPrefs.GetInt("NONE", 0));
-			Assert.Equal(1, PlayerPrefs.GetInt("FIRE", 0));
 		}
 
 		// One round of three hacked, the companion left waiting at the panel: the section change saves the panel

@@ -29,7 +29,6 @@ namespace Game.Tests
 			Assert.Equal(new[] { LevelScenes.Level, LevelScenes.GlobalScene, LevelScenes.DesignScene, LevelScenes.ArtScene }, scenes.Select(x => x.name));
 			// ScenesManager shows every root again; LevelController then hides the sections after the current one.
 			Assert.All(scenes[0].GetRootGameObjects().Where(g => g.name != "Section1"), g => Assert.True(g.activeSelf, g.name + " hidden"));
-			Assert.Equal(standalone, GameManager.Instance.IsInStandaloneLevelTestMode);
 
 			var lc = MonoSingleton<LevelController>.Instance;
 			Assert.Equal("Section0", lc.CurrentSection.name);

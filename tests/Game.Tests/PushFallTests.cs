@@ -73,7 +73,10 @@ namespace Game.Tests
 			// A pillar block harms only while it moves: once landed it is harmless again.
 			var skill = block.GetComponent<FightAndDeathSkill>();
 			Assert.False(skill.IsHarmfull);
-			Run(s, "swipe 0 0 1 1 0 1", "run 2");
+			Run(s, "swipe 0 0 1 1 0 1", "run 0.2");
+			Assert.Equal(MoveableEntity.BlockState.STATE_MOVE, block.MoveableState);
+			Assert.True(skill.IsHarmfull);
+			Run(s, "run 1.8");
 			Assert.Equal(MoveableEntity.BlockState.STATE_IDLE, block.MoveableState);
 			Assert.False(skill.IsHarmfull);
 		}
@@ -86,8 +89,11 @@ namespace Game.Tests
 			var bridge = Find("StoneBridge").GetComponent<StoneBridge>();
 			for (int i = 0; i < LabPush.Bridge.Length + 2; i++) bridge.TriggerNextTile();
 			Assert.All(LabPush.Bridge, b => Assert.True(Tile(b).IsCollapsed));
-			bridge.LoadStateData(null, true);
-			Assert.Equal(0, (int)Kit.Get(bridge, "m_Index"));
+			Run(s, "click HUD/RestartButton", "run 9");
+			Assert.All(LabPush.Bridge, b => Assert.False(Tile(b).IsCollapsed));
+			bridge.TriggerNextTile();
+			Assert.True(Tile(LabPush.Bridge[0]).IsCollapsed);
+			Assert.False(Tile(LabPush.Bridge[1]).IsCollapsed);
 		}
 	}
 }
