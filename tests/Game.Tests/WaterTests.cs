@@ -1,6 +1,6 @@
 // Tests of job 13 (water) on the lab level Lab_Water: the water gate, opened by its lever, fills the pit a half cube
 // a turn, the floating block rises with it, the unit at the bottom drowns, the bush on the pit's step is put out;
-// the lever used again drains it.
+// the lever used again drains it. The lever's event also ignites the lava spit tiles.
 using Host;
 using UnityEngine;
 using Xunit;
@@ -25,6 +25,12 @@ namespace Game.Tests
 			Run(s, "tap 1 0 2", "run 3", "tap 1 0 2", "run 3", "tap 1 0 1", "run 3");	// the lever opens it
 			Assert.Equal(-2f, gate.position.y, 2);
 			Assert.True(bush.IsBurning());	// the water is not up to the step yet
+			// The lever's event also ignited the lava spit tiles; the next turn their lava killed the lizard, lit the
+			// shrub, and cracked the tile where nothing stood.
+			Assert.False(Find("Section0/Lizard").GetComponent<FightAndDeathSkill>().IsAlive);
+			Assert.True(Find("Section0/Cube_2_0_0/Shrub").GetComponent<BurnableEntity>().IsBurning());
+			Assert.True(Find("Section0/Cube_0_0_2").GetComponent<CrackedTile>().IsCracked);
+			Assert.False(Find("Section0/Cube_2_0_0").GetComponent<CrackedTile>().IsCracked);
 			Run(s, "tap 2 0 1", "run 3", "tap 1 0 1", "run 3", "tap 2 0 1", "run 3");
 			Assert.Equal(1f, gate.position.y, 2);	// full: the ground's top
 			Assert.Equal(0f, block.position.y, 2);	// level with the ground
