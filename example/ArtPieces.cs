@@ -138,7 +138,7 @@ namespace Host
 
 		static AudioSource Sound(GameObject go, string clip)
 		{
-			return Kit.Add<AudioSource>(go, ("m_Clip", Clip(clip)), ("m_PlayOnAwake", false));
+			return Kit.Add<AudioSource>(go, ("m_Clip", Clip(clip)), ("m_PlayOnAwake", false), ("m_Output", Scenes.SFX));
 		}
 
 		static RandomSoundPitcher Pitcher(Transform parent, string name, string clip, float min, float max)

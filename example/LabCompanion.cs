@@ -89,7 +89,7 @@ namespace Host
 		static RandomSoundPitcher Sound(GameObject owner, string clip)
 		{
 			var go = Kit.Go(clip, owner.transform);
-			Kit.Add<AudioSource>(go, ("m_Clip", Kit.New<AudioClip>(clip)), ("m_PlayOnAwake", false));
+			Kit.Add<AudioSource>(go, ("m_Clip", Kit.New<AudioClip>(clip)), ("m_PlayOnAwake", false), ("m_Output", Scenes.SFX));
 			return Kit.Add<RandomSoundPitcher>(go);
 		}
 	}

@@ -14,8 +14,6 @@ namespace Host
 	{
 		public const string Level = "W01_L01";
 		public const string GlobalScene = "Global";
-		public const string DesignScene = Level + "_Design";
-		public const string ArtScene = Level + "_Art";
 
 		// The names for TimelineManager's m_LevelsList (the world map and the global scene use the same list).
 		public static readonly List<string> LevelNames = Levels.Names();
@@ -130,8 +128,8 @@ namespace Host
 			var intro = Kit.Go("LevelIntro");
 			intro.AddComponent<Canvas>();
 			intro.AddComponent<Animation>().AddClip(EngineHost.CreateClip("LevelIntro", 3f), "LevelIntro");
-			var label = Text(Kit.Go("Title", intro.transform), Level, 60);
-			var sub = Text(Kit.Go("Subtitle", intro.transform), Level + "_SUB", 36);
+			var label = Text(Kit.Go("Title", intro.transform), level, 60);
+			var sub = Text(Kit.Go("Subtitle", intro.transform), level + "_SUB", 36);
 			Kit.Add<LevelIntro>(intro, ("m_Label", label), ("m_Subtitle", sub));
 
 			// The level's sections (Levels.cs): the first one is BuildSection's grid.
@@ -397,7 +395,7 @@ namespace Host
 				var go = Kit.Go(clip, p.transform);
 				var clipAsset = Kit.New<AudioClip>(clip);
 				Kit.Set(clipAsset, "m_Length", 0.3f);
-				Kit.Add<AudioSource>(go, ("m_Clip", clipAsset), ("m_PlayOnAwake", false));
+				Kit.Add<AudioSource>(go, ("m_Clip", clipAsset), ("m_PlayOnAwake", false), ("m_Output", Scenes.SFX));
 				return Kit.Add<RandomSoundPitcher>(go, ("m_MinPitch", 0.9f), ("m_MaxPitch", 1.1f));
 			}
 			Kit.Add<AnimEventSoundPlayer>(p, ("m_SimpleSound", new StringAudioSourceDictionary()), ("m_RandomizedSound", new StringRandomSoundPitcherDictionary()),

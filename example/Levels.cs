@@ -1,6 +1,7 @@
 // Host: the levels in TimelineManager's list, each with its sections as the editor saved them in the level's
 // main scene: section 0 is LevelScenes' grid (player and companion on its start) with an exit cube that ends
-// it; section 1 a short strip of cubes off to the side. Also the loading screen's background per world.
+// it; section 1 a short strip of cubes off to the side (W01_L01 keeps section 0 and its art in view from it).
+// Also the loading screen's background per world.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -19,7 +20,7 @@ namespace Host
 
 		public static readonly Level[] All =
 		{
-			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => { Strip(1, 3); PoisonPlant(1, Poison); } } },
+			new Level { Name = "W01_L01", Sections = new System.Action[] { FirstSection, () => { Kit.Set(Strip(1, 3).GetComponent<Section>(), "m_VisibleSectionList", new List<int> { 0 }); PoisonPlant(1, Poison); } } },
 			new Level { Name = "W01_L02", Sections = new System.Action[] { FirstSection, () => Strip(1, 4) } },
 			new Level { Name = "W02_L01", Sections = new System.Action[] { FirstSection, () => Strip(1, 3) } },
 		};

@@ -17,6 +17,8 @@ namespace Host
 		// Project assets shared by the scenes (made again after each EngineHost.Reset()).
 		public static Font MainFont, TitleFont;
 		public static AudioMixer Mixer;
+		// The mixer's sound-effects group, the output of the scenes' sound effects.
+		public static AudioMixerGroup SFX;
 
 		// Implemented by the level scenes (example/LevelRegistration.cs): register their scenes and add the names to Levels.
 		static partial void RegisterLevels();
@@ -26,7 +28,8 @@ namespace Host
 			MainFont = Kit.New<Font>("MainFont");
 			TitleFont = Kit.New<Font>("TitleFont");
 			Mixer = Kit.New<AudioMixer>("MasterMixer");
-			Kit.Set(Mixer, "m_Groups", new List<AudioMixerGroup> { Kit.New<AudioMixerGroup>("Master/SFX") });
+			SFX = Kit.New<AudioMixerGroup>("Master/SFX");
+			Kit.Set(Mixer, "m_Groups", new List<AudioMixerGroup> { SFX });
 			Levels.Clear();
 			RegisterLevels();
 			EngineHost.RegisterScene(Boot, BuildBoot);

@@ -16,8 +16,9 @@ namespace Game.Tests
 		public void Job6_LevelStartsOnTheSectionStart_WithTitleAndInput(bool standalone)
 		{
 			HostSession s;
+			string level = standalone ? "W02_L01" : LevelScenes.Level;
 			if (standalone)
-				s = HostSession.Start(LevelScenes.Level);
+				s = HostSession.Start(level);
 			else
 			{
 				s = HostSession.Start();
@@ -27,7 +28,7 @@ namespace Game.Tests
 			Run(s, "run 1", "tap 1 0 1", "run 6");
 
 			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i)).ToList();
-			Assert.Equal(new[] { LevelScenes.Level, LevelScenes.GlobalScene, LevelScenes.DesignScene, LevelScenes.ArtScene }, scenes.Select(x => x.name));
+			Assert.Equal(new[] { level, LevelScenes.GlobalScene, level + "_Design", level + "_Art" }, scenes.Select(x => x.name));
 			// ScenesManager shows every root again; LevelController then hides the sections after the current one.
 			Assert.All(scenes[0].GetRootGameObjects().Where(g => g.name != "Section1"), g => Assert.True(g.activeSelf, g.name + " hidden"));
 
@@ -49,8 +50,8 @@ namespace Game.Tests
 			Assert.Equal(1, MonoSingleton<TurnManager>.Instance.TurnCount);
 
 			var title = HostSession.Find("LevelIntro/Title", true).GetComponent<Text>().text;
-			Assert.Equal(standalone ? LevelScenes.Level : LocalizationManager.GetString(LevelScenes.Level), title);
-			Assert.NotEqual(standalone, title != LevelScenes.Level);
+			Assert.Equal(standalone ? level : LocalizationManager.GetString(level), title);
+			Assert.NotEqual(standalone, title != level);
 		}
 	}
 }

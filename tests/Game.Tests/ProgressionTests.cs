@@ -78,7 +78,12 @@ namespace Game.Tests
 
 				bool levelEnded = false;
 				Singleton<EventManager>.Instance.StartListening("LevelEnded", id => levelEnded = true);
-				Run(s, Section1);
+				// Section 0's art stays in view: its wind chime rings as the rate-us shows, and the rate-us stops it.
+				Run(s, "tap 11 0 1", "run 3", "tap 12 0 1", "run 3.9");
+				var chime = HostSession.Find("ArtSection0/WindChime", false).GetComponent<AudioSource>();
+				Assert.True(chime.isPlaying);
+				Run(s, "run 0.0667");
+				Assert.False(chime.isPlaying);
 				// The tenth new level: rate-us holds the level's end until a button is pressed.
 				Assert.True(Active("HUD/RateUs"));
 				Assert.False(levelEnded);

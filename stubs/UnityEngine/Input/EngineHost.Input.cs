@@ -31,7 +31,6 @@ namespace UnityEngine
 		static partial void OnReset_Input()
 		{
 			Input.Internal_Reset();
-			Screen.s_Width = 1080; Screen.s_Height = 1920;
 		}
 
 		static partial void OnReset_Physics()
