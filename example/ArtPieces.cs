@@ -64,7 +64,7 @@ namespace Host
 
 			// The chime's looping clip raises its bool from 1 s to 1.5 s of each 2 s: one ring a loop.
 			var chime = Kit.Go("WindChime", section, new Vector3(-4, 2, 2));
-			Sound(chime, "Chime");
+			Scenes.Sound(chime, "Chime", 0.5f);
 			chime.AddComponent<AudioSourceToAnimationAdapter>();
 			Clip(chime, "ChimeSwing", 2f, true, typeof(AudioSourceToAnimationAdapter), "m_WillPlaySound", Step(1f, 1.5f));
 
@@ -79,11 +79,11 @@ namespace Host
 		static void BuildGuardian(Transform section)
 		{
 			var g = Kit.Go("Guardian", section, new Vector3(GuardianCube.x * 2, GuardianCube.y * 2 + 1, GuardianCube.z * 2));
-			var roar = Sound(Kit.Go("Roar", g.transform), "GuardianRoar");
-			var stomp = Pitcher(g.transform, "Stomp", "GuardianStomp", 0.8f, 1.2f);
-			var stone = Pitcher(g.transform, "GuardianStepStone", "StepStone", 0.9f, 1.1f);
-			var vine = Pitcher(g.transform, "GuardianStepVine", "StepVine", 0.9f, 1.1f);
-			var water = Pitcher(g.transform, "GuardianStepWater", "StepWater", 0.9f, 1.1f);
+			var roar = Scenes.Sound(Kit.Go("Roar", g.transform), "GuardianRoar", 0.5f);
+			var stomp = Scenes.Pitcher(g.transform, "Stomp", "GuardianStomp", 0.5f, 0.8f, 1.2f);
+			var stone = Scenes.Pitcher(g.transform, "GuardianStepStone", "StepStone", 0.5f, 0.9f, 1.1f);
+			var vine = Scenes.Pitcher(g.transform, "GuardianStepVine", "StepVine", 0.5f, 0.9f, 1.1f);
+			var water = Scenes.Pitcher(g.transform, "GuardianStepWater", "StepWater", 0.5f, 0.9f, 1.1f);
 			Kit.Add<AnimEventSoundPlayer>(g,
 				("m_SimpleSound", new StringAudioSourceDictionary { { "roar", roar } }),
 				("m_RandomizedSound", new StringRandomSoundPitcherDictionary { { "stomp", stomp } }),
@@ -136,23 +136,5 @@ namespace Host
 			return new AnimationCurve(new Keyframe(0, 0, inf, inf), new Keyframe(on, 1, inf, inf), new Keyframe(off, 0, inf, inf), new Keyframe(off + 10, 0, inf, inf));
 		}
 
-		static AudioSource Sound(GameObject go, string clip)
-		{
-			return Kit.Add<AudioSource>(go, ("m_Clip", Clip(clip)), ("m_PlayOnAwake", false), ("m_Output", Scenes.SFX));
-		}
-
-		static RandomSoundPitcher Pitcher(Transform parent, string name, string clip, float min, float max)
-		{
-			var go = Kit.Go(name, parent);
-			Sound(go, clip);
-			return Kit.Add<RandomSoundPitcher>(go, ("m_MinPitch", min), ("m_MaxPitch", max));
-		}
-
-		static AudioClip Clip(string name)
-		{
-			var clip = Kit.New<AudioClip>(name);
-			Kit.Set(clip, "m_Length", 0.5f);
-			return clip;
-		}
 	}
 }

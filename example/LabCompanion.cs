@@ -50,7 +50,8 @@ namespace Host
 			var done = Kit.Go("Hacked", panel.transform);
 			done.SetActive(false);
 			Kit.Add<ControlPanel>(panel, ("m_NumberOfTurn", 3), ("m_VisualGOOfTurnCounter", markers), ("m_HackSuccessVisualGO", done),
-				("m_InitializeHackingSound", Sound(panel, "HackStart")), ("m_HackingSound", Sound(panel, "Hack")));
+				("m_InitializeHackingSound", Scenes.Pitcher(panel.transform, "HackStart", "HackStart", 0f, 0.9f, 1.1f)),
+				("m_HackingSound", Scenes.Pitcher(panel.transform, "Hack", "Hack", 0f, 0.9f, 1.1f)));
 
 			// The hover plates: the first's icon makes the companion carry the player to the second.
 			var hoverB = LabAbilities.Usable("HoverPlateB", section, HoverB, CompanionAbilityController.Ability.WIND_GLIDE, null);
@@ -84,13 +85,6 @@ namespace Host
 			LevelScenes.GridCube(section.transform, new Vector3(11, 0, 1), CheckpointTrigger.Sequence.SECTION_END_FINISH_LEVEL);
 			var center = new Vector3(21, 1, 2);
 			LevelScenes.CameraAnchor(section.transform, center, new Vector3(6, 6, 6), new Vector3(0, 14, -10));
-		}
-
-		static RandomSoundPitcher Sound(GameObject owner, string clip)
-		{
-			var go = Kit.Go(clip, owner.transform);
-			Kit.Add<AudioSource>(go, ("m_Clip", Kit.New<AudioClip>(clip)), ("m_PlayOnAwake", false), ("m_Output", Scenes.SFX));
-			return Kit.Add<RandomSoundPitcher>(go);
 		}
 	}
 }

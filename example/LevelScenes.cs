@@ -390,14 +390,7 @@ namespace Host
 			Kit.Add<PlayerController>(p);
 			Kit.Add<PlayerMeditationController>(p);
 			// Its footsteps (the skin's step events, through PlayerAnimEventReceiver): one sound per surface.
-			RandomSoundPitcher Step(string clip)
-			{
-				var go = Kit.Go(clip, p.transform);
-				var clipAsset = Kit.New<AudioClip>(clip);
-				Kit.Set(clipAsset, "m_Length", 0.3f);
-				Kit.Add<AudioSource>(go, ("m_Clip", clipAsset), ("m_PlayOnAwake", false), ("m_Output", Scenes.SFX));
-				return Kit.Add<RandomSoundPitcher>(go, ("m_MinPitch", 0.9f), ("m_MaxPitch", 1.1f));
-			}
+			RandomSoundPitcher Step(string clip) { return Scenes.Pitcher(p.transform, clip, clip, 0.3f, 0.9f, 1.1f); }
 			Kit.Add<AnimEventSoundPlayer>(p, ("m_SimpleSound", new StringAudioSourceDictionary()), ("m_RandomizedSound", new StringRandomSoundPitcherDictionary()),
 				("m_StepOnStone", Step("StepStone")), ("m_StepOnVine", Step("StepVine")), ("m_StepIntoWater", Step("StepWater")));
 		}

@@ -39,6 +39,24 @@ namespace Host
 			EngineHost.RegisterResource("LoadingScreen", BuildLoadingScreenPrefab());
 		}
 
+		// --- sound effects shared by the level scenes ---
+
+		// An AudioSource on the SFX group, with a clip of `length` seconds, played only when the scripts ask.
+		public static AudioSource Sound(GameObject go, string clip, float length)
+		{
+			var asset = Kit.New<AudioClip>(clip);
+			Kit.Set(asset, "m_Length", length);
+			return Kit.Add<AudioSource>(go, ("m_Clip", asset), ("m_PlayOnAwake", false), ("m_Output", SFX));
+		}
+
+		// A sound on its own child of parent, played at a random pitch between min and max.
+		public static RandomSoundPitcher Pitcher(Transform parent, string name, string clip, float length, float min, float max)
+		{
+			var go = Kit.Go(name, parent);
+			Sound(go, clip, length);
+			return Kit.Add<RandomSoundPitcher>(go, ("m_MinPitch", min), ("m_MaxPitch", max));
+		}
+
 		// --- small UI builders shared by the menu scenes ---
 
 		public static Text Label(string name, Transform parent, string text, bool localized = false, Font font = null, int size = 30)
