@@ -148,6 +148,7 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 	DateTime	m_WatchGalleryStartTime = DateTime.MinValue;
 	
 	int 		m_LevelIndex = -1;
+	bool		m_PausedInLevel = false;
 	Dictionary<string, object> m_FinishGameTimeParams = new Dictionary<string, object>();
 	Dictionary<string, object> m_FinishLevelParams = new Dictionary<string, object>();
 	Dictionary<string, object> m_FinishWorldParams = new Dictionary<string, object>();
@@ -171,11 +172,13 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 		// Joueur peut push niveau 12 en avance et finir ce niveau, dans ce cas pas de log
 		if (IsCurrentProgressionLevel())
 		{
-			UpdateLevelPlayTime();
+			if (IsInLevel())
+				UpdateLevelPlayTime();
 
 			// Must run after UpdateLevelPlayTime so the total includes the last span, and before
 			// the level time is reset to 0 further down.
 			TotalPlayTimeInSeconds += LevelPlayTimeInSeconds;
+			WorldPlayTimeInSeconds += LevelPlayTimeInSeconds;
 
 			// The game-finish event is sent before the level event, with the total already
 			// including this level.
@@ -215,18 +218,21 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 
 	public void LogFinishWorld()
 	{
-		// This sends the current level time rather than the stored world time.
-		m_FinishWorldParams[PARAM_WORLD_PLAY_TIME] = LevelPlayTimeInSeconds;
+		// This sends the stored world time, then resets it for the next world.
+		m_FinishWorldParams[PARAM_WORLD_PLAY_TIME] = WorldPlayTimeInSeconds;
 
 		string finishWorldEvenName = string.Format(EVENT_FINISH_WORLD_FORMAT, m_LevelIndex);
 		Analytics.CustomEvent(finishWorldEvenName, m_FinishWorldParams);
+		WorldPlayTimeInSeconds = 0;
 	}
 
 	public void LogLeaveLevel()
 	{
 		if (IsCurrentProgressionLevel())
 		{
-			UpdateLevelPlayTime();
+			if (IsInLevel())
+				UpdateLevelPlayTime();
+			m_PausedInLevel = false;
 
 			// Leaving a progression level counts as a restart.
 			RestartTimes += 1;
@@ -307,17 +313,20 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 	{
 		// Pausing banks the running span and stops the timer, so IsInLevel is false afterwards.
 		if (IsInLevel() && IsCurrentProgressionLevel())
+		{
+			m_PausedInLevel = true;
 			UpdateLevelPlayTime();
+		}
 	}
 
 	public void LogApplicationFocused()
 	{
-		// Resumes timing only while the timer is running; after a pause clears it, focusing does
-		// not restart it.
-		if (IsInLevel() && IsCurrentProgressionLevel())
+		// Resumes timing while the timer is running or after a pause stopped it inside a level.
+		if ((IsInLevel() || m_PausedInLevel) && IsCurrentProgressionLevel())
 		{
 			m_LevelStartTime = DateTime.Now;
 		}
+		m_PausedInLevel = false;
 	}
 
 	public void LogApplicatoinQuit()

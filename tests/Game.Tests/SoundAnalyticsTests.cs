@@ -100,6 +100,20 @@ namespace Game.Tests
 			Assert.DoesNotContain(s.Output, l => l.StartsWith("Analytics.CustomEvent: FinishLevel"));
 		}
 
+		// A pause in a level stops its timer and the focus after it starts it again: the finished level's time stays
+		// the time played.
+		[Fact]
+		public void Analytics_PauseInALevel_KeepsThePlayTime()
+		{
+			HostSession.Start(LevelScenes.Level);
+			var a = Singleton<AnalyticsManager>.Instance;
+			a.LogEnterLevel(0);
+			TimelineManager.Instance.OnApplicationPause(true);
+			TimelineManager.Instance.OnApplicationFocus(true);
+			a.LogFinishLevel();
+			Assert.InRange(a.TotalPlayTimeInSeconds, 0f, 60f);
+		}
+
 		// Footsteps by surface (the player's step events): stone, the vine-faced cube, the pool; the
 		// guardian of the design section plays its stomp at a random pitch and its roar.
 		[Fact]
