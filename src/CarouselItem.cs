@@ -94,9 +94,9 @@ public class CarouselItem : MonoBehaviour
     }
     public void OnMouseUpAsButton(){
         ScrollRect scrollRect = GetComponentInParent<ScrollRect>();
-        // A click counts only when the list is at rest and the press lasted longer than
-        // m_ClickSensibility, e.g. more than 0.5 s by default.
-        if(scrollRect.velocity.magnitude == 0 && ( Time.time - m_MouseDownTime ) > m_ClickSensibility){
+        // A click counts only when the list is at rest and the press lasted less than
+        // m_ClickSensibility, e.g. under 0.5 s by default.
+        if(scrollRect.velocity.magnitude == 0 && ( Time.time - m_MouseDownTime ) < m_ClickSensibility){
             if(OnClick != null){
                 OnClick(this);
             }

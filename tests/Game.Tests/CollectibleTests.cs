@@ -42,7 +42,7 @@ namespace Game.Tests
 			Run(s, "click HUD/MainMenuButton", "run 4", Home + "PLAY", "run 2");
 			Assert.Equal("1/2", Text("WorldMap/World1/Levels/Level_W01_L01/Canvas/ItemsCount"));
 			Run(s, "click WorldMap/Canvas/BackButton", "run 2", Home + "OUTFITS", "run 2",
-				"touch " + string.Format(Grid, "Outfits") + "1 0.6", "run 2");
+				"touch " + string.Format(Grid, "Outfits") + "1", "run 2");
 			Assert.Equal("Explorer", Text("GameMenus/Canvas/Pages/Outfits/ItemTitle"));
 			Assert.Equal("Explorer", PlayerPrefs.GetString("PlayerCurrentSkin"));
 			Run(s, "click GameMenus/Canvas/BackButton", "run 2");
