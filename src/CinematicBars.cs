@@ -39,6 +39,7 @@ public class CinematicBars : MonoBehaviour
         animationState.speed = -1.0f;
         animationState.time = animationState.length;
 
+        StopAllCoroutines();
         m_IsCinematicsPlaying = true;
 
         m_Animation.Play();
