@@ -257,10 +257,16 @@ public class CinematicSpeechbox : MonoBehaviour
 
             var lineIndexes = textGenerator.lines.Select(arg => arg.startCharIdx);
             // Line breaks are fixed in advance so words do not jump lines while they type. Each
-            // inserted "\n" shifts later indexes by one, which is what the "+ i - 1" corrects.
+            // inserted "\n" shifts later indexes by one, which is what "insertedBreaks" corrects.
+            var insertedBreaks = 0;
             for (var i = 1; i < lineIndexes.Count(); ++i)
             {
-                finalString = finalString.Insert(lineIndexes.ElementAt(i) + i - 1, "\n");
+                var breakIndex = lineIndexes.ElementAt(i) + insertedBreaks;
+                if (breakIndex > 0 && finalString[breakIndex - 1] != '\n')
+                {
+                    finalString = finalString.Insert(breakIndex, "\n");
+                    ++insertedBreaks;
+                }
             }
 
             m_TextLabel.text = string.Empty;
@@ -321,11 +327,13 @@ public class CinematicSpeechbox : MonoBehaviour
     {
         get
         {
-            var tapZone = MonoSingleton<HUD>.Instance.GetHUDElement("skipCinematic").GetComponent<RectTransform>().rect;
+            var tapZone = MonoSingleton<HUD>.Instance.GetHUDElement("skipCinematic").GetComponent<RectTransform>();
+            var canvas = tapZone.GetComponentInParent<Canvas>();
+            var eventCamera = (canvas == null || canvas.renderMode == RenderMode.ScreenSpaceOverlay) ? null : canvas.worldCamera;
 
-            // Taps on the skip button area are ignored. The rect's local coordinates are compared
-            // with mouse screen coordinates.
-            return (Input.GetMouseButtonUp(0) && !tapZone.Contains(Input.mousePosition));
+            // Taps on the skip button area are ignored. The mouse screen position is tested
+            // against the button's rect on screen.
+            return (Input.GetMouseButtonUp(0) && !RectTransformUtility.RectangleContainsScreenPoint(tapZone, Input.mousePosition, eventCamera));
         }
     }
 
