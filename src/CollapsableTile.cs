@@ -241,9 +241,9 @@ public class CollapsableTile : CollapsableEntity
 
         PlayCollapsingAnim();
 
-        // This value is the number of clips playing on layer 0, not a length in seconds. One
-        // playing clip gives a one second wait.
-        int clipDuration = Animator.GetCurrentAnimatorClipInfo(0).Length;
+        // Wait one frame so the collapsing state is current, then wait for its length in seconds.
+        yield return null;
+        float clipDuration = Animator.GetCurrentAnimatorStateInfo(0).length;
         yield return new WaitForSeconds(clipDuration);
         FinishCollapse();
 
@@ -255,7 +255,8 @@ public class CollapsableTile : CollapsableEntity
     {
         PlayCollapsingAnim();
 
-        int clipDuration = Animator.GetCurrentAnimatorClipInfo(0).Length;
+        yield return null;
+        float clipDuration = Animator.GetCurrentAnimatorStateInfo(0).length;
         yield return new WaitForSeconds(clipDuration);
         FinishCollapse();
     }
@@ -420,6 +421,8 @@ public class CollapsableTile : CollapsableEntity
         m_IsCollapsed = false;
         m_IsAboutToCollapse = false;
         m_HasStartedCollapsingAnim = false;
+        m_EntitiesThatWillActuallyCollapse.Clear();
+        m_EntitiesThatWillTriggerTheCollapse.Clear();
         var cube = this.NavigationCube;
         cube.CanBeDetected = !IsCollapsed;
         cube.SetReachabilityByFaceID(m_FaceSupposedToCollapse, NavigationCube.ReachabilityType.WALK_OR_CLIMB);
