@@ -74,9 +74,9 @@ public class EnemyWindState : StateMachineBehaviour
 
 			MathHelper.TargetRelativeDirection windRelativeDirection = MathHelper.TargetRelativeDirection.FRONT;
 			Vector3 wind = mbw.CurrentWindDirection;
-			// When wind.y is exactly zero the relative direction is not recomputed and the last
-			// stored one is reused.
-			if (wind.y != 0.0f)
+			// When the wind has no horizontal component the relative direction is not recomputed
+			// and the last stored one is reused.
+			if (wind.x != 0.0f || wind.z != 0.0f)
 			{
 				windRelativeDirection = MathHelper.ComputeRelativeDirectionToDirection(animator.transform.parent.transform, wind);
 				m_PreviousWindRelativeDirection = windRelativeDirection;
