@@ -160,7 +160,7 @@ public class ExplorationItemData : ScriptableObject
 
             // Other types match any saved entry containing the asset name, in any level or
             // section, so all instances sharing the asset count as picked once one is.
-            return arg.Contains("_" + this.name);
+            return arg.Contains("_" + this.name + "_");
         });
     }
 
