@@ -83,6 +83,10 @@ public class FloatingBlock : MonoBehaviour, IWaterLevel, LevelController.ILevelE
             float currentHeight = transform.position.y;
 
             float targetHeight = waterGate.RelativeHeight - 1.0f;
+            if (m_LowerCube != null && targetHeight <= m_LowerCube.transform.position.y + 2.0f)
+            {
+                targetHeight = m_LowerCube.transform.position.y + 2.0f;
+            }
 
             // Moves at 1 unit per second, towards the live gate height each frame, so a level
             // change mid-float bends the path.

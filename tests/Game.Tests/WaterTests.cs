@@ -45,6 +45,7 @@ namespace Game.Tests
 			// The lever used again closes the gate and drains the pit.
 			Run(s, "tap 3 0 1", "run 3", "tap 2 0 1", "run 3", "tap 2 0 2", "run 3", "tap 1 0 2", "run 3", "tap 1 0 2", "run 3", "tap 1 0 1", "run 3");
 			Assert.Equal(-3f, gate.position.y, 2);
+			Assert.Equal(-2f, block.position.y, 2);	// drained, the block rests on the cube below it, not inside it
 		}
 	}
 }
