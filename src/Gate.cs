@@ -232,7 +232,7 @@ public class Gate : ActivablePathLinkBlocker
         // For other blocking types, the first blocking query from an entity returns false and the
         // next repeated query blocks; a query from a different entity or a non-blocking one resets
         // this.
-        if (m_LastBlockingEntityTested != null && blockingEntity != m_LastBlockingEntityTested || isBlocking == false)
+        if (m_LastBlockingEntityTested != null || isBlocking == false)
         {
             m_LastBlockingEntityTested = null;
             return isBlocking;
