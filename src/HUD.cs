@@ -113,9 +113,9 @@ public class HUD : MonoSingleton<HUD>
 	/// </summary>
 	public Vector3 UIWorldToWorldPosition(Vector3 uiPos)
 	{
-		// Inverse of WorldPositionToUIWorld: removes the HUD root offset before projecting through
-		// the HUD camera.
-		Vector3 screenPos = m_HUDCamera.WorldToScreenPoint(uiPos - transform.position);
+		// Inverse of WorldPositionToUIWorld: removes the HUD root offset in screen space after
+		// projecting through the HUD camera.
+		Vector3 screenPos = m_HUDCamera.WorldToScreenPoint(uiPos) - transform.position;
 		return Camera.main.ScreenToWorldPoint(screenPos);
 	}
 
