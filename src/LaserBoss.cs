@@ -100,10 +100,10 @@ public class LaserBoss : MonoBehaviour, LevelController.ILevelEntity {
                 } 
                 else
                 {
-                    // Claims the next face and checks for an after-move attack along world
-                    // forward.
+                    // Claims the next face and checks for an after-move attack along the boss's
+                    // facing.
                     nextLink.DestinationFace.AddEntity(this.gameObject, true, false, true);
-                    m_FightAndDeathSkill.OnTurnThink(FightAndDeathSkill.AttackStep.AFTER_MOVE, Vector3.forward);
+                    m_FightAndDeathSkill.OnTurnThink(FightAndDeathSkill.AttackStep.AFTER_MOVE, this.transform.forward);
                 }
             }
 
