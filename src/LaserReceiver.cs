@@ -50,9 +50,15 @@ public class LaserReceiver : MonoBehaviour, LevelController.ILevelEntity
 
 	void TriggerActiveEffect(LaserBeam laserBeam)
 	{
-		// Activation looks only at the single incoming beam's power, while deactivation below sums
-		// all input beams.
-		if (laserBeam != null && laserBeam.PowerLevel >= m_PowerLevelRequired)
+		// Activation, like deactivation below, sums the power of all input beams.
+		int curPowerLevel = 0;
+
+		foreach (var inputBeam in m_InputBeams)
+		{
+			curPowerLevel += inputBeam.PowerLevel;
+		}
+
+		if (laserBeam != null && curPowerLevel >= m_PowerLevelRequired)
 		{
 			m_IsPowerLevelReached = true;
 			PlayTriggerEffect();
