@@ -141,9 +141,9 @@ public class LoadingScreen : MonoBehaviour
             //compute non specified loading ratios
             int unspecifiedCount = m_AsyncOperations.Where(arg => arg.TotalLoadingRatio == -1.0f).Count();
             // Whatever specified loads leave is split evenly; for example with one 0.4 load at
-            // zero progress and two unspecified loads, each gets 0.3. This uses current progress,
-            // not the sum of the specified ratios.
-            float unspecifiedRatio = (1.0f - TotalLoadingProgress) / unspecifiedCount;
+            // zero progress and two unspecified loads, each gets 0.3. This uses the sum of the
+            // already assigned ratios, not current progress.
+            float unspecifiedRatio = (1.0f - m_AsyncOperations.Where(arg => arg.TotalLoadingRatio != -1.0f).Sum(arg => arg.TotalLoadingRatio)) / unspecifiedCount;
             for (int i = 0; i < m_AsyncOperations.Count; ++i)
             {
                 LoadingOperation op = m_AsyncOperations[i];
