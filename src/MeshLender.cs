@@ -114,6 +114,12 @@ public class MeshLender : MonoBehaviour, ILevelEntity
 
 	public void ReattachMeshToOriginalParent()
 	{
+		if( m_CurrentBlendingProcess != null )
+		{
+			StopCoroutine( m_CurrentBlendingProcess );
+			m_CurrentBlendingProcess = null;
+		}
+
 		transform.parent = m_OriginalParentTransform;
 		transform.localPosition = m_OriginalLocalPosition;
 		transform.localRotation = m_OriginalLocalRotation;
