@@ -190,13 +190,12 @@ public class MoveableByWind : MonoBehaviour, LevelController.ILevelEntity
             // The object may still be finishing its own move, so blowing starts only once it
             // stands on the grid cell cached by CalculateBlewPath for this stage.
             m_IsReadyToUpdateMove = IsAtFirstBlowPosition(stage);
-            // StopCoroutine by string only stops coroutines started by name, and this one is
-            // started with an IEnumerator, so an earlier waiter may still be running and can fire
-            // the start delegate again.
+            // The waiter is started by name so StopCoroutine by string stops any earlier waiter
+            // before a new one starts.
             StopCoroutine("WaitToArriveAtFirstBlowPositionToStartDelegate");
             // The waiter always runs, even when already at the start position, so the start
             // delegate fires on the next end of frame in both cases.
-            StartCoroutine(WaitToArriveAtFirstBlowPositionToStartDelegate(stage));
+            StartCoroutine("WaitToArriveAtFirstBlowPositionToStartDelegate", stage);
             return m_IsReadyToUpdateMove ? MBWActionState.BLOWN_IMMEDIATELY : MBWActionState.WILL_BE_BLOWN_ONCE_BLOWN_START_POSITION_IS_REACHED;
         }
 
