@@ -292,7 +292,7 @@ public abstract class OperationDetector {
         var ray = cameraToUse.ScreenPointToRay(tapPosition);
         int hitCount = Physics.RaycastNonAlloc(ray, m_RaycastHitBuffer, float.MaxValue, TILE_LAYER_MASK);
         if (hitCount > 0) {
-            return m_RaycastHitBuffer[0].collider.GetComponent<NavigationCube>();
+            return m_RaycastHitBuffer.Take(hitCount).OrderBy(arg => arg.distance).First().collider.GetComponent<NavigationCube>();
         }
         return null;
     }
