@@ -20,6 +20,11 @@ public class OrbitViewer : MonoBehaviour {
             return;
 
         this.Target = t;
+        if (t == null)
+        {
+            this.TargetPos = Vector3.zero;
+            return;
+        }
         this.TargetPos = t.position + this.Offset;
 
 		// Subtracting a negative z puts the camera distance units along +z from the target point.
