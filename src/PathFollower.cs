@@ -369,7 +369,10 @@ public class PathFollower : MonoBehaviour, LevelController.ILevelEntity
                 m_OnMoveSound.Play();
         }
         else
+        {
+            m_IsTurnStarted = false;
             m_NodeReachedDelegate();
+        }
     }
 
     public bool IsMoving { get { return m_IsMoving; } }
