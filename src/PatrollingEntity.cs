@@ -220,9 +220,9 @@ public class PatrollingEntity : MonoBehaviour, LevelController.ILevelEntity
 
         //If this can be restrained and actually restrained, stop any movement.
         MovementModifier moveMod = GetComponent<MovementModifier>();
-        // Walks only when a MovementModifier exists and is not restrained; a step against the wind
+        // Walks unless a MovementModifier reports a restraint; a step against the wind
         // is dropped.
-        if (m_OptionalPathFollower != null && m_OptionalPathFollower.isActiveAndEnabled && moveMod != null && !moveMod.IsEntityRestrained() && !m_IsStepAgainstWind)
+        if (m_OptionalPathFollower != null && m_OptionalPathFollower.isActiveAndEnabled && (moveMod == null || !moveMod.IsEntityRestrained()) && !m_IsStepAgainstWind)
         {
             if (m_OptionnalMovingMonitor != null)
                 m_OptionnalMovingMonitor.IsGoingToMove = true;
