@@ -221,6 +221,7 @@ public class ProtectorEntity : MonoBehaviour, LevelController.ILevelEntity
     {
         m_Animator.SetTrigger(DIE_TRIGGER_NAME);
         m_IsActive = false;
+        CurrentState = State.DEAD;
     }
 
     private void Rest(bool isVulnerable)

@@ -110,6 +110,8 @@ namespace Game.Tests
 			Run(s, "click Section0/Cube_0_0_-2/Weapon/Icon", "run 4");
 			Assert.False(Alive("Weapon"));
 			Assert.Contains("in Die", Run(s, "where Protector"));
+			Run(s, "tap 0 0 1", "run 3");
+			Assert.Equal(ProtectorEntity.State.DEAD, Find("Protector").GetComponent<ProtectorEntity>().CurrentState);
 
 			Run(s, "click HUD/RestartButton", "run 4");
 			Assert.False(keys.HasKey("void"));
