@@ -230,7 +230,7 @@ public class StraightLineAIEntity : MonoBehaviour, LevelController.ILevelEntity
 					m_NextDirection = -searchDirection;
 				}
 
-				// A move against the wind is not taken; the destination face stays as it was.
+				// A move against the wind is not taken; the entity stays on its face.
 				if (!m_MoveByWind.IsLinkDirectionAgainstWind(nextLink))
 				{
 					if (m_OptionnalMovingMonitor != null)
@@ -245,6 +245,10 @@ public class StraightLineAIEntity : MonoBehaviour, LevelController.ILevelEntity
 					m_MoveByWind.OnTurnThink(MoveableByWind.MBWStage.AFTER_MOVE);
 
 					m_FightAndDeathSkill.OnTurnThink(FightAndDeathSkill.AttackStep.AFTER_MOVE, m_NextDirection, true);
+				}
+				else
+				{
+					m_DestinationFace = NavigationCube.Face.Empty;
 				}
 			}
 			else
