@@ -188,17 +188,24 @@ public class TriggerController : MonoBehaviour, LevelController.ILevelEntity
 		// checked; otherwise the enter side.
 		bool isEnter = m_TriggerPlateOccupant.Count == 0;
 		TriggerType typeToRespect = isEnter ? TriggerType.ON_EXIT_ONLY : TriggerType.ON_ENTER_ONLY;
-		// This assumes at least one face event was recorded during the batch; Last() and First()
-		// throw on an empty list.
-		GameObject go = isEnter ? m_TriggererObjects.Last() : m_TriggererObjects.First();
+		// Uses the last or first face event recorded during the batch; a batch that recorded none
+		// sends no plate event.
+		GameObject go = isEnter ? m_TriggererObjects.LastOrDefault() : m_TriggererObjects.FirstOrDefault();
 		// The plate fires only when the final emptiness differs from the snapshot, so an actor
 		// stepping off while another steps on in the same batch sends no event.
-		SendEventIfNeeded(go.GetComponent<Collider>(), typeToRespect, m_WaitForTriggererToStopMovingOnEnter, !(isEnter == m_WasTriggerPlateEmptyBeforeUpdating), false, true);
+		if (go != null)
+		{
+			SendEventIfNeeded(go.GetComponent<Collider>(), typeToRespect, m_WaitForTriggererToStopMovingOnEnter, !(isEnter == m_WasTriggerPlateEmptyBeforeUpdating), false, true);
+		}
 
 		//now that's done, we process the delayed triggering caused by updating
 		//We send pre-event factice event and update the wasEmpty in consequence.
 		//The Actual event will be handled later, but this is necessary if reset occurred in the OnDeactivate
 		//before that time.
+		// Restores the pre-batch emptiness so the replayed physical events below decide
+		// first-actor or last-actor status against the state before the batch.
+		m_WasTriggerPlateEmpty = m_WasTriggerPlateEmptyBeforeUpdating;
+
 		foreach (Collider otherCollider in m_ColliderToRetriggerEnterAfterUpdatingOccupants)
 		{
 			// Physical enters and exits seen during the batch are replayed only now, after
@@ -212,10 +219,6 @@ public class TriggerController : MonoBehaviour, LevelController.ILevelEntity
 
 		m_ColliderToRetriggerEnterAfterUpdatingOccupants.Clear();
 		m_ColliderToRetriggerExitAfterUpdatingOccupants.Clear();
-
-		// Restores the pre-batch emptiness so the replayed physical events above do not decide
-		// first-actor or last-actor status on their own.
-		m_WasTriggerPlateEmpty = m_WasTriggerPlateEmptyBeforeUpdating;
 	}
 
 	/// <summary>
