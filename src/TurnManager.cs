@@ -520,6 +520,11 @@ public class TurnManager : MonoSingleton<TurnManager>
 	
 	public void UnRegisterInnerTurn( InnerFaction faction, ActionDelegate innerDelegate )
 	{
+		if (faction == InnerFaction.FACTION_ACTOR)
+		{
+			m_InnerTurnPlayerAndCompanionDelegatesOnlyUsedDuringRegistration = (ActionDelegate)System.Delegate.Remove(m_InnerTurnPlayerAndCompanionDelegatesOnlyUsedDuringRegistration, innerDelegate);
+		}
+
 		if( GetInnerTurnDelegateCount( faction ) == 0 )
 		{
 			return;
@@ -595,6 +600,7 @@ public class TurnManager : MonoSingleton<TurnManager>
         // This only starts when no inner turn is in progress and the action phase is not running.
         // Calls made while an inner turn is running are ignored.
         if( m_CurrentInnerFaction == InnerFaction.FACTION_USE_ICON_BEFORE_MOVE &&
+            !IsInnerPhase &&
             !IsActionPhase )
         {
 		    StartInnerTurnOfCurrentFaction();
