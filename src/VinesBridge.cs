@@ -115,8 +115,9 @@ public class VinesBridge : ActivableNavigationFaces
             m_HasFinishedCollapsingAnim = false;
             
             m_AnimatorController.Play("Growing");
-            // Uses the number of clips in the current clip info as a wait time in seconds.
-            int clipDuration = m_AnimatorController.GetCurrentAnimatorClipInfo(0).Length;
+            // Waits for the length of the growing state, read once the state change has been applied.
+            yield return null;
+            float clipDuration = m_AnimatorController.GetCurrentAnimatorStateInfo(0).length;
             yield return new WaitForSeconds(clipDuration);
 
             if (!m_DestroySeedAfterUse)
