@@ -129,7 +129,7 @@ public class VoidShootBullet : MonoBehaviour
 	private IEnumerator WaitForEndOfParticleSystem(GameObject gameObjectHoldingTheParticleSystem, Action callback)
 	{
 		// Without a ParticleSystem the callback runs at once.
-		ParticleSystem particleSystem = gameObjectHoldingTheParticleSystem.GetComponent <ParticleSystem>();
+		ParticleSystem particleSystem = gameObjectHoldingTheParticleSystem != null ? gameObjectHoldingTheParticleSystem.GetComponent <ParticleSystem>() : null;
 		if (particleSystem != null)
 		{
 			while (particleSystem.isPlaying)
