@@ -212,8 +212,7 @@ public class WaterGate: MonoBehaviour, LevelController.ILevelEntity
         var data = new LevelController.StateData();
         // The stored height is always reset to the minimum, so a reload puts the water back at its
         // starting level.
-        m_WaterHeight = MinHeight;
-        data.Add("WaterHeight", m_WaterHeight);
+        data.Add("WaterHeight", MinHeight);
         data.Add("IsActive", m_IsActive);
         return data;
     }
