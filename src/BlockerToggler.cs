@@ -106,8 +106,10 @@ public class BlockerToggler : ActivableNavigationFaces
                 m_BlockerAnimator.Play("Gate_Closed");
             }
 
-            // This is the number of clips playing, not a duration in seconds.
-            int clipDuration = m_BlockerAnimator.GetCurrentAnimatorClipInfo(0).Length;
+            // Waits for the length of the state just played, read once the state change has been
+            // applied.
+            yield return null;
+            float clipDuration = m_BlockerAnimator.GetCurrentAnimatorStateInfo(0).length;
             yield return new WaitForSeconds(clipDuration);
         }
 

@@ -176,8 +176,10 @@ public class Gate : ActivablePathLinkBlocker
                 PlayCloseEffect(shouldPlayPreCloseAnim);
             }
 
-            // This is the number of clips playing, not seconds.
-            int clipDuration = m_GateAnimator.GetCurrentAnimatorClipInfo(0).Length;
+            // Waits for the length of the state just played, read once the state change has been
+            // applied.
+            yield return null;
+            float clipDuration = m_GateAnimator.GetCurrentAnimatorStateInfo(0).length;
             yield return new WaitForSeconds(clipDuration);
         }
 
