@@ -186,16 +186,16 @@ public class TriggerController : MonoBehaviour, LevelController.ILevelEntity
 		m_IsUpdatingStarted = false;
 		// An empty plate after the batch means the net change was a release, so the exit side is
 		// checked; otherwise the enter side.
-		bool isEnter = m_TriggerPlateOccupant.Count == 0;
-		TriggerType typeToRespect = isEnter ? TriggerType.ON_EXIT_ONLY : TriggerType.ON_ENTER_ONLY;
+		bool isPlateEmpty = m_TriggerPlateOccupant.Count == 0;
+		TriggerType typeToRespect = isPlateEmpty ? TriggerType.ON_EXIT_ONLY : TriggerType.ON_ENTER_ONLY;
 		// Uses the last or first face event recorded during the batch; a batch that recorded none
 		// sends no plate event.
-		GameObject go = isEnter ? m_TriggererObjects.LastOrDefault() : m_TriggererObjects.FirstOrDefault();
+		GameObject go = isPlateEmpty ? m_TriggererObjects.LastOrDefault() : m_TriggererObjects.FirstOrDefault();
 		// The plate fires only when the final emptiness differs from the snapshot, so an actor
 		// stepping off while another steps on in the same batch sends no event.
 		if (go != null)
 		{
-			SendEventIfNeeded(go.GetComponent<Collider>(), typeToRespect, m_WaitForTriggererToStopMovingOnEnter, !(isEnter == m_WasTriggerPlateEmptyBeforeUpdating), false, true);
+			SendEventIfNeeded(go.GetComponent<Collider>(), typeToRespect, m_WaitForTriggererToStopMovingOnEnter, !(isPlateEmpty == m_WasTriggerPlateEmptyBeforeUpdating), false, true);
 		}
 
 		//now that's done, we process the delayed triggering caused by updating
