@@ -59,11 +59,11 @@ namespace Host
 		static void BuildCinematic(string name, bool endsLevel, (float at, string lines)[] events)
 		{
 			var root = Kit.Go(name);
-			var clip = EngineHost.CreateController(name);
-			EngineHost.DefineState(clip, "Play", 4f);
-			EngineHost.HoldAtEnd(clip, "Play");
-			foreach (var (at, lines) in events) EngineHost.AddAnimationEvent(clip, "Play", at, "ShowSpeechbox", lines);
-			root.AddComponent<Animator>().runtimeAnimatorController = clip;
+			var controller = EngineHost.CreateController(name);
+			EngineHost.DefineState(controller, "Play", 4f);
+			EngineHost.HoldAtEnd(controller, "Play");
+			foreach (var (at, lines) in events) EngineHost.AddAnimationEvent(controller, "Play", at, "ShowSpeechbox", lines);
+			root.AddComponent<Animator>().runtimeAnimatorController = controller;
 			Kit.Add<CinematicContainer>(root, ("m_PlayOnce", true), ("m_IsCutScene", true), ("m_DoesEndLevel", endsLevel));
 
 			var cam = Kit.Go("CinematicCamera", root.transform, new Vector3(0, 6, -10));
@@ -98,10 +98,10 @@ namespace Host
 			var mesh = Kit.Go("Mesh", go.transform).AddComponent<SkinnedMeshRenderer>();
 			mesh.rootBone = rootBone;
 			mesh.bones = new[] { rootBone, left, right };
-			var clip = EngineHost.CreateController(cinematic + "_" + name);
-			EngineHost.DefineState(clip, "Cinematic", 4f);
-			EngineHost.HoldAtEnd(clip, "Cinematic");
-			go.AddComponent<Animator>().runtimeAnimatorController = clip;
+			var controller = EngineHost.CreateController(cinematic + "_" + name);
+			EngineHost.DefineState(controller, "Cinematic", 4f);
+			EngineHost.HoldAtEnd(controller, "Cinematic");
+			go.AddComponent<Animator>().runtimeAnimatorController = controller;
 			Kit.Add<SkinController>(go, ("m_SkinType", skin));
 			Kit.Add<CinematicCharacter>(go);
 			Kit.Add<DialogCharacter>(go, ("m_Type", type));

@@ -61,11 +61,11 @@ namespace Host
 			LabAbilities.Burnable("Shrub", section, SpitTiles[1]);
 
 			// A unit at the bottom of the pit (an AI: the matrix lets water kill it).
-			var fish = Kit.Go("Unit", section);
-			fish.transform.position = new Vector3(10, -3, 2);
-			fish.layer = LayerMask.NameToLayer("Actor");
-			Kit.Add<NavigationCubeConnector>(fish);
-			Kit.Add<FightAndDeathSkill>(fish, ("m_UnitType", FightAndDeathSkill.UnitType.AI));
+			var unit = Kit.Go("Unit", section);
+			unit.transform.position = new Vector3(10, -3, 2);
+			unit.layer = LayerMask.NameToLayer("Actor");
+			Kit.Add<NavigationCubeConnector>(unit);
+			Kit.Add<FightAndDeathSkill>(unit, ("m_UnitType", FightAndDeathSkill.UnitType.AI));
 
 			// The bush, burning from the start and until water reaches it.
 			var bush = LabAbilities.Burnable("Bush", section, PitFloor[2]).GetComponent<BurnableEntity>();

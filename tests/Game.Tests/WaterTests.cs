@@ -18,7 +18,7 @@ namespace Game.Tests
 			Run(s, "run 8");
 			var gate = Find("Section0/WaterGate").transform;
 			var block = Find("Section0/WaterRoot/FloatingBlock").transform;
-			var unit = Object.FindObjectsOfType<FightAndDeathSkill>();
+			var skills = Object.FindObjectsOfType<FightAndDeathSkill>();
 			var bush = Find("Section0/Cube_6_-1_1/Bush").GetComponent<BurnableEntity>();
 			Run(s, "tap 1 0 1", "run 3");
 			Assert.Equal(-3f, gate.position.y, 2);	// closed: a turn goes by, the water stays
@@ -34,7 +34,7 @@ namespace Game.Tests
 			Run(s, "tap 2 0 1", "run 3", "tap 1 0 1", "run 3", "tap 2 0 1", "run 3");
 			Assert.Equal(1f, gate.position.y, 2);	// full: the ground's top
 			Assert.Equal(0f, block.position.y, 2);	// level with the ground
-			Assert.False(System.Array.Find(unit, f => f.name == "Unit").IsAlive);
+			Assert.False(System.Array.Find(skills, f => f.name == "Unit").IsAlive);
 			Assert.True(bush.IsNotBurning());
 
 			// Full, the gate takes no more part in the turns: they go on, the water stays; the block bears the player.
