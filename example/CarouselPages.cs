@@ -47,7 +47,7 @@ namespace Host
 
 			var prefab = EngineHost.CreatePrefab(itemName, go =>
 			{
-				((RectTransform)go.AddComponent<RectTransform>()).sizeDelta = new Vector2(240, 300);
+				go.AddComponent<RectTransform>().sizeDelta = new Vector2(240, 300);
 				go.AddComponent<BoxCollider>().size = new Vector3(240, 300, 10);
 				var container = Kit.Ui("Representation", go.transform);
 				var highlight = Kit.Ui("Highlight", go.transform);

@@ -41,7 +41,7 @@ namespace Host
 		{
 			var go = Usable(name, section, grid, CompanionAbilityController.Ability.FIRE, "fire");
 			Kit.Set(go.GetComponent<UsableEntity>(), "m_UseableType", UsableEntity.UseableType.UNLOCK_EVERY_TIME);
-			var water = Kit.AddNew<UsableEntity>(go, ("m_AbilityNeededToUse", CompanionAbilityController.Ability.WATER_EXTINGUISH),
+			Kit.AddNew<UsableEntity>(go, ("m_AbilityNeededToUse", CompanionAbilityController.Ability.WATER_EXTINGUISH),
 				("m_KeysRequirement", new StringIntDictionary { { "water", 1 } }),
 				("m_UseableType", UsableEntity.UseableType.UNLOCK_EVERY_TIME));
 			Kit.Add<FightAndDeathSkill>(go, ("m_UnitType", FightAndDeathSkill.UnitType.FIRE));

@@ -152,7 +152,6 @@ namespace Host
 
 			var sound = Kit.Go("SoundManager");
 			var listener = Kit.Go("AudioListener", sound.transform);
-			var flat = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
 			Kit.Add<SoundManager>(sound,
 				("m_MasterAudioMixer", Scenes.Mixer),
 				("m_AudioListener", listener),

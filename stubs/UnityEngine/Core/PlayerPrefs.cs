@@ -44,7 +44,7 @@ namespace UnityEngine
 				var p = line.Split('\t');
 				if (p.Length != 3) continue;
 				var key = Unesc(p[1]); var v = Unesc(p[2]);
-				s_Values[key] = p[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture) : p[0] == "f" ? float.Parse(v, CultureInfo.InvariantCulture) : (object)v;
+				s_Values[key] = p[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture) : p[0] == "f" ? float.Parse(v, CultureInfo.InvariantCulture) : v;
 			}
 		}
 		public static void Save()
