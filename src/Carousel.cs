@@ -27,7 +27,7 @@ public class Carousel : MonoBehaviour
     Rect m_WrappingRect = new Rect(0,0,0,0);
     float m_Center;
     IList<CarouselItem.ItemData> m_ItemDataList;
-    int m_InitTime;
+    int m_InitFrame;
     CarouselItem m_SelectedItem;
     float m_PreviousPosition;
     float m_SnapTargetPos; // Target position in case of snapping
@@ -90,7 +90,7 @@ public class Carousel : MonoBehaviour
             }
             // LateUpdate waits until a later frame so the grid layout has positioned the new items
             // before selection and snapping read their positions.
-            m_InitTime = Time.frameCount; // The ordering and sizing of the UI Horizontal layout group didn't kick in at first frame, compensate at following frame
+            m_InitFrame = Time.frameCount; // The ordering and sizing of the UI Horizontal layout group didn't kick in at first frame, compensate at following frame
         }
     }
     public IList<CarouselItem> ItemList{
@@ -108,7 +108,7 @@ public class Carousel : MonoBehaviour
     }
     void LateUpdate()
     {
-        if(m_ItemDataList == null || Time.frameCount <= m_InitTime){
+        if(m_ItemDataList == null || Time.frameCount <= m_InitFrame){
             return;
         }
         if(m_SelectedItem == null){

@@ -259,7 +259,7 @@ public class CinematicManager : MonoBehaviour
             // For level-ending cutscenes playback stops early to leave room for the curtain fade.
             // A 10 s clip with 0.5 s fade ends at 9.5 s.
             var endTime = animationClip.length - curtainFadeDuration;
-            var earliestSpeechboxEvent = animators.SelectMany(arg =>
+            var latestSpeechboxEvent = animators.SelectMany(arg =>
                                     {
                                         var currentAnimatorClipInfo = arg.GetCurrentAnimatorClipInfo(0);
                                         return currentAnimatorClipInfo.Length > 0 ? currentAnimatorClipInfo[0].clip.events : new AnimationEvent[] {};
@@ -267,9 +267,9 @@ public class CinematicManager : MonoBehaviour
                                     .Where(arg => arg.functionName == "ShowSpeechbox" && arg.time >= endTime)
                                     .OrderByDescending(arg => arg.time)
                                     .FirstOrDefault();
-            if (earliestSpeechboxEvent != null)
+            if (latestSpeechboxEvent != null)
             {
-                endTime = earliestSpeechboxEvent.time;
+                endTime = latestSpeechboxEvent.time;
             }
             // A zero-length clip gives 0, so the loop below ends on its first check.
             normalizedEndTime = animationClip.length > 0f ? endTime / animationClip.length : 0f;

@@ -77,12 +77,12 @@ public class CompanionAnimEventReceiver : MonoBehaviour
         m_Companion.OnUseAbilityVFX();
     }
 
-    void TriggerAbilityVFX(int abilityIndex) 
+    void TriggerAbilityVFX(int elementIndex) 
     {
         // The event integer is taken as an Element, not an Ability, so clips must use Element
         // numbering (FIRE = 1, HOVER = 6).
-        CompanionAbilityController.Element ability = (CompanionAbilityController.Element)abilityIndex;
-        m_Companion.TriggerAbilityVFX(ability);
+        CompanionAbilityController.Element element = (CompanionAbilityController.Element)elementIndex;
+        m_Companion.TriggerAbilityVFX(element);
     }
 
     void TriggerGlideVFX(int step) 

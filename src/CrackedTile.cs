@@ -159,10 +159,10 @@ public class CrackedTile : MonoBehaviour, LevelController.ILevelEntity
 
             // propagate to the tile in 4 directions (even though the player cannot go through walls, it is more consequent looking from code view than from gameplay point of view)
 
-            var adaptersIterable = GetComponent<NavigationCube>().GetPathLinks(NavigationCube.PathLinksSearchMask.NOT_REACHABLE);
+            var pathLinks = GetComponent<NavigationCube>().GetPathLinks(NavigationCube.PathLinksSearchMask.NOT_REACHABLE);
 
             var earthquakeCrackPropagationTiles =
-                adaptersIterable
+                pathLinks
                 .Where(arg => ((arg.DestinationFace.Cube.gameObject != this.gameObject))) // we have an included dimension that would break the logic
                 .Select(arg => arg.DestinationFace.Cube.GetComponent<CrackedTile>() )
                 .Where(arg => arg != null && arg.m_IsEarthquakeTile && ! arg.IsCracked);

@@ -115,11 +115,11 @@ public class FallingEntity : MonoBehaviour, LevelController.ILevelEntity
 	}
 	public void StartFallToBottom()
 	{
-		Vector3 startPosition = transform.position;
+		Vector3 bottomPosition = transform.position;
 
 		// Falling to the bottom targets the kill altitude straight below the current position.
-		startPosition.y = MonoSingleton<GlobalParameters>.Instance.DieIfLowerThanThisAltitude;
-		StartFall(NavigationCube.Face.Empty, startPosition, true);
+		bottomPosition.y = MonoSingleton<GlobalParameters>.Instance.DieIfLowerThanThisAltitude;
+		StartFall(NavigationCube.Face.Empty, bottomPosition, true);
 		WarnMyFADSThatIWasBlownOutOfTheMap();
 	}
 

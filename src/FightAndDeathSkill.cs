@@ -201,8 +201,8 @@ public class FightAndDeathSkill : MonoBehaviour, LevelController.ILevelEntity
 
     public void OnTurnThink( AttackStep attackStep, Vector3 myFutureExpectedOrientation, bool shouldCheckFrontAttack = true)
     {
-        NavigationCube.Face dummy = NavigationCube.GetCubeFaceOwningEntity(gameObject);
-        OnTurnThink(attackStep, dummy, myFutureExpectedOrientation, shouldCheckFrontAttack );
+        NavigationCube.Face myFace = NavigationCube.GetCubeFaceOwningEntity(gameObject);
+        OnTurnThink(attackStep, myFace, myFutureExpectedOrientation, shouldCheckFrontAttack );
     }
 
     public void OnTurnThink( AttackStep attackStep, NavigationCube.PathLink attackLink, bool shouldCheckFrontAttack = true )
@@ -281,13 +281,13 @@ public class FightAndDeathSkill : MonoBehaviour, LevelController.ILevelEntity
             {
                 // we search a FightAndDeathSkill in the entity AND in the entity's children
                 // If an entity has 2 FightAndDeathSkill, one in root, and another one attach to root's childs, this will fail (but could be easily improve with HasMultipleOpponent on entity)
-                FightAndDeathSkill retVal = entity.GetComponentsInChildren<FightAndDeathSkill>().FirstOrDefault(arg => arg.enabled);
+                FightAndDeathSkill opponentSkill = entity.GetComponentsInChildren<FightAndDeathSkill>().FirstOrDefault(arg => arg.enabled);
 
                 // null is possible here if the entity has no FightAndDeathSkill in its childs or root
-                if (retVal != null && retVal != this )
+                if (opponentSkill != null && opponentSkill != this )
                 {
                     bool shouldAdd = true;
-                    Transform tObj = retVal.transform;
+                    Transform tObj = opponentSkill.transform;
                     // Skips a skill that sits under a child object with its own face, since that
                     // child is a separate board entity and is handled on its own face.
                     while( tObj != entity.transform )
@@ -303,7 +303,7 @@ public class FightAndDeathSkill : MonoBehaviour, LevelController.ILevelEntity
 
                     if (shouldAdd)
                     {
-                        finalList.Add(retVal);
+                        finalList.Add(opponentSkill);
                     }
                 }
             }
@@ -517,10 +517,10 @@ public class FightAndDeathSkill : MonoBehaviour, LevelController.ILevelEntity
         var entities = destinationFace.GetEntities();
         foreach (var entity in entities)
         {
-            FightAndDeathSkill retVal = entity.GetComponent<FightAndDeathSkill>();
-            if (retVal != null && CanKillAnotherEntity(retVal))
+            FightAndDeathSkill victimSkill = entity.GetComponent<FightAndDeathSkill>();
+            if (victimSkill != null && CanKillAnotherEntity(victimSkill))
             {
-                CombineAttackAndVictimDie(retVal, true);
+                CombineAttackAndVictimDie(victimSkill, true);
             }
         }
     }

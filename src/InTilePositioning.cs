@@ -199,18 +199,18 @@ public class InTilePositioning : MonoBehaviour
 
 		// On the vine bridge the two stand one behind the other along the move direction instead
 		// of side by side.
-		Vector3 diagonalOnRightSide = normalVector * 0.5f;
-		Vector3 diagonalOnLeftSide = normalVector * -0.5f;
+		Vector3 aheadOffset = normalVector * 0.5f;
+		Vector3 behindOffset = normalVector * -0.5f;
 
 		if( IsEntityPlayer( entity ) )
 		{
 			// Player goes behind if the companion is ahead, ahead otherwise; the companion does
 			// the opposite, keeping them on opposite ends.
-			arrivalPosition += IsOtherEntityBlockingTheWay( entity, -normalVector ) ? diagonalOnRightSide : diagonalOnLeftSide;
+			arrivalPosition += IsOtherEntityBlockingTheWay( entity, -normalVector ) ? aheadOffset : behindOffset;
 		}
 		else
 		{
-			arrivalPosition += IsOtherEntityBlockingTheWay( entity, normalVector ) ? diagonalOnLeftSide : diagonalOnRightSide;
+			arrivalPosition += IsOtherEntityBlockingTheWay( entity, normalVector ) ? behindOffset : aheadOffset;
 		}
 		return arrivalPosition;
 	}

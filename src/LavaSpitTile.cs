@@ -40,11 +40,11 @@ public class LavaSpitTile : MonoBehaviour, LevelController.ILevelEntity
 
 	private void Awake()
 	{
-		var activeFADS = GetComponentsInChildren<FightAndDeathSkill>(true);
+		var childFADS = GetComponentsInChildren<FightAndDeathSkill>(true);
 		// First throws if no child skill of each unit type exists, so the prefab must carry both a
 		// LAVA and a COLLAPSABLE skill.
-		m_LavaFADS = activeFADS.First(arg => arg.UnitTypeValue == FightAndDeathSkill.UnitType.LAVA);
-		m_CollapsableFADS = activeFADS.First(arg => arg.UnitTypeValue == FightAndDeathSkill.UnitType.COLLAPSABLE);
+		m_LavaFADS = childFADS.First(arg => arg.UnitTypeValue == FightAndDeathSkill.UnitType.LAVA);
+		m_CollapsableFADS = childFADS.First(arg => arg.UnitTypeValue == FightAndDeathSkill.UnitType.COLLAPSABLE);
 
 		GetComponent<EventListener>().Register(Ignite);
 

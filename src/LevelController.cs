@@ -255,11 +255,11 @@ public class LevelController : MonoSingleton<LevelController>
 			if (Sections[section].gameObject.activeSelf)
 			{
 				bool isCurrentSection = (section == m_CurrentSectionIndex);
-				IEnumerable<ILevelEntity> stateDataMapEnumeration = GetLevelEntitiesBySection(section);
+				IEnumerable<ILevelEntity> sectionEntities = GetLevelEntitiesBySection(section);
 
 				//If this entity's state data was saved in the section restarting or in its visible section, then load its initial
 				//state of the section restarting.
-				foreach (ILevelEntity entity in stateDataMapEnumeration)
+				foreach (ILevelEntity entity in sectionEntities)
 				{
 					// Throws if the entity appeared after the last SaveEntitiesState.
 					StateData stateData = m_StateDataMap[entity];

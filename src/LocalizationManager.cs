@@ -184,7 +184,7 @@ public class LocalizationManager : MonoSingleton<LocalizationManager>
 		// Column 0 holds the key, so the enum value shifted by one picks the language column;
 		// ENGLISH_DEFAULT (0) reads column 1 and TURKISH (13) reads column 14. Reordering the enum
 		// or the sheet columns must keep both in step.
-		int languageId = (int)Language + 1;
+		int languageColumn = (int)Language + 1;
 
 		TextAsset csvFile = Resources.Load("LocaKit") as TextAsset; 
 
@@ -203,10 +203,10 @@ public class LocalizationManager : MonoSingleton<LocalizationManager>
 			if (!key.Equals(string.Empty))
 			{
 				// If we have enough columns
-				if (languageId < columns.Length)
+				if (languageColumn < columns.Length)
 				{
 					// Add the localized text
-					string text = columns[languageId].Replace("\\n", "\n").Replace("\\t", "\t");
+					string text = columns[languageColumn].Replace("\\n", "\n").Replace("\\t", "\t");
 					// Add throws on a repeated key, so every key in the resource must be unique;
 					// lines too short for the current language are skipped, not stored as empty.
 					m_Texts.Add(key, text);
