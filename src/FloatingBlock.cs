@@ -44,9 +44,9 @@ public class FloatingBlock : MonoBehaviour, IWaterLevel, LevelController.ILevelE
             {
                 // Keeps the block at least 2 units above the cube below, even when the water would
                 // drop it lower; e.g. lower cube at y=3 caps the target at 5 or more.
-                if (targetHeight <= m_LowerCube.transform.position.y + 2.0f)
+                if (targetHeight <= m_LowerCube.transform.position.y + GlobalParameters.CubeHeight)
                 {
-                    targetHeight = m_LowerCube.transform.position.y + 2.0f;
+                    targetHeight = m_LowerCube.transform.position.y + GlobalParameters.CubeHeight;
                 }
             }
 
@@ -66,7 +66,7 @@ public class FloatingBlock : MonoBehaviour, IWaterLevel, LevelController.ILevelE
                 }
                 Vector3 nextCubePos = potentialPos;
                 // Every child cube gets the same height, 2 above the root, not its own offset.
-                nextCubePos.y += 2.0f;
+                nextCubePos.y += GlobalParameters.CubeHeight;
                 potentialCube.PositionUsedByLinkDetection = nextCubePos;
             }
             
@@ -83,9 +83,9 @@ public class FloatingBlock : MonoBehaviour, IWaterLevel, LevelController.ILevelE
             float currentHeight = transform.position.y;
 
             float targetHeight = waterGate.RelativeHeight - 1.0f;
-            if (m_LowerCube != null && targetHeight <= m_LowerCube.transform.position.y + 2.0f)
+            if (m_LowerCube != null && targetHeight <= m_LowerCube.transform.position.y + GlobalParameters.CubeHeight)
             {
-                targetHeight = m_LowerCube.transform.position.y + 2.0f;
+                targetHeight = m_LowerCube.transform.position.y + GlobalParameters.CubeHeight;
             }
 
             // Moves at 1 unit per second, towards the live gate height each frame, so a level

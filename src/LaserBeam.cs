@@ -390,7 +390,7 @@ public class LaserBeam : MonoBehaviour
 		Ray ray = new Ray( startPos, dir );
 		// Without a hit the beam is two world units per searched cube long; with 32 cubes that is
 		// 64 units.
-		float defaultLength = m_CubeSearchIterateCount * 2;
+		float defaultLength = m_CubeSearchIterateCount * GlobalParameters.CubeSize;
 		var hits = Physics.RaycastAll( ray, defaultLength ).OrderBy( arg => arg.distance );
 
 		foreach( var hit in hits )
