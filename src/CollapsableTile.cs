@@ -471,7 +471,7 @@ public class CollapsableTile : CollapsableEntity
         var player = PlayerController.OptionnalInstance;
         var companion = CompanionEntity.OptionnalInstance;
 
-        //This is to workaround the NavMesh issue, where two characters enter the tile at nearly the same time at NB pass 152, when no Actions happens in the same frame
+        //This is to workaround the NavMesh issue, where two characters enter the tile at nearly the same time, when no Actions happens in the same frame
         bool isPlayer = player != null && player.gameObject.Equals(entity);
         bool isCompanion = companion != null && companion.gameObject.Equals(entity);
         bool playerWithCompanion = isPlayer && player.IsFollowedByCompanion;
