@@ -559,7 +559,7 @@ public class MoveableByWind : MonoBehaviour, LevelController.ILevelEntity
 
         // Set from each blocking entity in turn; any one that blocks the wind coming from the
         // source stops the search.
-        bool isStillMovingZigZag = false;
+        bool isBlockingWind = false;
         while (true)
         {
             if (currentCube != null)
@@ -574,9 +574,9 @@ public class MoveableByWind : MonoBehaviour, LevelController.ILevelEntity
 
                     BlockingEntity blockingMono = entity.GetComponent<BlockingEntity>();
                     if(blockingMono != null)
-                        isStillMovingZigZag = blockingMono.IsBlockingWind(-directionToTarget.normalized);
+                        isBlockingWind = blockingMono.IsBlockingWind(-directionToTarget.normalized);
 
-                    if (isStillMovingZigZag)
+                    if (isBlockingWind)
                         return true;
                 }
             }
@@ -653,18 +653,18 @@ public class MoveableByWind : MonoBehaviour, LevelController.ILevelEntity
         if (m_DeathSkill.IsAlive == false)
             return;
 
-        NavigationCube.Face currentOwnCube = NavigationCube.GetCubeFaceOwningEntity(gameObject);
+        NavigationCube.Face currentOwnFace = NavigationCube.GetCubeFaceOwningEntity(gameObject);
         if (stage == MBWStage.BEFORE_MOVE)
-            m_BeforeMoveStartingGridPosition = currentOwnCube.GetGridPositionAwayFromFace();
+            m_BeforeMoveStartingGridPosition = currentOwnFace.GetGridPositionAwayFromFace();
         else
-            m_AfterMoveStartingGridPosition = currentOwnCube.GetGridPositionAwayFromFace();
+            m_AfterMoveStartingGridPosition = currentOwnFace.GetGridPositionAwayFromFace();
 
         List<PathNode> blewPath = stage == MBWStage.BEFORE_MOVE ? m_BeforeMoveBlowPath : m_AfterMoveBlowPath;
 
         // A copy is used because each wind applied is removed so it cannot be applied twice in one
         // turn.
         List<WindSource> windSourceToConsider = new List<WindSource>(WindSource.AllWinds);
-        List<PathNode> biggestBlowPathFound = null;
+        List<PathNode> chosenBlowPath = null;
 
         bool toNextWind = true;
         while (toNextWind)
@@ -686,21 +686,21 @@ public class MoveableByWind : MonoBehaviour, LevelController.ILevelEntity
 
                 // A path that is only a BLOCKED node is kept only as the first result; once a path
                 // was followed it is skipped in favour of winds that really move the object.
-                if (blowPath.Count == 1 && blowPath[0].m_MoveType == PathNode.MoveType.BLOCKED && biggestBlowPathFound != null)
+                if (blowPath.Count == 1 && blowPath[0].m_MoveType == PathNode.MoveType.BLOCKED && chosenBlowPath != null)
                     continue;
 
                 // Removing at i and breaking straight away keeps the loop index valid.
                 windSourceToConsider.RemoveAt(i);
-                biggestBlowPathFound = blowPath;
+                chosenBlowPath = blowPath;
                 break;
             }
 
             // start following the wind
             PathNode lastNode = null;
-            while (biggestBlowPathFound != null && biggestBlowPathFound.Count > 0)
+            while (chosenBlowPath != null && chosenBlowPath.Count > 0)
             {
-                PathNode node = biggestBlowPathFound[0];
-                biggestBlowPathFound.RemoveAt(0);
+                PathNode node = chosenBlowPath[0];
+                chosenBlowPath.RemoveAt(0);
                 blewPath.Add(node);
                 lastNode = node;
                 // The object is registered on the landing face during thinking so other entities
@@ -821,9 +821,9 @@ public class MoveableByWind : MonoBehaviour, LevelController.ILevelEntity
 
     private PassableStatus GetNextCubePassableStatus(WindSource wind, NavigationCube.Face onFace, NavigationCube.Direction blowDir, int gridDistance, out NavigationCube.Face outFace)
     {
-        Vector3 windDirection = wind.WindBodyGridPosition;
+        Vector3 windGridPosition = wind.WindBodyGridPosition;
         // Grid cell that is gridDistance steps from the wind body along the blow direction.
-        Vector3 gridShouldBeAfterWind = windDirection + NavigationCube.FACE_DIRECTIONS[blowDir] * gridDistance;
+        Vector3 gridShouldBeAfterWind = windGridPosition + NavigationCube.FACE_DIRECTIONS[blowDir] * gridDistance;
         NavigationCube cube = NavigationCube.GetCubeByGridPosition(gridShouldBeAfterWind);
 
         // The cube under that cell relative to the object's face, which is the one the object

@@ -185,18 +185,18 @@ public class MoveableEntity : MonoBehaviour, LevelController.ILevelEntity
 
         if (m_OptionalNavCube != null)
         {
-            NavigationCube tmp = NavigationCube.GetCubeByGridPosition(NavigationCube.ConvertWorldPositionToGridCoord(searchCubePosition));
+            NavigationCube landingCube = NavigationCube.GetCubeByGridPosition(NavigationCube.ConvertWorldPositionToGridCoord(searchCubePosition));
 
-            if (tmp != null)
+            if (landingCube != null)
             {
-                LavaEntity lava = tmp.GetComponentInChildren<LavaEntity>();
+                LavaEntity lava = landingCube.GetComponentInChildren<LavaEntity>();
                 //remove the nav cube positionned under us
                 if (lava != null)
                 {
                     // A lava cube under the landing spot is disabled together with its collider so
                     // it no longer acts as a navigation cube there.
-                    tmp.enabled = false;
-                    tmp.GetComponent<BoxCollider>().enabled = false;
+                    landingCube.enabled = false;
+                    landingCube.GetComponent<BoxCollider>().enabled = false;
                 }
             }
 

@@ -1071,15 +1071,15 @@ public class NavigationCube : MonoBehaviour
 
         if ( detachFromCube )
         {
-            var isParentHandled    = true;
+            var needsSectionParent = true;
             var cubeConnector      = entity.GetComponent< NavigationCubeConnector >();
 
             if(cubeConnector != null)
             {
-                isParentHandled = !cubeConnector.ReattachToOriginalParentTransform();
+                needsSectionParent = !cubeConnector.ReattachToOriginalParentTransform();
             }
 
-            if ( isParentHandled)
+            if ( needsSectionParent)
             {
                 entity.transform.parent = MonoSingleton<LevelController>.Instance.CurrentSection.transform;
             }
@@ -1495,13 +1495,13 @@ public class NavigationCube : MonoBehaviour
         if ( m_LinkSearchDict[key].LinkType == PathLink.LinkType.WALK )
         {
             // check end destination face
-            var endFaceCube = pathLink.DestinationFace;
-            var startFace   = this.GetReachabilityByFaceID( originFaceID );
-            var endFace     = endFaceCube.Cube.GetReachabilityByFaceID( endFaceCube.FaceID );
+            var endFace = pathLink.DestinationFace;
+            var startReachability = this.GetReachabilityByFaceID( originFaceID );
+            var endReachability = endFace.Cube.GetReachabilityByFaceID( endFace.FaceID );
 
             // A WALK entry becomes a plain walk only when both faces are walkable or fire.
             // Otherwise, for example for JUMP-only faces, the same geometric move is a JUMP.
-            bool walkable = ( startFace == ReachabilityType.WALK_OR_CLIMB || startFace == ReachabilityType.FIRE ) && ( endFace == ReachabilityType.WALK_OR_CLIMB || endFace == ReachabilityType.FIRE );
+            bool walkable = ( startReachability == ReachabilityType.WALK_OR_CLIMB || startReachability == ReachabilityType.FIRE ) && ( endReachability == ReachabilityType.WALK_OR_CLIMB || endReachability == ReachabilityType.FIRE );
             pathLink.LinkTypeValue = walkable ? PathLink.LinkType.WALK : PathLink.LinkType.JUMP;
         }
 
@@ -1581,15 +1581,13 @@ public class NavigationCube : MonoBehaviour
     /// </summary>
     private static bool IsLinkCompatibleSearchMask(PathLink link, PathLinksSearchMask searchMask)
     {
-        // This local is true when the NOT_REACHABLE flag is absent, which is the opposite of its
-        // name.
-        var notReachable = ( searchMask & PathLinksSearchMask.NOT_REACHABLE ) == 0;
+        var excludesNotReachable = ( searchMask & PathLinksSearchMask.NOT_REACHABLE ) == 0;
         var companionClimb = ( searchMask & PathLinksSearchMask.COMPANION_CLIMB ) == PathLinksSearchMask.COMPANION_CLIMB;
         var fire = ( searchMask & PathLinksSearchMask.FIRE ) == PathLinksSearchMask.FIRE;
 
         return link.DestinationFace.Cube &&
             link.DestinationFace.Cube.CanBeDetected &&
-            !( notReachable && (link.LinkTypeValue == PathLink.LinkType.NONE) ) &&
+            !( excludesNotReachable && (link.LinkTypeValue == PathLink.LinkType.NONE) ) &&
             !( !companionClimb && link.DestinationFace.Cube.GetReachabilityByFaceID( link.DestinationFace.FaceID ) == ReachabilityType.LION_CLIMB ) &&
             !( !fire && link.DestinationFace.Cube.GetReachabilityByFaceID( link.DestinationFace.FaceID ) == ReachabilityType.FIRE );
     }

@@ -64,7 +64,7 @@ public abstract class OperationDetector {
                 if (flag) {
                     // create object if it doesn't exist yet
                     if (m_PathSign == null) {
-                        m_PathSign = Object.Instantiate(s_ContinousOperationDetector.PathSign) as GameObject;
+                        m_PathSign = Object.Instantiate(s_ContinousOperationDetector.PathSign);
                     }
 
                     // set the path sign

@@ -29,7 +29,7 @@ public class PlayerController : MonoBehaviour, LevelController.ILevelEntity
 		{
 			if( m_OptionnalInstance == null )
 			{
-				m_OptionnalInstance = FindObjectOfType< PlayerController >() as PlayerController;
+				m_OptionnalInstance = FindObjectOfType< PlayerController >();
 			}
 
 			return m_OptionnalInstance;
@@ -1013,13 +1013,13 @@ public class PlayerController : MonoBehaviour, LevelController.ILevelEntity
 			return;
 		}
 
-		bool isEntering = false;
+		bool shouldCallCompanion = false;
 
 		switch( operation.m_Type )
 		{
 			case OperationDetector.Operation.Type.PRE_PUSH_PULL:
 			{
-				isEntering = HandlePrePushPush( operation.m_InteractiveObject, operation.m_Direction );
+				shouldCallCompanion = HandlePrePushPush( operation.m_InteractiveObject, operation.m_Direction );
 				break;
 			}
 			case OperationDetector.Operation.Type.PUSH:
@@ -1041,7 +1041,7 @@ public class PlayerController : MonoBehaviour, LevelController.ILevelEntity
 			case OperationDetector.Operation.Type.CANCEL_PRE_PUSH_PULL:
 			{
 				HandleCancelPrePushPush();
-				isEntering = true;
+				shouldCallCompanion = true;
 				break;
 			}
 			case OperationDetector.Operation.Type.MOVE_USE:
@@ -1051,18 +1051,18 @@ public class PlayerController : MonoBehaviour, LevelController.ILevelEntity
                 if (!HandleAttack(operation.m_Link))
 				{
                     OperationHandleState usableState = HandleUsableEntity(operation.m_Link);
-                    isEntering = usableState == OperationHandleState.WAS_HANDLED;
-					if( !isEntering )
+                    shouldCallCompanion = usableState == OperationHandleState.WAS_HANDLED;
+					if( !shouldCallCompanion )
 					{
 						if( !HandleMove( operation ) )
 						{
 							// COMPANION_MAY_HANDLE only counts when the move failed; after a
 							// successful move HandleMove has already called the companion and
 							// finished the think.
-							isEntering = usableState == OperationHandleState.COMPANION_MAY_HANDLE;
-							if( !isEntering )
+							shouldCallCompanion = usableState == OperationHandleState.COMPANION_MAY_HANDLE;
+							if( !shouldCallCompanion )
 							{
-								isEntering = HandleBounceBack( operation.m_Direction );
+								shouldCallCompanion = HandleBounceBack( operation.m_Direction );
 							}
 						}
 					}
@@ -1071,7 +1071,7 @@ public class PlayerController : MonoBehaviour, LevelController.ILevelEntity
 			}
 			default:
 			{
-				isEntering = HandleBounceBack( operation.m_Direction );
+				shouldCallCompanion = HandleBounceBack( operation.m_Direction );
 				break;
 			}
 		}
@@ -1079,7 +1079,7 @@ public class PlayerController : MonoBehaviour, LevelController.ILevelEntity
 		// Push and pull are left out because their handlers already call the companion;
 		// PRE_PUSH_PULL, CANCEL_PRE_PUSH_PULL, the handled usable and the bounce-back only call it
 		// here.
-		if( isEntering )
+		if( shouldCallCompanion )
 		{
 			CallCompanion( operation );
 		}

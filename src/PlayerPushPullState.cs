@@ -117,11 +117,11 @@ public class PlayerPushPullState : StateMachineBehaviour
         {
             // The face is read from the player's cell; if it is not valid, no new target is set
             // and the previous move modes stay.
-            NavigationCube.Face moveableFace = NavigationCube.GetCubeFaceOwningEntity(player.gameObject);
+            NavigationCube.Face playerFace = NavigationCube.GetCubeFaceOwningEntity(player.gameObject);
 
-            if (moveableFace.IsValid)
+            if (playerFace.IsValid)
             {
-                Vector3 targetPosition = moveableFace.Cube.GetComponent<InTilePositioning>().GetMoveArrivalPosition(player.gameObject);
+                Vector3 targetPosition = playerFace.Cube.GetComponent<InTilePositioning>().GetMoveArrivalPosition(player.gameObject);
 
                 rootController.SetTargetDirectionAndPosition(rootController.ActionDirection, targetPosition, true, stateHash, true);
                 rootController.SetMoveModes(
@@ -208,7 +208,7 @@ public class PlayerPushPullState : StateMachineBehaviour
         int stateHash = animatorStateInfo.shortNameHash;
         if (stateHash == PlayerController.PUSH_HASH || stateHash == PlayerController.PULL_HASH)
         {
-            FightAndDeathSkill death = animator.GetComponentInParent<FightAndDeathSkill>();
+            FightAndDeathSkill fightAndDeathSkill = animator.GetComponentInParent<FightAndDeathSkill>();
 
             // End of push/pull. Stopping playback of audio
             m_Moveable.EndMoving();
@@ -217,7 +217,7 @@ public class PlayerPushPullState : StateMachineBehaviour
             {
                 // The result is also read on the END_PUSH_PULL_HASH2 exit, which finishes the
                 // action with false only when it was not finished here.
-                m_HasFinishedActionAtTheEndOfPushPull = death.IsAlive; // in this section, it cannot be in any other state than awake and alive
+                m_HasFinishedActionAtTheEndOfPushPull = fightAndDeathSkill.IsAlive; // in this section, it cannot be in any other state than awake and alive
 
                 // The push anim was too long to call any Update on FadeToBlackMotion so EndAction was lost to it.
                 if (m_HasFinishedActionAtTheEndOfPushPull)

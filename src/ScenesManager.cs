@@ -50,9 +50,9 @@ public class ScenesManager : MonoSingleton<ScenesManager>
             // the objects because they are still root objects in this scene.
             m_InactivatedRootObjects = FindObjectsOfType<GameObject>().Where(arg => arg != gameObject && arg.scene == gameObject.scene && arg.transform.parent == null);
         }
-		foreach (var button in m_InactivatedRootObjects)
+		foreach (var rootObject in m_InactivatedRootObjects)
 		{
-			button.SetActive(areActive);
+			rootObject.SetActive(areActive);
 		}
 	}
 
@@ -96,10 +96,10 @@ public class ScenesManager : MonoSingleton<ScenesManager>
 		int firstSlashAfterProject = gameObject.scene.path.IndexOf('/') + 1;
 		// This is a length, not an index. Example: "Assets/L1/Main.unity" gives start 7 and length
 		// 3, which yields "L1/".
-		int lastSlash = gameObject.scene.path.LastIndexOf('/') - firstSlashAfterProject + 1;
+		int relativePathLength = gameObject.scene.path.LastIndexOf('/') - firstSlashAfterProject + 1;
 
         // relative path to the local scene
-        m_MyScenePath = gameObject.scene.path.Substring(firstSlashAfterProject, lastSlash);
+        m_MyScenePath = gameObject.scene.path.Substring(firstSlashAfterProject, relativePathLength);
 	}
 
 	protected void LoadAllScenes()

@@ -139,10 +139,10 @@ public class StraightLineAIEntity : MonoBehaviour, LevelController.ILevelEntity
 		m_Animator.SetTrigger(FALL_END_TRIGGER_NAME);
 		m_FightAndDeathSkill.OnTurnAction(FightAndDeathSkill.AttackStep.AFTER_MOVE);
 
-		NavigationCube.Face navcube = NavigationCube.GetCubeFaceOwningEntity(this.gameObject);
-		if (navcube.IsValid)
+		NavigationCube.Face ownFace = NavigationCube.GetCubeFaceOwningEntity(this.gameObject);
+		if (ownFace.IsValid)
 		{
-			LavaEntity lavaAttack = navcube.GetFirstEntityComponentOnFace<LavaEntity>();
+			LavaEntity lavaAttack = ownFace.GetFirstEntityComponentOnFace<LavaEntity>();
 			if (lavaAttack != null)
 			{
 				FightAndDeathSkill lavaAttackFightComponent = lavaAttack.GetComponent<FightAndDeathSkill>();
