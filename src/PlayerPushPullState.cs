@@ -69,7 +69,7 @@ public class PlayerPushPullState : StateMachineBehaviour
     public override void OnStateEnter(Animator animator, AnimatorStateInfo animatorStateInfo, int layerIndex)
     {
         // Force player out of state machine: set condition for ANY_STATE transitions leading out of the Usable state.
-        animator.SetInteger(PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 1);
+        animator.SetInteger(PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.ALLOW_TRANSITION_FROM_IDLE);
 
         PlayerController player = animator.GetComponentInParent<PlayerController>();
         RootMovementController rootController = animator.GetComponent<RootMovementController>();

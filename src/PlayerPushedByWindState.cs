@@ -23,11 +23,11 @@ public class PlayerPushedByWindState : StateMachineBehaviour
         // 0.
         if ( newAnimatorStateNameHash == PUSHED_BY_WIND_AND_BLOCKED_HASH )
         {
-            animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 1 );
+            animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.ALLOW_TRANSITION_FROM_IDLE );
         }
         else
         {
-            animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 0 );
+            animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.NO_TRANSITION_ALLOWED );
         }
 
         if ( newAnimatorStateNameHash == PUSHED_BY_WIND_START_HASH )

@@ -12,7 +12,7 @@ public class PlayerRunOnCrackedTileState : StateMachineBehaviour
         // finishes the action during the action phase.
         if(animatorStateInfo.tagHash == PlayerController.IDLE_HASH)
         {
-            animator.SetInteger(PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 2);
+            animator.SetInteger(PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.ALLOW_TRANSITION_FROM_INSTABLE_IDLE);
             rootController.SetMoveModes( RootMovementController.TranslationMode.MOVE_TO_TARGET_POSITION, RootMovementController.RotationMode.ROTATE_TOWARD_ACTION_DIRECTION );
             if(TurnManager.Instance.IsActionPhase)
             {
@@ -21,7 +21,7 @@ public class PlayerRunOnCrackedTileState : StateMachineBehaviour
         }
         else
         {
-            animator.SetInteger(PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 0);
+            animator.SetInteger(PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.NO_TRANSITION_ALLOWED);
             // Re-sends the current target with this state's tag hash, so the target is kept and
             // tagged with the state that now owns it.
             rootController.SetTargetDirectionAndPosition(rootController.ActionDirection, rootController.TargetPosition, true, animatorStateInfo.tagHash, true);

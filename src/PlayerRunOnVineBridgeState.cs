@@ -4,7 +4,7 @@ public class PlayerRunOnVineBridgeState : StateMachineBehaviour
 {
     public override void OnStateEnter (Animator animator, AnimatorStateInfo animatorStateInfo, int layerIndex)
     {
-        animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 0 );
+        animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.NO_TRANSITION_ALLOWED );
 
         RootMovementController rootController = animator.GetComponent<RootMovementController> ();
         rootController.SetMoveModes( RootMovementController.TranslationMode.MOVE_TO_TARGET_POSITION, RootMovementController.RotationMode.ROTATE_TOWARD_TARGET_POSITION );

@@ -9,7 +9,7 @@ public class PlayerRunState : StateMachineBehaviour
 
     public override void OnStateMachineEnter (Animator animator, int stateMachinePathHash)
     {
-        animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 3 );
+        animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.ALLOW_TRANSITION_FROM_RUN );
 
         RootMovementController rootController = animator.GetComponent<RootMovementController> ();
 

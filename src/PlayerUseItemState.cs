@@ -27,7 +27,7 @@ public class PlayerUseItemState : StateMachineBehaviour
         int useAnimHash = animatorStateInfo.shortNameHash;
         if ( useAnimHash == PlayerController.WAIT_WHILE_COMPANION_HACK_HASH )
         {
-            animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 1 );
+            animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.ALLOW_TRANSITION_FROM_IDLE );
             PlayerController player = animator.GetComponentInParent<PlayerController>();
             // Waiting for the companion ends the player's action at once, so the turn does not
             // wait for the hack.
@@ -35,7 +35,7 @@ public class PlayerUseItemState : StateMachineBehaviour
         }
         else
         {
-            animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, 0 );
+            animator.SetInteger ( PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.NO_TRANSITION_ALLOWED );
         }
 
         RootMovementController root = animator.GetComponent<RootMovementController>();
