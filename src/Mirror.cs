@@ -147,18 +147,18 @@ public class Mirror : LaserManipulator
 		}
 
 		// The direction we return
-		Vector3 dirId = Vector3.zero;
+		Vector3 direction = Vector3.zero;
 
 		// Determine which direction to return
 		if (Mathf.Abs(key) < 4) // *NOTE: Straight direction keys have an absolute value below 4, half direction keys do not.*
 		{
-			dirId = NavigationCube.FACE_DIRECTIONS[(NavigationCube.Direction)key];
+			direction = NavigationCube.FACE_DIRECTIONS[(NavigationCube.Direction)key];
 		}
 		else
 		{
-			dirId = FACE_DIRECTIONS[key];
+			direction = FACE_DIRECTIONS[key];
 		}
 
-		return dirId;
+		return direction;
 	}
 }

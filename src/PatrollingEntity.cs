@@ -6,8 +6,8 @@ using System.Collections;
 [RequireComponent(typeof(FightAndDeathSkill), typeof(MoveableByWind), typeof(FallingEntity))]
 public class PatrollingEntity : MonoBehaviour, LevelController.ILevelEntity
 {
-    const string ANIM_WALK_HASH = "speed";
-    const string ANIM_DIE_HASH = "Die";
+    const string WALK_SPEED_FLOAT_NAME = "speed";
+    const string DIE_TRIGGER_NAME = "Die";
 
     const string DEATH_TYPE_INTEGER_NAME = "DeathType";
     const string ATTACK_FRONT_TRIGGER_NAME = "Attack (Front)";
@@ -93,7 +93,7 @@ public class PatrollingEntity : MonoBehaviour, LevelController.ILevelEntity
         MonoSingleton<TurnManager>.Instance.NotifyFinishedAction(TurnManager.Faction.FACTION_NPC, OnNPCTurnAction);
 
         m_Animator.SetInteger(DEATH_TYPE_INTEGER_NAME, (int)deathType);
-        m_Animator.SetTrigger(ANIM_DIE_HASH);
+        m_Animator.SetTrigger(DIE_TRIGGER_NAME);
     }
 
     void OnWindBlewStart()
@@ -231,7 +231,7 @@ public class PatrollingEntity : MonoBehaviour, LevelController.ILevelEntity
             bool forceMove = m_FightAndDeathSkill.ActionAfterMove.ActionForThisTurn == FightAndDeathSkill.ActionType.DIE;
             m_OptionalPathFollower.StartTurn(FinishVoluntaryMoveCallback, forceMove);
             if (m_OptionalPathFollower.CurrentLinkType == NavigationCube.PathLink.LinkType.WALK)
-                m_Animator.SetFloat(ANIM_WALK_HASH, ANIM_WALK_SPEED);
+                m_Animator.SetFloat(WALK_SPEED_FLOAT_NAME, ANIM_WALK_SPEED);
         }
         else
         {
@@ -244,7 +244,7 @@ public class PatrollingEntity : MonoBehaviour, LevelController.ILevelEntity
         if (m_FightAndDeathSkill.IsAlive)
         {
             //Idle this NPC.
-            m_Animator.SetFloat(ANIM_WALK_HASH, 0.0f);
+            m_Animator.SetFloat(WALK_SPEED_FLOAT_NAME, 0.0f);
         }
 
         //If move has happened and wind is blowing, wait for it to finish.

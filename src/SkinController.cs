@@ -68,9 +68,9 @@ public class SkinController : MonoBehaviour
         // This also disables this controller. Its methods can still be called while disabled, so
         // ShowHideSkin(true) re-enables everything.
         var components = gameObject.GetComponents<MonoBehaviour>();
-        foreach (var components_ in components)
+        foreach (var component in components)
         {
-            components_.enabled = shouldShown;
+            component.enabled = shouldShown;
         }
     }
 

@@ -59,13 +59,13 @@ public class SkinManager : MonoSingleton<SkinManager>
     #region Public methods
     public Skin GetSkin(string skinName, SkinType skinType)
     {
-        var table = m_SkinTable.Find(arg => arg.SkinName.Equals(skinName) && arg.SkinType == skinType);
-        if (table == null)
+        var entry = m_SkinTable.Find(arg => arg.SkinName.Equals(skinName) && arg.SkinType == skinType);
+        if (entry == null)
         {
             return null;
         }
 
-        return table.SkinObject;
+        return entry.SkinObject;
     }
 
     public SkinTableEntry GetSkinTableEntry(string skinName, SkinType skinType)
@@ -110,13 +110,13 @@ public class SkinManager : MonoSingleton<SkinManager>
         // overlapping ranges count, and table order, not mapping order, decides which skin is
         // returned.
         var mappings = m_WorldSkinMapping.FindAll(arg => worldIndex >= arg.WorldFrom && worldIndex <= arg.WorldTo);
-        var table = m_SkinTable.Find(arg => arg.SkinType == skinType && mappings.Any(arg1 => arg1.SkinName.Equals(arg.SkinName)));
-        if (table == null)
+        var entry = m_SkinTable.Find(arg => arg.SkinType == skinType && mappings.Any(arg1 => arg1.SkinName.Equals(arg.SkinName)));
+        if (entry == null)
         {
             return null;
         }
 
-        return table;
+        return entry;
     }
 
     public ExplorationItemData.ExplorationItemWorldType GetSkinWorldType(string skinName)

@@ -18,8 +18,8 @@ public class StraightLineAIEntity : MonoBehaviour, LevelController.ILevelEntity
 	[SerializeField]
 	private float m_MoveSpeed = 2.0f;
 
-	const string ANIM_WALK_HASH = "Move";
-	const string ANIM_DIE_HASH = "Die";
+	const string WALK_TRIGGER_NAME = "Move";
+	const string DIE_TRIGGER_NAME = "Die";
 	const string DEATH_TYPE_INTEGER_NAME = "DeathType";
 	const string ATTACK_FRONT_TRIGGER_NAME = "Attack (Front)";
 	const string ATTACK_SAME_TILE_TRIGGER_NAME = "Attack (Same)";
@@ -120,7 +120,7 @@ public class StraightLineAIEntity : MonoBehaviour, LevelController.ILevelEntity
 		// entity.
 		MonoSingleton<TurnManager>.Instance.NotifyFinishedAction(TurnManager.Faction.FACTION_NPC, OnNPCTurnAction);
 		m_Animator.SetInteger(DEATH_TYPE_INTEGER_NAME, (int)deathType);
-		m_Animator.SetTrigger(ANIM_DIE_HASH);
+		m_Animator.SetTrigger(DIE_TRIGGER_NAME);
 	}
 
 	void OnWindBlewStart()
@@ -310,7 +310,7 @@ public class StraightLineAIEntity : MonoBehaviour, LevelController.ILevelEntity
 				m_OptionnalMovingMonitor.IsGoingToMove = true;
 			}
 
-			StartCoroutine(EntityHelper.WalkToFace(m_DestinationFace, m_PrevFace, m_NextDirection, transform, m_MoveSpeed, ANIM_WALK_HASH, FinishVoluntaryMoveCallback));
+			StartCoroutine(EntityHelper.WalkToFace(m_DestinationFace, m_PrevFace, m_NextDirection, transform, m_MoveSpeed, WALK_TRIGGER_NAME, FinishVoluntaryMoveCallback));
 		}
 		else
 		{

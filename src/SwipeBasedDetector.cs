@@ -69,14 +69,14 @@ public class SwipeBasedDetector : OperationDetector {
 
         NavigationCube.Direction horizontalSwipeDirection;
         NavigationCube.Direction allSwipeDirection;
-        Vector3 swipeStartEndPosition = Vector3.zero;
+        Vector3 swipeStartPosition = Vector3.zero;
 
-        if (MonoSingleton<InputManager>.Instance.GetSwipeDirection(out swipeStartEndPosition, out horizontalSwipeDirection, out allSwipeDirection, hasClimbUp, hasClimbDown)) {
+        if (MonoSingleton<InputManager>.Instance.GetSwipeDirection(out swipeStartPosition, out horizontalSwipeDirection, out allSwipeDirection, hasClimbUp, hasClimbDown)) {
 
             // Horizontal swipes try push/pull, then cancel, then walk, then slope climb; the first
             // non-null result wins, so this order sets priority.
             if (allSwipeDirection != NavigationCube.Direction.UP && allSwipeDirection != NavigationCube.Direction.DOWN) {
-                Operation tempOp = DetectPushPullOperation(swipeStartEndPosition, horizontalSwipeDirection, playerFace);
+                Operation tempOp = DetectPushPullOperation(swipeStartPosition, horizontalSwipeDirection, playerFace);
                 if (tempOp == null) {
                     tempOp = DetectCancelPrePushPullOperation();
                     if (tempOp == null) {
