@@ -204,12 +204,12 @@ public class MovingPlatform : MonoBehaviour, LevelController.ILevelEntity
 	
 	
 	#region Utility functions
-	private void SetMovingStateOfMovingEntityMonitor(bool flag)
+	private void SetMovingStateOfMovingEntityMonitor(bool isMoving)
 	{
 		MovingEntityMonitor[] movingEntityMonitors = GetComponentsInChildren<MovingEntityMonitor>();
 
 		foreach (MovingEntityMonitor movingEntityMonitor in movingEntityMonitors)
-			movingEntityMonitor.LogicalMovingState = flag;
+			movingEntityMonitor.LogicalMovingState = isMoving;
 	}
 
 

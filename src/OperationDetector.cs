@@ -57,11 +57,11 @@ public abstract class OperationDetector {
         }
 
         // For path operation, change target tile's color
-        public void TogglePathColor(bool flag) {
+        public void TogglePathColor(bool isShown) {
             // Does nothing when the link has no origin cube, so the sign is neither created nor
             // destroyed. The sign marks the origin tile of the step, not its destination.
             if (m_Link.OriginFace.Cube != null) {
-                if (flag) {
+                if (isShown) {
                     // create object if it doesn't exist yet
                     if (m_PathSign == null) {
                         m_PathSign = Object.Instantiate(s_ContinousOperationDetector.PathSign);
@@ -307,11 +307,11 @@ public abstract class OperationDetector {
     /// </summary>
     public bool IsOperationValid(Operation operation) {
         NavigationCube.Face currentCubeFace = NavigationCube.GetCubeFaceOwningEntity((m_IsCompanionAlone) ? m_Companion.gameObject : m_Player.gameObject);
-        bool flag = currentCubeFace.Cube == operation.m_Link.OriginFace.Cube && currentCubeFace.FaceID == operation.m_Link.OriginFace.FaceID;
+        bool isValid = currentCubeFace.Cube == operation.m_Link.OriginFace.Cube && currentCubeFace.FaceID == operation.m_Link.OriginFace.FaceID;
         NavigationCube.PathLink pathLink = operation.m_Link.OriginFace.GetPathLinkToTargetCubeFace(operation.m_Link.DestinationFace, 0, null);
-        flag &= (pathLink.LinkTypeValue == NavigationCube.PathLink.LinkType.WALK || pathLink.LinkTypeValue == NavigationCube.PathLink.LinkType.JUMP);
+        isValid &= (pathLink.LinkTypeValue == NavigationCube.PathLink.LinkType.WALK || pathLink.LinkTypeValue == NavigationCube.PathLink.LinkType.JUMP);
 
-        return flag;
+        return isValid;
     }
     #endregion
 }

@@ -62,7 +62,7 @@ public class RotatableEntity : MonoBehaviour, ITapInteractable, LevelController.
 
 		EventListener eventListener = GetComponent<EventListener>();
 		if (eventListener != null)
-			eventListener.Register(SwitchActive, null);
+			eventListener.Register(StartRotation, null);
 
 		// This will force NavigationCubeConnector to revert to initial values when Load/Respawn
 		// This is sort of a hack as Platform rotation will thus be reset on respawn
@@ -75,7 +75,7 @@ public class RotatableEntity : MonoBehaviour, ITapInteractable, LevelController.
 		m_RotateCount			= 0;
 		m_Angle					= 0;
 		m_TargetAngle			= 0;
-		// Starts opposite when toggling, because SwitchActive flips the direction before the first
+		// Starts opposite when toggling, because StartRotation flips the direction before the first
 		// turn.
 		m_DoesRotateClockwiseCurrently = m_ToggleRotationDirectionEveryTime ? !m_DoesRotateClockwise : m_DoesRotateClockwise;
 	}
@@ -111,7 +111,7 @@ public class RotatableEntity : MonoBehaviour, ITapInteractable, LevelController.
 	}
 
 
-	void SwitchActive()
+	void StartRotation()
 	{
 		if (m_ToggleRotationDirectionEveryTime)
 			m_DoesRotateClockwiseCurrently = !m_DoesRotateClockwiseCurrently;
@@ -170,7 +170,7 @@ public class RotatableEntity : MonoBehaviour, ITapInteractable, LevelController.
 			return;
 
 		s_CurrentRotatingEntity = this;
-		SwitchActive();
+		StartRotation();
 	}
 	#endregion
 

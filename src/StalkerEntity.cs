@@ -65,8 +65,8 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
 
     // healthandkillskill settings
     private FightAndDeathSkill m_FightAndDeathSkill;
-    private bool m_HasKilledAnEntityBeforeMove;
-    private bool m_HasKilledAnEntityAfterMove;
+    private bool m_WillAttackBeforeMove;
+    private bool m_WillAttackAfterMove;
 
     // move by wind feature
     private MoveableByWind m_MoveByWind;
@@ -159,7 +159,7 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
         m_NextTileToMoveTo = NavigationCube.GetCubeFaceOwningEntity(gameObject);
         m_JustFalled = true;
 
-        Animator.SetTrigger("Fall (End)");
+        Animator.SetTrigger(AnimatorSettings.FALL_END_TRIGGER_NAME);
     }
 
     void InitFightAndDeathSkill()
@@ -267,7 +267,7 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
             // The pre-move attack is evaluated first. If it will hit, the chase and the post-move
             // attack are skipped for this turn.
             TryToAttack(State.PRE_MOVE_ATTACK);
-            if (!m_HasKilledAnEntityBeforeMove)
+            if (!m_WillAttackBeforeMove)
             {
                 UpdateChase();
                 TryToAttack(State.POST_MOVE_ATTACK);
@@ -445,7 +445,7 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
             {
                 NavigationCube.Face nextTargetCubeFace = m_TargetToChasePath.Count > 0 ? m_TargetToChasePath.Peek() : new NavigationCube.Face();
                 
-                Vector3 myWorldPos = myCube.GridPosition;
+                Vector3 myGridPos = myCube.GridPosition;
                 NavigationCube nextTargetCube = nextTargetCubeFace.Cube;
 
                 var dummyPathToNextTarget = myCube.GetPathLinkToTargetCubeFace(nextTargetCubeFace, m_NextTileToMoveTo.FaceID, NavigationCube.PathLinksSearchMask.NOT_REACHABLE);
@@ -456,11 +456,11 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
                 // face, the forward vector is the direction of the step just taken.
                 if (nextTargetCube && nextTargetDummyPathCube)
                 {
-                    m_PreCalculatedForward = myCube != nextTargetCubeFace.Cube ? (nextTargetCube.GridPosition - myWorldPos) : NavigationCube.GetFaceOffsetInWorldPosition(nextTargetCubeFace.FaceID);
+                    m_PreCalculatedForward = myCube != nextTargetCubeFace.Cube ? (nextTargetCube.GridPosition - myGridPos) : NavigationCube.GetFaceOffsetInWorldPosition(nextTargetCubeFace.FaceID);
                 }
                 else
                 {
-                    m_PreCalculatedForward = myWorldPos - myCubeFace.Cube.GridPosition;
+                    m_PreCalculatedForward = myGridPos - myCubeFace.Cube.GridPosition;
                 }
             }
             else
@@ -477,8 +477,8 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
 
     void TryToAttack(State attackState)
     {
-        FightAndDeathSkill.AttackStep attackBeforeStep = StateToFightAndDeathSkillAttackStep(attackState);
-        m_FightAndDeathSkill.OnTurnThink(attackBeforeStep, m_PreCalculatedForward, true);
+        FightAndDeathSkill.AttackStep attackStep = StateToFightAndDeathSkillAttackStep(attackState);
+        m_FightAndDeathSkill.OnTurnThink(attackStep, m_PreCalculatedForward, true);
 
         FightAndDeathSkill.ActionType action = m_FightAndDeathSkill.CurrentAction.ActionForThisTurn;
         bool attackOrKillAction = (action == FightAndDeathSkill.ActionType.ATTACK_IN_FRONT) || (action == FightAndDeathSkill.ActionType.ATTACK_ON_MY_TILE);
@@ -487,7 +487,7 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
         if (attackState == State.PRE_MOVE_ATTACK)
         {
             // save if he will attack for that turn
-            m_HasKilledAnEntityBeforeMove = attackOrKillAction;
+            m_WillAttackBeforeMove = attackOrKillAction;
 
             // wake the enemy
             if(attackOrKillAction && m_CurrentState == State.ASLEEP)
@@ -499,7 +499,7 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
         else
         {
             // idem before move
-            m_HasKilledAnEntityAfterMove = attackOrKillAction;
+            m_WillAttackAfterMove = attackOrKillAction;
         }
 
     }
@@ -510,7 +510,7 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
 
         // When an attack is playing, the state machine is advanced by OnAttackAnimCompleteEvent
         // instead of here, which avoids advancing twice.
-        bool skipGotoCall = (m_CurrentState == State.PRE_MOVE_ATTACK && m_HasKilledAnEntityBeforeMove) || (m_CurrentState == State.POST_MOVE_ATTACK && m_HasKilledAnEntityAfterMove);
+        bool skipGotoCall = (m_CurrentState == State.PRE_MOVE_ATTACK && m_WillAttackBeforeMove) || (m_CurrentState == State.POST_MOVE_ATTACK && m_WillAttackAfterMove);
 
         if (!skipGotoCall)
             GotoNextState();
@@ -768,8 +768,8 @@ public class StalkerEntity : MonoBehaviour, LevelController.ILevelEntity
         m_JustFalled = false;
         m_CurrentState = State.ASLEEP;
         m_PreviousState = State.ASLEEP;
-        m_HasKilledAnEntityBeforeMove = false;
-        m_HasKilledAnEntityAfterMove = false;
+        m_WillAttackBeforeMove = false;
+        m_WillAttackAfterMove = false;
         m_ShouldWaitForMCToStopMovingDuringNextAction = false;
         m_NextTileToMoveTo = NavigationCube.Face.Empty;
         m_TargetToChase = null;
