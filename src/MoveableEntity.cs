@@ -387,26 +387,26 @@ public class MoveableEntity : MonoBehaviour, LevelController.ILevelEntity
     /// </summary>
     public bool IsPullable(GameObject moverEntity, NavigationCube.Face moverFace, NavigationCube.Direction direction, IEnumerable<GameObject> blockerExcludeList = null)
     {
-        NavigationCube.PathLink requestPushLinkToTargetCubeFace = GetLinkToFaceAfterAPull(moverFace, direction, blockerExcludeList);
+        NavigationCube.PathLink moverLinkAfterPull = GetLinkToFaceAfterAPull(moverFace, direction, blockerExcludeList);
         NavigationCube.PathLink blockLinkToTargetCubeFace = GetLinkToFaceAfterAPull(NavigationCube.GetCubeFaceOwningEntity(gameObject), direction, blockerExcludeList);
 
 
         // Pull needs a walk or jump link for the mover, any link for the block, and no link
         // against the wind; MoveableByWind must exist on the mover.
-        if ((requestPushLinkToTargetCubeFace.LinkTypeValue == NavigationCube.PathLink.LinkType.WALK || requestPushLinkToTargetCubeFace.LinkTypeValue == NavigationCube.PathLink.LinkType.JUMP)
+        if ((moverLinkAfterPull.LinkTypeValue == NavigationCube.PathLink.LinkType.WALK || moverLinkAfterPull.LinkTypeValue == NavigationCube.PathLink.LinkType.JUMP)
         && blockLinkToTargetCubeFace.LinkTypeValue != NavigationCube.PathLink.LinkType.NONE
-        && !moverEntity.GetComponent<MoveableByWind>().IsLinkDirectionAgainstWind(requestPushLinkToTargetCubeFace))
+        && !moverEntity.GetComponent<MoveableByWind>().IsLinkDirectionAgainstWind(moverLinkAfterPull))
         {
-            return requestPushLinkToTargetCubeFace.DestinationFace.IsValid;
+            return moverLinkAfterPull.DestinationFace.IsValid;
         }
         return false;
     }
 
-    public NavigationCube.PathLink GetLinkToFaceAfterAPull (NavigationCube.Face playerFace,  NavigationCube.Direction direction, IEnumerable<GameObject> blockerExcludeList = null)
+    public NavigationCube.PathLink GetLinkToFaceAfterAPull (NavigationCube.Face fromFace,  NavigationCube.Direction direction, IEnumerable<GameObject> blockerExcludeList = null)
     {
-        Vector3 searchedGridPos = playerFace.Cube.GridPosition + NavigationCube.FACE_DIRECTIONS[direction];
+        Vector3 searchedGridPos = fromFace.Cube.GridPosition + NavigationCube.FACE_DIRECTIONS[direction];
         
-        foreach (NavigationCube.PathLink link in playerFace.GetPathLinks( 0, blockerExcludeList))
+        foreach (NavigationCube.PathLink link in fromFace.GetPathLinks( 0, blockerExcludeList))
         {
             // BLOCKED links are accepted so the block's own path, stopped by the mover, still
             // counts.

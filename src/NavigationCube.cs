@@ -492,7 +492,7 @@ public class NavigationCube : MonoBehaviour
     /// </summary>
     private static CubeSize CubeSizeValue
     {
-        get { return new CubeSize() { Horizontal = 2f, Vertical = 2f }; }
+        get { return new CubeSize() { Horizontal = GlobalParameters.CubeSize, Vertical = GlobalParameters.CubeHeight }; }
     }
 
     /// <summary>
@@ -1175,40 +1175,35 @@ public class NavigationCube : MonoBehaviour
 
         if ( cube != null )
         {
-            var tempEntities = cube.GetEntitiesByFace( Direction.UP );
-            entities.AddRange( tempEntities );
+            entities.AddRange( cube.GetEntitiesByFace( Direction.UP ) );
         }
 
         cube = GetCubeByGridPosAndDir( gridPosition, Direction.EAST );
 
         if ( cube != null )
         {
-            var tempEntities = cube.GetEntitiesByFace( Direction.WEST );
-            entities.AddRange( tempEntities );
+            entities.AddRange( cube.GetEntitiesByFace( Direction.WEST ) );
         }
 
         cube = GetCubeByGridPosAndDir( gridPosition, Direction.WEST );
 
         if ( cube != null )
         {
-            var tempEntities = cube.GetEntitiesByFace( Direction.EAST );
-            entities.AddRange( tempEntities );
+            entities.AddRange( cube.GetEntitiesByFace( Direction.EAST ) );
         }
 
         cube = GetCubeByGridPosAndDir( gridPosition, Direction.NORTH );
 
         if ( cube != null )
         {
-            var tempEntities = cube.GetEntitiesByFace( Direction.SOUTH );
-            entities.AddRange( tempEntities );
+            entities.AddRange( cube.GetEntitiesByFace( Direction.SOUTH ) );
         }
 
         cube = GetCubeByGridPosAndDir( gridPosition, Direction.SOUTH );
 
         if ( cube != null )
         {
-            var tempEntities = cube.GetEntitiesByFace( Direction.NORTH );
-            entities.AddRange( tempEntities );
+            entities.AddRange( cube.GetEntitiesByFace( Direction.NORTH ) );
         }
 
         return entities;

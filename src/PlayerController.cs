@@ -496,15 +496,15 @@ public class PlayerController : MonoBehaviour, LevelController.ILevelEntity
 					playerOrientation = useableTransform.forward ;
 					playerPosition = useableTransform.position ;
 
-					SwitchEntity button = useable.GetComponent<SwitchEntity>();
-					if( button != null )
+					SwitchEntity switchEntity = useable.GetComponent<SwitchEntity>();
+					if( switchEntity != null )
 					{
-						if( button.ShapeValue == SwitchEntity.Shape.BUTTON )
+						if( switchEntity.ShapeValue == SwitchEntity.Shape.BUTTON )
 						{
 							animHash = USE_BUTTON_HASH;
 						}
 
-						button.PlaySwitchAnimation();
+						switchEntity.PlaySwitchAnimation();
 					}
 					break;
 				}

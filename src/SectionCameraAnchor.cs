@@ -114,13 +114,13 @@ public class SectionCameraAnchor : MonoBehaviour, LevelController.ILevelEntity
         CheckpointTrigger startSectionCheckpoint = section.GetComponentsInChildren<CheckpointTrigger>().FirstOrDefault(arg => arg.Type == CheckpointTrigger.Sequence.SECTION_START);
         if (startSectionCheckpoint != null)
         {
-            var sectionDims = GlobalParameters.CubeDimensions;
+            var cubeDims = GlobalParameters.CubeDimensions;
             // The box is flat in x and z and two cubes tall, so it only hits anchor colliders that
             // span the checkpoint's position horizontally.
-            var boundSize = Vector3.Scale(sectionDims, new Vector3(0, 2, 0));
+            var boundSize = Vector3.Scale(cubeDims, new Vector3(0, 2, 0));
             // Centre raised half a cube above the checkpoint; with a cube height of 2 the box runs
             // from 1 below to 3 above it.
-            var boundPos = startSectionCheckpoint.transform.position + Vector3.Scale(sectionDims, new Vector3(0, 0.5f, 0));
+            var boundPos = startSectionCheckpoint.transform.position + Vector3.Scale(cubeDims, new Vector3(0, 0.5f, 0));
             var startSectionBound = new Bounds(boundPos, boundSize);
 
             foreach (var camAnchor in sectionCamAnchors)
