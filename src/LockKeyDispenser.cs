@@ -184,10 +184,14 @@ public class LockKeyDispenser : MonoBehaviour, LevelController.ILevelEntity {
 
     public void LoadStateData(LevelController.StateData stateData, bool isCurrentSection) {
         stateData.ApplyToNativeTransform("transform", transform);
-        foreach (var key in m_KeysDispensedOnUse) {
-            // Every current key type must have an entry in the save, or the lookup or cast fails;
-            // key types added through AddToStock after the save are the risk.
-            key.Value.QuantityInStock = (int)stateData["startQuantity_" + key.Key];
+        foreach (var key in m_KeysDispensedOnUse.ToList()) {
+            object quantityInStock;
+            if (stateData.TryGetValue("startQuantity_" + key.Key, out quantityInStock)) {
+                key.Value.QuantityInStock = (int)quantityInStock;
+            } else {
+                // A key type added through AddToStock after the save was not in stock then.
+                m_KeysDispensedOnUse.Remove(key.Key);
+            }
         }
 
         // If we're gonna really reset the dispenser, activate it.

@@ -118,5 +118,18 @@ namespace Game.Tests
 			Assert.NotNull(HostSession.Find("Section0/Cube_1_0_0/VoidShrine", false));
 			Assert.True(Alive("Weapon"));
 		}
+
+		[Fact]
+		public void Restart_DropsAKeyTypeThatADispenserGotSinceTheSave()
+		{
+			var s = HostSession.Start("Lab_Enemies");
+			Run(s, "run 8", "tap 1 0 1", "run 2");
+			var shrine = HostSession.Find("Section0/Cube_1_0_0/VoidShrine", false).GetComponent<LockKeyDispenser>();
+			shrine.AddToStock("fire", new LockKeyDispenser.Quantity { QuantityOwned = 1 });	// as a discarded key comes back
+			Run(s, "click HUD/RestartButton", "run 4");
+			Assert.False(shrine.KeysDispensedOnUse.ContainsKey("fire"));
+			Assert.True(shrine.KeysDispensedOnUse.ContainsKey("void"));
+			Assert.Equal(LabEnemies.PatrolStart, GridOf("Patroller"));
+		}
 	}
 }
