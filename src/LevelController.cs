@@ -200,6 +200,9 @@ public class LevelController : MonoSingleton<LevelController>
 			d.LoadStateData(m_StateDataMap[d], true);
 		}
 
+		// Active again before the messages below, which do not reach inactive objects.
+		entity.SetActive(true);
+
 		NavigationCubeConnector[] connectors = entity.GetComponentsInChildren<NavigationCubeConnector>(true);
 		foreach (var connector in connectors)
 		{
@@ -207,8 +210,6 @@ public class LevelController : MonoSingleton<LevelController>
 		}
 
 		entity.SendMessage("OnLevelEntitiesStateDataLoaded", true, SendMessageOptions.DontRequireReceiver);
-
-		entity.SetActive(true);
 	}
 
 	public void RestartCurrentSection()

@@ -120,6 +120,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void RestartGameObject_SetsAMovedEntityBackOnTheCubeItWasSavedOn()
+		{
+			var s = HostSession.Start("Lab_Enemies");
+			Run(s, "run 8", "tap 1 0 1", "run 2");
+			Assert.Equal("Cube_1_0_4", Find("Walker").transform.parent.name);
+			LevelController.Instance.RestartGameObject(Find("Walker"));	// as a respawner restarts its entity
+			Assert.Equal(LabEnemies.WalkerAt, GridOf("Walker"));
+			Assert.Equal("Cube_2_0_4", Find("Walker").transform.parent.name);
+		}
+
+		[Fact]
 		public void Restart_DropsAKeyTypeThatADispenserGotSinceTheSave()
 		{
 			var s = HostSession.Start("Lab_Enemies");

@@ -142,9 +142,10 @@ namespace UnityEngine
 		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+		// As in the engine, a message does not reach an inactive object.
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			if (!EngineHost.Internal_Invoke(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
+			if (!(activeInHierarchy && EngineHost.Internal_Invoke(this, methodName, value)) && options == SendMessageOptions.RequireReceiver)
 				EngineHost.Print("Error: SendMessage " + methodName + " has no receiver!");
 		}
 		public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
