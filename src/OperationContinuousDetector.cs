@@ -106,6 +106,7 @@ public class OperationContinuousDetector : MonoBehaviour, LevelController.ILevel
     /// frame replaces that operation.
     /// </summary>
     private void Update() {
+        OperationDetector.Operation.DestroyDroppedPathSigns();
         if (!InputManager.Instance.IsGameplayInputEnabled) {
             return;
         }

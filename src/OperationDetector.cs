@@ -30,22 +30,34 @@ public abstract class OperationDetector {
         public NavigationCube.Direction m_Direction;// Operation Direction (only for push/pull)
         public MoveableEntity m_InteractiveObject;  // Interactive object to manipulate (only for push/pull)
         private GameObject m_PathSign;             // Object Holding the prefab
+        private static readonly List<GameObject> s_DroppedPathSigns = new List<GameObject>(); // Signs of collected operations
         #endregion // Members
 
         #region Construct
         /// <summary>
-        /// The finalizer runs on the garbage collector's thread at an unknown time, so the sign can
-        /// stay on screen long after the operation is dropped. Call TogglePathColor(false) to
-        /// remove it at once.
+        /// The finalizer runs on the garbage collector's thread at an unknown time, where the
+        /// engine can't be called, so it only hands the sign over to DestroyDroppedPathSigns; the
+        /// sign can stay on screen long after the operation is dropped. Call
+        /// TogglePathColor(false) to remove it at once.
         /// </summary>
         ~Operation() {
             if (m_PathSign != null) {
-                Object.Destroy(m_PathSign);
+                lock (s_DroppedPathSigns) { s_DroppedPathSigns.Add(m_PathSign); }
             }
         }
         #endregion // Construct
 
         #region Public Functions
+
+        // destroy, on the main thread, the signs that finalizers handed over
+        public static void DestroyDroppedPathSigns() {
+            lock (s_DroppedPathSigns) {
+                foreach (var sign in s_DroppedPathSigns) {
+                    Object.Destroy(sign);
+                }
+                s_DroppedPathSigns.Clear();
+            }
+        }
 
         // reset the operation to initial state
         public void Reset() {
