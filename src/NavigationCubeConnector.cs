@@ -205,7 +205,9 @@ public class NavigationCubeConnector : MonoBehaviour, LevelController.ILevelEnti
     }
 
     /// <summary>
-    /// Reparents to the owning cube only when the transform is due for reset during loading.
+    /// Attaches to the nearest face and reparents to its cube when the face changed, as
+    /// OnBeforeLoadLevelEntitiesState and SendAddRemoveEvents do. An entity whose transform was
+    /// reset to its original parent is reparented to its cube even on the same face.
     /// </summary>
     public void FinalizeCubeFaceConnection()
     {
