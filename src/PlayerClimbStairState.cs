@@ -36,8 +36,9 @@ public class PlayerClimbStairState : StateMachineBehaviour
         {
             animator.SetInteger(PlayerIdleState.TRANSITION_FROM_ANY_STATE_HASH, (int)PlayerIdleState.AnyStateTransitionType.NO_TRANSITION_ALLOWED);
 
-            // One step is one unit back along the action direction plus one unit vertically; going
-            // down raises the target, so direction points away from the climb.
+            // The walk goes to the step's foot: one unit back from the arrival along the action
+            // direction, and one unit below it going up or above it going down. The step's clip
+            // then carries the player on to the arrival.
             Vector3 newPosition = rootMovement.TargetPosition - rootMovement.ActionDirection;
             newPosition += stateHash == START_WALK_DOWN_STAIRS_HASH ? Vector3.up : Vector3.down;
 
